@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class EventTriggerBuffSO : BuffSO
+{
+    public EventBuffTriggerType EventTriggerType;
+    public bool IsDealToSelf;
+    [SerializeReference]
+    public BuffEffect Effect;
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// Extra hover area that forwards pointer enter and exit to its inventory slot.
+/// </summary>
+public class ExpendInventorySlotArea : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
+{
+    public InventorySlotView SlotView;
+
+    public void OnPointerEnter(PointerEventData eventData)
+    {
+        SlotView.PointerEnter();
+    }
+
+    public void OnPointerExit(PointerEventData eventData)
+    {
+        SlotView.PointerExit();
+    }
+}
