@@ -3,7 +3,6 @@ using QFramework;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UIFrame;
 
 public class AbyssModeView : MonoBehaviour, IController
 {

@@ -1,4 +1,3 @@
-using GameData;
 
 /// <summary>
 /// Event payload naming the unit whose buff instance changed.

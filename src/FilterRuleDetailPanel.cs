@@ -1,14 +1,11 @@
 using QFramework;
 using System.Collections.Generic;
-using Date;
-using GameUI;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
 using UnityEngine.UI;
 using TMPro;
 using System;
-using GamePlayFlow.Utility;
 using QFramework;
 
 /// <summary>

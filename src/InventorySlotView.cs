@@ -11,7 +11,6 @@ using UnityEngine.Localization.Settings;
 using TMPro;
 using UnityEngine.InputSystem;
 using Random = UnityEngine.Random;
-using Order;
 using Steamworks;
 
 public class InventorySlotView : MonoBehaviour, IController, IPointerExitHandler, IPointerEnterHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, IPointerDownHandler

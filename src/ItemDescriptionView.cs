@@ -5,7 +5,6 @@ using Random = UnityEngine.Random;
 using TMPro;
 using UnityEngine;
 using MoreMountains.Tools;
-using PolyWar;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using GameUtility;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,6 @@ using System;
 using DG.Tweening;
 using QFramework;
 using UnityEngine;
-using UIFrame;
 
 // Main HUD Info View
 public class MainInfoView : MonoBehaviour, IController

@@ -2,7 +2,6 @@ using System;
 using DG.Tweening;
 using QFramework;
 using TMPro;
-using TooltipSystem;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Pool;

@@ -4,7 +4,6 @@ using UnityEngine.Localization;
 using UnityEngine.Localization.Tables;
 using UnityEngine.UI;
 using UnityEngine.Serialization;
-using UIFrame;
 
 /// <summary>
 /// Raised when a potion slot is used; PotionIdx is the slot index that each PotionSlotView compares

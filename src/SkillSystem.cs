@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using GameCore;
 using QFramework;
 using UnityEngine;
 using UnityEngine.Localization;

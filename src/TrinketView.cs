@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Tables;
 using UnityEngine.UI;
-using UIFrame;
 
 /// <summary>
 /// Single-instance detail panel for one equipped accessory; opening it locks the shown slot and

@@ -39,6 +39,15 @@ public class Utility : IUtility
     {
         return Random.Range(min, max) < threshold;
     }
+
+    /// <summary>
+    /// 判断一个百分比事件是否通过(0~100)
+    /// </summary>
+    /// <param name="threshold">能通过的最大阈值</param>
+    public bool IsSuccessTrigger(int threshold)
+    {
+        return IsSuccessTrigger(threshold, 0, 100);
+    }
     /// <summary>
     /// 随机获取T随机元素(不重复)
     /// </summary>
