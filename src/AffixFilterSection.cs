@@ -646,7 +646,7 @@ public class AffixFilterSection : MonoBehaviour, IController
             return nameLocalized;
         }
 
-        if (stats.SpecialEffect != StatsModifierConfigSO.AffixSpecialEffectEnum.None)
+        if (stats.SpecialEffect != SpecialEffectType.None)
         {
             string specialKey = stats.SpecialEffect.ToString();
             string specialLocalized = new LocalizedString("AttributeTable", specialKey).GetLocalizedString();

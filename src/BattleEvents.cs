@@ -150,3 +150,43 @@ public struct GenerateProjectileEvent
         SkillConfig = skillConfig;
     }
 }
+
+/// <summary>
+/// 战斗进度改变事件
+/// </summary>
+public struct BattleProgressModifyEvent
+{
+    public int Progress;
+    public BattleProgressModifyEvent(int progress)
+    {
+        Progress = progress;
+    }
+}
+
+/// <summary>
+/// 战斗进度已满事件
+/// </summary>
+public struct BattleProgressFullEvent
+{
+}
+
+/// <summary>
+/// 敌人刷新计时结束事件
+/// </summary>
+public struct SpawnTimerBarFinishEvent
+{
+}
+
+/// <summary>
+/// 伤害统计新场次开始事件
+/// </summary>
+public struct StartSessionEvent
+{
+}
+
+/// <summary>
+/// 战斗重置事件
+/// </summary>
+public struct ResetBattleEvent
+{
+}

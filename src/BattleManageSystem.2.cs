@@ -9,9 +9,9 @@ public partial class BattleManageSystem : AbstractSystem
     {
         BuffSystem _buffSystem = this.GetSystem<BuffSystem>();
         // This range test relies on the BattleUnitType declaration order: every value from
-        // NormalEnemyMonster through EnhanceEnemy counts as an enemy, so a new enemy kind must be
+        // Enemy through EnhanceEnemy counts as an enemy, so a new enemy kind must be
         // declared inside that range.
-        bool isEnemy = battleUnitType >= BattleUnitType.NormalEnemyMonster && battleUnitType <= BattleUnitType.EnhanceEnemy;
+        bool isEnemy = battleUnitType >= BattleUnitType.Enemy && battleUnitType <= BattleUnitType.EnhanceEnemy;
         UnitConfigSO unitConfig = GetUnitConfig(unitId);
         int summonLevel = GenerateSummonLevel(summonner, unitLevel);
         UnitStats unitStats = GenerateUnitStats(unitConfig, summonLevel, isEnemy);
@@ -66,7 +66,7 @@ public partial class BattleManageSystem : AbstractSystem
                 }
                 if (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.SumShield))
                 {
-                    unitStats.ApplyStatsModifier(new StatsModifier(StatsType.Constitution, summonner.UnitStats.MaxShield.ToFloat(), ModifierType.Increase, StatsConditionType.None));
+                    unitStats.ApplyStatsModifier(new StatsModifier(StatsType.MaxShield, summonner.UnitStats.MaxShield.ToFloat(), ModifierType.Increase, StatsConditionType.None));
                 }
                 if (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.SumInhProj))
                 {
@@ -76,11 +76,11 @@ public partial class BattleManageSystem : AbstractSystem
                 {
                     // This reads MaxHP after the earlier summon modifiers, so their effect feeds
                     // into the constitution bonus.
-                    unitStats.ApplyStatsModifier(new StatsModifier(StatsType.Constitution, unitStats.MaxHP.ToIntClamped() * 0.5f, ModifierType.Increase, StatsConditionType.None));
+                    unitStats.ApplyStatsModifier(new StatsModifier(StatsType.MaxShield, unitStats.MaxHP.ToIntClamped() * 0.5f, ModifierType.Increase, StatsConditionType.None));
                 }
                 if(_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.ShieldToSumMag))
                 {
-                    unitStats.ApplyStatsModifier(new StatsModifier(StatsType.Magic, summonner.UnitStats.MaxShield.ToFloat(), ModifierType.Increase, StatsConditionType.None));
+                    unitStats.ApplyStatsModifier(new StatsModifier(StatsType.MagicDmg_Percent, summonner.UnitStats.MaxShield.ToFloat(), ModifierType.Increase, StatsConditionType.None));
                 }
             }
 
@@ -369,7 +369,7 @@ public partial class BattleManageSystem : AbstractSystem
             return;
         }
 
-        int[] buffIds = pet.GetPassiveBuffIds();
+        int[] buffIds = pet.GetPassiveBuffIds().ToArray();
         for (int i = 0; i < buffIds.Length; i++)
         {
             this.GetSystem<BuffSystem>().AddBuff(unit, unit, buffIds[i]);
@@ -423,7 +423,7 @@ public partial class BattleManageSystem : AbstractSystem
         {
             // The flag is true when the unit is not shown as a player-side unit, meaning it should
             // look for targets among the player units.
-            bool isPlayerTeam = unit.BattlePosition.DisplayType != BattleUnitDisplayType.Unit;
+            bool isPlayerTeam = unit.BattlePosition.DisplayType != BattleUnitDisplayType.Player;
 
             int targetIndex = -1;
             switch (unit.PickTargetType)
@@ -654,7 +654,7 @@ public partial class BattleManageSystem : AbstractSystem
 
     public BattleUnit GetUnitInstance(BattlePosition battlePosition)
     {
-        if(battlePosition.DisplayType == BattleUnitDisplayType.Unit)
+        if(battlePosition.DisplayType == BattleUnitDisplayType.Player)
         {
             return _BattleStatsModel.PlayerUnits[battlePosition.Position];
         }
@@ -679,7 +679,7 @@ public partial class BattleManageSystem : AbstractSystem
         }
 
         // Without a target, the cast aims at slot 0 on the opposing side.
-        BattlePosition targetPosition = new BattlePosition(battleUnit.GetDisplayType(battleUnit.UnitType) == BattleUnitDisplayType.Unit ? BattleUnitDisplayType.Enemy : BattleUnitDisplayType.Unit,0);
+        BattlePosition targetPosition = new BattlePosition(battleUnit.GetDisplayType(battleUnit.UnitType) == BattleUnitDisplayType.Player ? BattleUnitDisplayType.Enemy : BattleUnitDisplayType.Player,0);
         if (battleUnit.Target != null)
         {
             targetPosition = battleUnit.Target.BattlePosition;

@@ -217,7 +217,7 @@ public partial class BattleManageSystem : AbstractSystem
         // thorns, thunder judgment and skills tagged Consistent.
         return caster != null
             && caster.IsAlive
-            && caster.UnitType == UnitType.Hero
+            && caster.UnitType == BattleUnitType.Player
             && target != null
             && target.BattlePosition.DisplayType != caster.BattlePosition.DisplayType
             && skill != null
@@ -312,7 +312,7 @@ public partial class BattleManageSystem : AbstractSystem
         int enhance = 100;
         float dmgMultiplier = 1f;
         // 按技能类型乘算
-        if (skill.SkillType == SkillType.Attack)
+        if (skill.SkillType == SkillType.NormalAttack)
         {
             enhance += casterStats.GetStatsValue(StatsType.BaseAtkDmg_Percent) - 100;
         }
@@ -471,7 +471,7 @@ public partial class BattleManageSystem : AbstractSystem
             // 全巢
             if (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BastAtkRandom))
             {
-                if (skill.SkillType == SkillType.Attack)
+                if (skill.SkillType == SkillType.NormalAttack)
                     dmgMultiplier *= Random.Range(0.01f, 2.5f);
 
             }

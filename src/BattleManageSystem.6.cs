@@ -249,7 +249,7 @@ public partial class BattleManageSystem : AbstractSystem
         //给斗篷加经验
         var itemSys = this.GetSystem<ItemManageSystem>();
         var inventory = itemSys.GetInventory(InventoryType.Equipment);
-        var slot = inventory.Slots[(int)EquipmentType.Cloak];
+        var slot = inventory.Slots[(int)EquipmentSlotType.Cloak];
         if (slot.Item != null)
         {
             (slot.Item as Cloak).AddExp(increaceNumber, _BattleStatsModel.ChallengeType);
@@ -498,9 +498,9 @@ _BattleStatsModel.ChallengeType == ChallengeType.BossChanllenge
         //若场上满怪，则只提升怪物士气
         if (_BattleStatsModel.ChallengeType == ChallengeType.Abyss
             || (_BattleStatsModel.ChallengeType == ChallengeType.SecretRealm
-            && _BattleStatsModel.SecretRealmModeInfo.ChallengeType == SecretRealmChallengeType.NormalChallenge))
+            && _BattleStatsModel.SecretRealmModeInfo.ChallengeType == SecretRealmChallengeType.Survive))
         {
-            // In Abyss and normal secret realm challenges, a full field gives every living enemy a
+            // In Abyss and secret realm Survive rounds, a full field gives every living enemy a
             // morale buff instead of a new wave.
             bool isEnemyFull = IsEnemyFull();
             if (isEnemyFull)
@@ -538,7 +538,9 @@ _BattleStatsModel.ChallengeType == ChallengeType.BossChanllenge
         if (_BattleStatsModel.ChallengeType == ChallengeType.SecretRealm
             && _BattleStatsModel.SecretRealmModeInfo.ChallengeType == SecretRealmChallengeType.Challenge)
         {
-            SpawnUnit(waveDataConfig.WaveBoss, RandomEmptyEnemyPosition(), BattleUnitType.Boss, GenerateEnemyLevel(waveDataConfig.WaveEnemyLevel, BattleUnitType.Boss));
+            int bossPosition = RandomEmptyEnemyPosition();
+            if (bossPosition != -1)
+                SpawnUnit(waveDataConfig.WaveBoss, bossPosition, BattleUnitType.Boss, GenerateEnemyLevel(waveDataConfig.WaveEnemyLevel, BattleUnitType.Boss));
         }
 
         //spawn enemies
@@ -612,7 +614,7 @@ _BattleStatsModel.ChallengeType == ChallengeType.BossChanllenge
             AddConditionStats(StatsConditionType.Terrain, ref casterUnitStats);
         if (skillConfig.Tags.Contains(SkillTag.Projectile) && _PlayerModel.PlayerStats.ConditionStatsDict.ContainsKey(StatsConditionType.Projectile))
             AddConditionStats(StatsConditionType.Projectile, ref casterUnitStats);
-        if (skillInstance.SkillType == SkillType.BaseSkill && _PlayerModel.PlayerStats.ConditionStatsDict.ContainsKey(StatsConditionType.WhenUsingBaseAtk))
+        if (skillInstance.SkillType == SkillType.NormalAttack && _PlayerModel.PlayerStats.ConditionStatsDict.ContainsKey(StatsConditionType.WhenUsingBaseAtk))
             AddConditionStats(StatsConditionType.WhenUsingBaseAtk, ref casterUnitStats);
         if (skillInstance.SkillType == SkillType.ActiveSkill && _PlayerModel.PlayerStats.ConditionStatsDict.ContainsKey(StatsConditionType.WhenUsingCastAtk))
             AddConditionStats(StatsConditionType.WhenUsingCastAtk, ref casterUnitStats);

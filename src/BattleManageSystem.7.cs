@@ -294,9 +294,10 @@ public partial class BattleManageSystem : AbstractSystem
         for (int i = 0; i < effectCount; i++)
         {
             // Only a pick that returns 1 adds an effect. effectCount is therefore an upper bound,
-            // and effectList is shared across picks.
+            // and effectList is shared across picks, so an effect already picked is not drawn again.
             if (this.GetUtility<Utility>().GetRandomTFromArray(targetAbyssEffects, effectList, out int effect) == 1)
             {
+                effectList.Add(effect);
                 _BattleStatsModel.ActiveAbyssEffectTypes.Add((AbyssEffectType)effect);
             }
         }
@@ -422,7 +423,7 @@ public partial class BattleManageSystem : AbstractSystem
                     new SuperNumber());
             }
         }
-        if(_BattleStatsModel.SecretRealmModeInfo.ChallengeType == ChallengeType.Challenge)
+        if(_BattleStatsModel.SecretRealmModeInfo.ChallengeType == SecretRealmChallengeType.Challenge)
         {
             // In challenge mode a 60-second stage timer ends the round, and a 3-second timer
             // spawns further waves.

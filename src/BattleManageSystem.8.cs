@@ -183,7 +183,7 @@ public partial class BattleManageSystem : AbstractSystem
         }
         int originSecretRealmMaxLevel = heroSaveData.UnlockedMaxSecretRealmLevel;
         int newSecretRealmMaxLevel = (int)this.GetModel<BattleStatsModel>().
-            SecretRealmModeInfo.SecretRealmStoneType - (int)SharedCurrencyType.Red_SecretRealmStone + 1;
+            SecretRealmModeInfo.SecretRealmStoneType - (int)SharedCurrencyType.SecretRealmStone_1 + 1;
 
         // The saved maximum only ever grows. Running a lower stone leaves it unchanged.
         heroSaveData.UnlockedMaxSecretRealmLevel = newSecretRealmMaxLevel > originSecretRealmMaxLevel ?
@@ -204,9 +204,9 @@ public partial class BattleManageSystem : AbstractSystem
         levelOneCareerTalentPoints = 0;
         levelTwoCareerTalentPoints = 0;
 
-        // The stone's level is its enum offset from Red_SecretRealmStone plus one, so Red is level
-        // 1. This needs the realm stone values to be consecutive and to start at Red.
-        int sceretRealmTypeLevel = ((int)secretRealmStoneType - (int)SharedCurrencyType.Red_SecretRealmStone + 1);
+        // The stone's level is its enum offset from SecretRealmStone_1 plus one, so _1 is level
+        // 1. This needs the realm stone values to be consecutive and to start at _1.
+        int sceretRealmTypeLevel = ((int)secretRealmStoneType - (int)SharedCurrencyType.SecretRealmStone_1 + 1);
         int unlockLevel = _GameCoreModel.GameSaveData.HeroSaveDatas[_PlayerModel.SelectSaveIdx].UnlockedMaxSecretRealmLevel;
 
         // Rewards come only for realm levels above the saved maximum. The loop runs from the saved
@@ -424,7 +424,7 @@ public partial class BattleManageSystem : AbstractSystem
         }
 
         StatsType potionEnhancedType = potionSlotIndex == (int)PotionConfigSO.SlotID.HpPotionSlotID ?
-            StatsType.PotionEnhanced_To_Pet_HP : StatsType.PotionEnhanced_To_Pet_MP;
+            StatsType.HpPotionPetRegen_Percent : StatsType.MpPotionPetRegen_Percent;
         // Pets receive a share only when the player has the matching potion-to-pet stat.
         if (GetPlayerUnit().UnitStats.GetStatsValue(potionEnhancedType) != 0)
         {
@@ -432,7 +432,7 @@ public partial class BattleManageSystem : AbstractSystem
             // The last deploy position is not included in this loop.
             for (int i = 0; i < deployPosition.Length - 1; i++)
             {
-                if (deployPosition[i] != (int)ItemManageSystem.AutoOptionCode.None &&
+                if (deployPosition[i] != -1 &&
                     itemManageSystem.GetInventory(InventoryType.PetBattle, 0).Slots[i].IsAvaliable)
                 {
                     BattleUnit targetUnit = GetUnitInstance(new BattlePosition(BattleUnitDisplayType.Player, deployPosition[i]));

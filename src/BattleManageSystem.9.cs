@@ -12,7 +12,7 @@ public partial class BattleManageSystem : AbstractSystem
     /// </summary>
     public void DealWithPlagueBuffs(BattleUnit battleUnit)
     {
-        if (battleUnit.BattlePosition.DisplayType == BattlePositionDisplayType.Player)
+        if (battleUnit.BattlePosition.DisplayType == BattleUnitDisplayType.Player)
         {
             return;
         }
@@ -50,12 +50,12 @@ public partial class BattleManageSystem : AbstractSystem
                     excludeTimes = Mathf.RoundToInt(periodicBuffInstance.GetLastModifyValue() *
                                   Mathf.Clamp01(0.3f + 0.02f * sufferingSharingSkill.RealLevel));
 
-                    // Indexes returned here are read straight from EnemyUnits, so they must fall
-                    // within that array.
+                    // Index 16 is the dummy's marker, as in AutoPickUnitTarget; the others are
+                    // read from EnemyUnits.
                     var targetIndexes = GetExlpodeTargets(battleUnit.BattlePosition, 1);
                     for (var j = 0; j < targetIndexes.Length; j++)
                     {
-                        var enemy = _BattleStatsModel.EnemyUnits[targetIndexes[j]];
+                        var enemy = targetIndexes[j] == 16 ? _BattleStatsModel.DummyUnit : _BattleStatsModel.EnemyUnits[targetIndexes[j]];
                         if (enemy != null && enemy.IsAlive)
                         {
                             addTargets.Add(enemy);

@@ -38,11 +38,12 @@ public partial class BattleManageSystem : AbstractSystem
 
     public static readonly Dictionary<MonsterType, int> MonsterType2WaveIdDict = new Dictionary<MonsterType, int>
     {
-        { MonsterType.Goblin, WaveDataDB.GoblinMassacreWave },
-        { MonsterType.Spider, WaveDataDB.SpiderMassacreWave },
-        { MonsterType.Skeleton, WaveDataDB.SkeletonMassacreWave },
-        { MonsterType.Wolf, WaveDataDB.WolfMassacreWave },
-        { MonsterType.Dragon, WaveDataDB.DragonMassacreWave }
+        { MonsterType.Forest, WaveDataDB.ForestEnemyWave },
+        { MonsterType.Desert, WaveDataDB.DesertEnemyWave },
+        { MonsterType.Cave, WaveDataDB.CaveEnemyWave },
+        { MonsterType.IceLand, WaveDataDB.IceLandEnemyWave },
+        { MonsterType.Volcano, WaveDataDB.VolcanoEnemyWave },
+        { MonsterType.TreasureBay, WaveDataDB.TreasureBay }
     };
 
     protected override void OnInit()
@@ -55,7 +56,7 @@ public partial class BattleManageSystem : AbstractSystem
         {
             if (e.InventoryType == InventoryType.Equipment)
             {
-                if (e.SlotIdx == (int)EquipSlotType.MainHand || e.SlotIdx == (int)EquipSlotType.OffHand)
+                if (e.SlotIdx == (int)EquipmentSlotType.Weapon || e.SlotIdx == (int)EquipmentSlotType.Offhand)
                 {
                     // Scepter damage depends on the held weapons, so it is cleared whenever the
                     // main hand or off hand slot changes.
@@ -143,7 +144,7 @@ public partial class BattleManageSystem : AbstractSystem
                 });
             _BattleStatsModel.WaveDataConfig = this.GetWaveConfig(GetAdventrueWave());
         }
-        if (_BattleStatsModel.ChallengeType == ChallengeType.StoryMode)
+        if (_BattleStatsModel.ChallengeType == ChallengeType.Story)
         {
             //设置怪物生成计时
             _BattleStatsModel.CountDownTimerDict[CountDownType.SpawnEnemy]
@@ -285,9 +286,9 @@ public partial class BattleManageSystem : AbstractSystem
 
         if (_BattleStatsModel.ChallengeType == ChallengeType.SecretRealm)
         {
-            // Secret realm waves are taken by offset from SecretRealm1, counted from ToxicStone.
+            // Secret realm waves are taken by offset from SecretRealm1, counted from SecretRealmStone_1.
             // This relies on the stone enum and the wave ids being in the same order.
-            _BattleStatsModel.WaveDataConfig = this.GetWaveConfig(WaveDataDB.SecretRealm1 + ((int)_BattleStatsModel.SecretRealmModeInfo.SecretRealmStoneType - (int)DungeonStoneType.ToxicStone));
+            _BattleStatsModel.WaveDataConfig = this.GetWaveConfig(WaveDataDB.SecretRealm1 + ((int)_BattleStatsModel.SecretRealmModeInfo.SecretRealmStoneType - (int)SharedCurrencyType.SecretRealmStone_1));
         }
         else if (_BattleStatsModel.ChallengeType == ChallengeType.BossChanllenge)
         {
@@ -687,7 +688,7 @@ public partial class BattleManageSystem : AbstractSystem
                     SpawnEnemyWave();
                 }
             }
-            if (_BattleStatsModel.ChallengeType == ChallengeType.StoryMode)
+            if (_BattleStatsModel.ChallengeType == ChallengeType.Story)
             {
                 // Story progress is capped at 5. Reaching 5 sends the full event and does not
                 // restart the spawn timer.

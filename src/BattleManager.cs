@@ -310,7 +310,7 @@ public class BattleManager : MonoBehaviour, IController
             // cannot trigger itself over and over.
             if (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.OverKillToTwoUnit) && e.OverKillDamage > (SuperNumber)0 && e.KillSkill.SkillID != SkillDB.OverKillToTwoUnit && e.KillSkill.SkillID != SkillDB.FireOverKill)
             {
-                StartCoroutine(CastSkillEffect(e.Caster, GetBattleUnitDisplay(e.Target.BattlePosition), new SkillInstance(SkillDB.OverKillToTwoUnit), e.OverKillDamage));
+                StartCoroutine(CastSkillEffect(e.Caster, GetBattleUnitDisplay(e.Target.BattlePosition), new SkillInstance(SkillDB.OverKillToTwoUnit, 1, SkillType.ExtraSkill), e.OverKillDamage));
             }
         }).UnRegisterWhenGameObjectDestroyed(gameObject);
     }
@@ -381,7 +381,7 @@ public class BattleManager : MonoBehaviour, IController
                     // entries further on.
                     var storyChapterAchieveCount = (int)Achievement.ACHIEVEMENT_BASIC_STORY_FINISH_1 + _BattleStatsModel.StoryModeInfo.CurrentStoryChapter;
                     SystemManager.instance.steamAchievement.SetAchievementUnlock((Achievement)storyChapterAchieveCount);
-                    if (_PlayerModel.WorldDifficulty > WorldDifficulty.Ordeal)
+                    if (_PlayerModel.WorldDifficulty > Difficulty.Expert)
                     {
                         //十字军成就
                         SystemManager.instance.steamAchievement.SetAchievementUnlock((Achievement)(storyChapterAchieveCount + 5));
@@ -426,11 +426,11 @@ public class BattleManager : MonoBehaviour, IController
                 }
             }
 
-            if (_BattleStatsModel.StoryModeInfo.CurrentStoryChapter == 2 && _BattleStatsModel.StoryModeInfo.CurrentStoryStage == 4 && _PlayerModel.WorldDifficulty >= WorldDifficulty.Criminal)
+            if (_BattleStatsModel.StoryModeInfo.CurrentStoryChapter == 2 && _BattleStatsModel.StoryModeInfo.CurrentStoryStage == 4 && _PlayerModel.WorldDifficulty >= Difficulty.Normal)
             {
                 heroSaveData.UnlockedDifficultyLevels[2] = true;
             }
-            if (_BattleStatsModel.StoryModeInfo.CurrentStoryChapter == 4 && _BattleStatsModel.StoryModeInfo.CurrentStoryStage == 4 && _PlayerModel.WorldDifficulty >= WorldDifficulty.Oblivion)
+            if (_BattleStatsModel.StoryModeInfo.CurrentStoryChapter == 4 && _BattleStatsModel.StoryModeInfo.CurrentStoryStage == 4 && _PlayerModel.WorldDifficulty >= Difficulty.Hard)
             {
                 heroSaveData.UnlockedDifficultyLevels[3] = true;
             }
@@ -491,7 +491,7 @@ public class BattleManager : MonoBehaviour, IController
         {
             if (isSuccess)
             {
-                if (_PlayerModel.WorldDifficulty >= WorldDifficulty.Ordeal)
+                if (_PlayerModel.WorldDifficulty >= Difficulty.Expert)
                 {
                     _QuestSystem.UnlockChallenge(ChallengeType.Abyss);
                 }
@@ -604,8 +604,8 @@ public class BattleManager : MonoBehaviour, IController
                 {
                     // Active skills consume the Morning buff and leave Evening, base attacks the
                     // reverse; other skill types use -1 and take no part.
-                    int addeBuffID = skillInstance.SkillType == SkillType.ActiveSkill ? BuffDB.LightbringerMorning : skillInstance.SkillType == SkillType.BaseAttack ? BuffDB.LightbringerEvening : -1;
-                    int removeBuffID = skillInstance.SkillType == SkillType.ActiveSkill ? BuffDB.LightbringerEvening : skillInstance.SkillType == SkillType.BaseAttack ? BuffDB.LightbringerMorning : -1;
+                    int addeBuffID = skillInstance.SkillType == SkillType.ActiveSkill ? BuffDB.LightbringerMorning : skillInstance.SkillType == SkillType.NormalAttack ? BuffDB.LightbringerEvening : -1;
+                    int removeBuffID = skillInstance.SkillType == SkillType.ActiveSkill ? BuffDB.LightbringerEvening : skillInstance.SkillType == SkillType.NormalAttack ? BuffDB.LightbringerMorning : -1;
                     if (addeBuffID != -1 && caster.UnitBuffs.HasBuff(addeBuffID))
                     {
                         skillInstance.LightbringerCycleMultiplier = _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.LightbringerCycleMastery) ? 1.35f : 1.1f;
@@ -630,7 +630,7 @@ public class BattleManager : MonoBehaviour, IController
                 skillInstance.ExtraDmgMultiplier *= 1.3f;
             }
             //誓守者神盾惩戒
-            if (skillInstance.SkillType == SkillType.BaseAttack && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.OathkeeperShieldStrike))
+            if (skillInstance.SkillType == SkillType.NormalAttack && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.OathkeeperShieldStrike))
             {
                 skillInstance.ExtraDmgMultiplier *= 1 + _BattleStatsModel.ConsumeOathkeeperShieldAttackBonus() * 0.01f;
             }
@@ -692,7 +692,7 @@ public class BattleManager : MonoBehaviour, IController
         {
             this.GetSystem<BuffSystem>().TriggerBuffEvent(caster, caster.Target, EventBuffTriggerType.CastActiveSkill, SkillType.None);
         }
-        if (skillInstance.SkillType == SkillType.BaseAttack)
+        if (skillInstance.SkillType == SkillType.NormalAttack)
         {
             this.GetSystem<BuffSystem>().TriggerBuffEvent(caster, caster.Target, EventBuffTriggerType.CastBaseAttack, SkillType.None);
         }
@@ -705,11 +705,11 @@ public class BattleManager : MonoBehaviour, IController
         }
         if (skillInstance.ContainsSupportGem(SupportGemDB.AddRageSup))
         {
-            this.GetSystem<BuffSystem>().AddBuff(caster, caster, BuffDB.RageBuff, layerCnt: 2);
+            this.GetSystem<BuffSystem>().AddBuff(caster, caster, BuffDB.RageBuff, layer: 2);
         }
         if (skillInstance.ContainsSupportGem(SupportGemDB.ControlAngerSup))
         {
-            this.GetSystem<BuffSystem>().AddBuff(caster, caster, BuffDB.RageBuff, layerCnt: 3);
+            this.GetSystem<BuffSystem>().AddBuff(caster, caster, BuffDB.RageBuff, layer: 3);
         }
         if (skillInstance.ContainsSupportGem(SupportGemDB.AftershockSup))
         {
@@ -733,7 +733,7 @@ public class BattleManager : MonoBehaviour, IController
             {
                 if ((skillInstance.SkillType == SkillType.ClickAttack && trinket.ItemID == ItemDB.ClickTrinket
                 && RollTrinketTrigger(caster.UnitStats.GetStatsValue(StatsType.TrinketClickRateEnhance_Percent)))
-                || (skillInstance.SkillType == SkillType.BaseAttack && trinket.ItemID == ItemDB.AtkTrinket &&
+                || (skillInstance.SkillType == SkillType.NormalAttack && trinket.ItemID == ItemDB.AtkTrinket &&
                 RollTrinketTrigger(caster.UnitStats.GetStatsValue(StatsType.TrinketAtkRateEnhance_Percent))) ||
                 (skillInstance.SkillType == SkillType.ActiveSkill && trinket.ItemID == ItemDB.SkillTrinket
                 && RollTrinketTrigger(caster.UnitStats.GetStatsValue(StatsType.TrinketSkillRateEnhance_Percent))))
@@ -1212,9 +1212,9 @@ public class BattleManager : MonoBehaviour, IController
         }
         switch (battleEndOperation)
         {
-            case BattleEndOperation.Auto:
-                // Auto mode drops any pending countdown so a timer from an earlier non-auto end
-                // cannot fire later.
+            case BattleEndOperation.None:
+                // With no automatic operation any pending countdown is dropped, so a timer from an
+                // earlier automatic end cannot fire later.
                 if (_AutoEnterNextStageCountDownTimer != null)
                 {
                     _AutoEnterNextStageCountDownTimer.Pause();
@@ -1226,7 +1226,7 @@ public class BattleManager : MonoBehaviour, IController
                 SetAutoNextButton.SetActive(NextStageButton.gameObject.activeSelf);
                 break;
             default:
-                if (battleEndOperation == BattleEndOperation.NextStage && _IsSuccess)
+                if (battleEndOperation == BattleEndOperation.AutoChallenge && _IsSuccess)
                 {
                     AutoNextStageHintText.text = new LocalizedString("GameInfoTable", "NextStageHint").GetLocalizedString();
                     AutoEnterStage(this.EnterNextStage);

@@ -242,7 +242,7 @@ public class BattleUnitDisplay : MonoBehaviour, IController
             // The check requires an animator because the skill is cast through its coroutine.
             if (e.Caster.BattlePosition.DisplayType == BattlePosition.DisplayType && e.Caster.BattlePosition.Position == BattlePosition.Position && UnitAnimCtr != null)
             {
-                if (e.SkillInstance.SkillType == SkillType.BaseAttack)
+                if (e.SkillInstance.SkillType == SkillType.NormalAttack)
                 {
                     UnitAnimCtr.PlayNormalAttackAnimation();
                 }
@@ -332,7 +332,7 @@ public class BattleUnitDisplay : MonoBehaviour, IController
     {
         if (_IsPressing)
         {
-            if(BattlePosition.DisplayType == BattleDisplayType.Player)
+            if(BattlePosition.DisplayType == BattleUnitDisplayType.Player)
             {
                 return;
             }

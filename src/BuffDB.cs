@@ -276,4 +276,27 @@ public class BuffDB
 
     public static int LightbringerMorning = 254; // 光耀晨曦buff
     public static int LightbringerEvening = 255; // 光耀暮光buff
+
+    //伙伴被动buff
+    public static int PetHpRegenBuff = 256;
+    public static int PetMpRegenBuff = 257;
+    public static int PetCritBuff = 258;
+    public static int PetElementalDmgBuff = 259;
+    public static int PetSpeedBuff = 260;
+    public static int PetCritDmgBuff = 261;
+    public static int PetLifeLeachBuff = 262;
+    public static int PetPierceBuff = 263;
+    public static int PetDmgReduceBuff = 264;
+    public static int PetDmgBuff = 265;
+    public static int PetOnhitHpRegenBuff = 266;
+    public static int PetOnhitMpRegenBuff = 267;
+    public static int PetShieldRegenBuff = 268;
+    public static int PetPotionChargeBuff = 269;
+    public static int PetEliteDmgBuff = 270;
+    public static int PetCrowdControlBuff = 271;
+    public static int PetExecuteBuff = 272;
+    public static int PetSplashDmgBuff = 273;
+    public static int PetSpeedDmgBuff = 274;
+    public static int PetArmorShieldBuff = 275;
+    public static int PetShieldArmorBuff = 276;
 }

@@ -59,10 +59,13 @@ public class BuffSystem : AbstractSystem
     /// <summary>
     /// Main entry for applying a buff. It checks for dead units, blocked buffs, the plague cap and
     /// player immunities, then handles element reactions and refreshes or adds the instance, then
-    /// runs the follow-on effects. It calls itself for chained buffs.
+    /// runs the follow-on effects. It calls itself for chained buffs. isTemp (soul skill and
+    /// legendary buffs granted at battle start) and isAddPlague (plague spread copies) only mark
+    /// where a call comes from; such buffs are added like any other.
     /// </summary>
     public void AddBuff(BattleUnit caster ,BattleUnit buffOwner,int buffId,
-        SkillInstance addBuffSkill = null,float duration = 0,int layer = 1,int buffmodifiedValue = 0, bool allowTempleStunPropagation = true)
+        SkillInstance addBuffSkill = null,float duration = 0,int layer = 1,int buffmodifiedValue = 0, bool allowTempleStunPropagation = true,
+        bool isTemp = false, bool isAddPlague = false)
     {
         var buffSO = GetBuffSO(buffId);
         // GetBuffSO runs before the null checks, so an unknown buffId throws even when a unit is
@@ -100,13 +103,13 @@ public class BuffSystem : AbstractSystem
         if (buffId == BuffDB.OilBuff && buffOwner.UnitBuffs.HasBuff(BuffDB.Ignite))
         {
             this.SendEvent(new UnitCastEvent(bms.GetPlayerUnit(), buffOwner.BattlePosition,
-                   new SkillInstance(SkillDB.OilExplode,  1,  SkillType.ActiveSkill),  SuperNumber.zero));
+                   new SkillInstance(SkillDB.OilExplode,  1,  SkillType.ActiveSkill),  SuperNumber.Zero));
             return;
         }
         else if (buffId == BuffDB.Ignite && buffOwner.UnitBuffs.HasBuff(BuffDB.OilBuff))
         {
             this.SendEvent(new UnitCastEvent(bms.GetPlayerUnit(), buffOwner.BattlePosition,
-                   new SkillInstance(SkillDB.OilExplode, 1, SkillType.ActiveSkill), SuperNumber.zero));
+                   new SkillInstance(SkillDB.OilExplode, 1, SkillType.ActiveSkill), SuperNumber.Zero));
             this.RemoveBuff(buffOwner,BuffDB.OilBuff);
         }
         
@@ -134,7 +137,7 @@ public class BuffSystem : AbstractSystem
             if (bms.IsPlayerCharacterUnit(caster) && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.DarkClick))
             {
                 this.SendEvent(new UnitCastEvent(bms.GetPlayerUnit(), buffOwner.BattlePosition,
-                    this.GetSystem<SkillSystem>().GetClickSkillInstance(), SuperNumber.zero));
+                    this.GetSystem<SkillSystem>().GetClickSkillInstance(), SuperNumber.Zero));
             }    
             // Dark applied by the ExtraDark skill does not fire the ApplyDarkBuff event, which
             // stops that skill from setting itself off again.
@@ -840,7 +843,7 @@ public class BuffSystem : AbstractSystem
     {
         return battleUnit != null && (battleUnit.UnitBuffs.HasBuff(BuffDB.StunBuff) ||
                battleUnit.UnitBuffs.HasBuff(BuffDB.TempleJudgmentMark) ||
-               (isPlayerAttack && skill != null && skill.SkillType == SkillType.BaseAtk &&
+               (isPlayerAttack && skill != null && skill.SkillType == SkillType.NormalAttack &&
                 _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BaseAtkFakeStun)));
     }
 
@@ -1015,7 +1018,7 @@ public class BuffSystem : AbstractSystem
             // duration, rather than ending outright.
             if (buff.CurrentDuration <= 0 && buff.BuffSO.Config.EndType == BuffEndType.ReduceLayer)
             {
-                buffs.RefreshBuff(buff,GenerateBuffDuration(0,buff.BuffSO,this.GetSystem<BattleManageSystem>().IsPlayerCharacterUnit(buff.Caster), buffs.Owner.UnitStats), -1 );
+                buffs.RefreshBuff(buff,GenerateBuffDuration(0,buff.BuffSO,this.GetSystem<BattleManageSystem>().IsPlayerCharacterUnit(buff.Caster), buff.Caster.UnitStats, buffs.Owner.UnitStats, buff.AddBuffSkill), -1 );
             }
 
             if (buff.IsBuffNeedToRemove())
@@ -1099,7 +1102,7 @@ public class BuffSystem : AbstractSystem
                     (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.KeenEyePossibleKeep)&&
                      this.GetUtility<Utility>().IsSuccessTrigger(20) ||
                      _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BaseAtkNoCostKeenEye)&&
-                     skillType == SkillType.BaseAtk))
+                     skillType == SkillType.NormalAttack))
                 {
                     continue;
                 }

@@ -1,3 +1,4 @@
+using QFramework;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
@@ -40,7 +41,7 @@ public class BuffTooltip : CommonToolTip<BuffInstance>
 
                 // 新增的数值前面的 “XX层” 或者 “LV.XX”
                 string statsPrefix = "";
-                if (statsModifier.StatsConditionType != PropertyType.None)
+                if (statsModifier.StatsConditionType != StatsConditionType.None)
                 {
                     statsPrefix = new LocalizedString("AttributeTable", statsModifier.StatsConditionType.ToString()).GetLocalizedString();
                 }
@@ -70,7 +71,7 @@ public class BuffTooltip : CommonToolTip<BuffInstance>
 
                 // Flat values whose attribute name does not contain "Percent" have no % sign.
                 // "TenTimes" attributes are stored ×10, e.g. 15 is shown as 1.5.
-                if (statsModifier.ModifierType == ModifierType.Flat && !statsModifier.AttributeType.ToString().Contains("Percent"))
+                if (statsModifier.ModifierType == ModifierType.Increase && !statsModifier.AttributeType.ToString().Contains("Percent"))
                 {
                     if (statsModifier.AttributeType.ToString().Contains("TenTimes"))
                     {

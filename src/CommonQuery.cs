@@ -81,7 +81,7 @@ public class CraftMaterialsQuery : AbstractQuery<Dictionary<int,int>>
 
 /// <summary>
 /// Relies on the six currencies after each base enum value being consecutive: slots 0-5 from
-/// SerenityJade, 6-11 from StarlightCrystal.
+/// NormalBraveDust, 6-11 from AdvancedBraveDust.
 /// </summary>
 public class DustMaterialsAmountQuery : AbstractQuery<int[]>
 {
@@ -92,12 +92,12 @@ public class DustMaterialsAmountQuery : AbstractQuery<int[]>
         // 杂质
         for (int i = 0; i < 6; i++)
         {
-            materialAmounts[i] = gameSaveData.GetSharedCurrency(SharedCurrencyType.SerenityJade + i);
+            materialAmounts[i] = gameSaveData.GetSharedCurrency(SharedCurrencyType.NormalBraveDust + i);
         }
         // 精华
         for (int i = 0; i < 6; i++)
         {
-            materialAmounts[i + 6] = gameSaveData.GetSharedCurrency(SharedCurrencyType.StarlightCrystal + i);
+            materialAmounts[i + 6] = gameSaveData.GetSharedCurrency(SharedCurrencyType.AdvancedBraveDust + i);
         }
         return materialAmounts;
     }

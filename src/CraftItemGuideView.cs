@@ -184,9 +184,9 @@ public class CraftItemGuideView : MonoBehaviour, IController
         {
             SharedCurrencyType sharedCurrencyType = _ItemManageSystem.GetItemConfig(_PlayerModel.CraftInfo.CurrentDustCurrencyID).CurrencyType;
 
-            // Prefixes accept the Str..Light currency range, and suffixes accept the
-            // StrDust..VitalityDust range.
-            if (isNormalDust ? sharedCurrencyType >= SharedCurrencyType.Str && sharedCurrencyType <= SharedCurrencyType.Light : sharedCurrencyType >= SharedCurrencyType.StrDust && sharedCurrencyType <= SharedCurrencyType.VitalityDust)
+            // Prefixes accept the normal dust currency range, and suffixes accept the advanced
+            // dust range.
+            if (isNormalDust ? sharedCurrencyType >= SharedCurrencyType.NormalBraveDust && sharedCurrencyType <= SharedCurrencyType.NormalSelfControlDust : sharedCurrencyType >= SharedCurrencyType.AdvancedBraveDust && sharedCurrencyType <= SharedCurrencyType.AdvancedSelfControlDust)
             {
                 isFilterFaith = true;
             }

@@ -176,9 +176,9 @@ public class CraftSlotView : MonoBehaviour, IController, IPointerEnterHandler, I
             {
                 var equipment = item as Equipment;
                 PotionFill.gameObject.SetActive(false);
-                // Flask..Tank is an enum range. The types between them must all be potion
-                // containers.
-                if (equipment.EquipmentType >= EquipmentType.Flask && equipment.EquipmentType <= EquipmentType.Tank)
+                // BloodPotion..MagicPotion is an enum range. The types between them must all be
+                // potions.
+                if (equipment.EquipmentType >= EquipmentType.BloodPotion && equipment.EquipmentType <= EquipmentType.MagicPotion)
                 {
                     PotionFill.sprite = _ItemManageSystem.GetPotionFillSprite(equipment);
                     PotionFill.gameObject.SetActive(true);

@@ -86,7 +86,7 @@ public class CraftStatsEntrySelectView : MonoBehaviour, IPointerClickHandler, IC
 
             // Additive TenTimes attributes are stored at ten times the shown value. For example,
             // 25 shows as 2.5.
-            if (statsModifier.ModifierType == ModifierType.Add && !statsModifier.AttributeType.ToString().Contains("Percent") && statsModifier.AttributeType.ToString().Contains("TenTimes"))
+            if (statsModifier.ModifierType == ModifierType.Increase && !statsModifier.AttributeType.ToString().Contains("Percent") && statsModifier.AttributeType.ToString().Contains("TenTimes"))
             {
                 valueString = Mathf.Abs(statsModifier.Value * 0.1f).ToString("N1");
             }

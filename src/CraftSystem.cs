@@ -113,7 +113,7 @@ public class CraftSystem : AbstractSystem, ICanSendCommand
 
 
         // Potions rebuild their stats from primary and prefix entries after every polish.
-        if (itemConfig.Type is ItemType.Equipment && (itemToPolish as Equipment).EquipmentType is >= EquipmentType.MagicPotion and <= EquipmentType.BloodPotion)
+        if (itemConfig.Type is ItemType.Equipment && (itemToPolish as Equipment).EquipmentType is >= EquipmentType.BloodPotion and <= EquipmentType.MagicPotion)
         {
             Potion potion = itemToPolish as Potion;
             potion.ModifyStats(potion.PrimaryStats, potion.PrefixStats);
@@ -680,7 +680,7 @@ public class CraftSystem : AbstractSystem, ICanSendCommand
                 // same integer can still be forced to change.
                 var x = (int)statsEntry.StatsModifiers[i].Value;
                 statsEntry.StatsModifiers[i].Value *= num;
-                if (statsEntry.StatsModifiers[i].ModifierType == ModifierType.Add)
+                if (statsEntry.StatsModifiers[i].ModifierType == ModifierType.Increase)
                 {
                     // Additive modifiers are rounded up to whole numbers; if that leaves the value
                     // unchanged, one is taken off so the chaos roll always moves it, e.g. 3 times
@@ -733,7 +733,7 @@ public class CraftSystem : AbstractSystem, ICanSendCommand
             for (var i = 0; i < statsEntry.StatsModifiers.Count; i++)
             {
                 statsEntry.StatsModifiers[i].Value *= num;
-                if (statsEntry.StatsModifiers[i].ModifierType == ModifierType.Add)
+                if (statsEntry.StatsModifiers[i].ModifierType == ModifierType.Increase)
                 {
                     statsEntry.StatsModifiers[i].Value = Mathf.CeilToInt(statsEntry.StatsModifiers[i].Value);
                 }
@@ -1086,6 +1086,14 @@ public class CraftSystem : AbstractSystem, ICanSendCommand
                 return false;
             }
 
+            // Quick craft is paid like the craft panel's buttons, at the price for the target.
+            var price = GetCraftPrice();
+            if (!itemManageSystem.CheckGoldIsEnough(price))
+            {
+                return false;
+            }
+            itemManageSystem.ModifySharedCurrency(SharedCurrencyType.Gold, -price);
+
             if (craftInfo.CurrentCraftMode == CraftMode.Polish)
             {
                 this.SendCommand(new PolishItemCommand(target));
@@ -1102,6 +1110,35 @@ public class CraftSystem : AbstractSystem, ICanSendCommand
             craftInfo.craftItemInventoryType = previousInventoryType;
             craftInfo.ItemSlotIndex = previousItemSlotIndex;
             craftInfo.CurrentCraftMode = previousCraftMode;
+        }
+    }
+
+    public int GetCraftPrice()
+    {
+        if (_PlayerModel.CraftInfo.ItemSlotIndex == -1)
+        {
+            return 0;
+        }
+
+        var item = this.GetSystem<ItemManageSystem>().GetInventory(_PlayerModel.CraftInfo.craftItemInventoryType).Slots[_PlayerModel.CraftInfo.ItemSlotIndex].Item;
+        if (item is not IHasTier)
+        {
+            // Non-tier items get a random price from 1700 to 2199 (the int max is exclusive),
+            // drawn anew on every call. That is why CraftView caches the price in _CraftPrice
+            // rather than recomputing it at payment.
+            return UnityEngine.Random.Range(1700, 2200);
+        }
+        var hasTier = item as IHasTier;
+        if (_PlayerModel.CraftInfo.CurrentCraftMode == CraftMode.Polish)
+        {
+            // Polish cost grows by 1.7x per tier and is rounded up. For example, tier 0 costs 30
+            // and tier 2 costs ceil(30 × 2.89) = 87.
+            return Mathf.CeilToInt(30 * Mathf.Pow(1.7f, hasTier.GetTier()));
+        }
+        else
+        {
+            // Refine cost is linear in tier. For example, tier 2 costs 3 × 1400 = 4200.
+            return (hasTier.GetTier() + 1) * 1400;
         }
     }
 

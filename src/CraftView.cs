@@ -55,7 +55,9 @@ public class CraftView : MonoBehaviour, IController
 
     private void Start()
     {
-        SwitchMode((int)CraftMode.Polish);
+        // The opening layout is applied even when the saved mode is already Polish, which
+        // SwitchMode would skip.
+        ApplyMode((int)CraftMode.Polish);
         //监听CraftSlot改变事件和磨刀石选择改变事件
         this.RegisterEvent<CraftItemModifyEvent>( e =>
         {
@@ -120,12 +122,17 @@ public class CraftView : MonoBehaviour, IController
     
     public void SwitchMode(int mode)
     {
-        // Returns without touching any UI when the mode is unchanged, so the layout below is
+        // Returns without touching any UI when the mode is unchanged, so ApplyMode's layout is
         // applied only on an actual switch.
         if (_PlayerModel.CraftInfo.CurrentCraftMode == (CraftMode)mode)
         {
             return;
         }
+        ApplyMode(mode);
+    }
+
+    private void ApplyMode(int mode)
+    {
         _PlayerModel.CraftInfo.CurrentCraftMode = (CraftMode)mode;
         foreach (var item in CraftTargetObjects)
         {
@@ -429,8 +436,9 @@ public class CraftView : MonoBehaviour, IController
                 // directly to Equipment.
                 if (this.GetSystem<ItemManageSystem>().GetItemConfig(item.ItemID).Type == ItemType.Equipment && (int)((Equipment)item).Quality <= qualityType )
                 {
-                    // Equipment holding a support gem is left in place.
-                    if (_ItemManageSystem.IsItemHasSupportGem(inventory.Slots[i]))
+                    // Equipment holding a support gem, or in a slot locked by the craft or cloak
+                    // panel, is left in place.
+                    if (_ItemManageSystem.IsItemHasSupportGem(inventory.Slots[i]) || inventory.Slots[i].IsLocked)
                     {
                         continue;
                     }
@@ -457,31 +465,7 @@ public class CraftView : MonoBehaviour, IController
 
     public int GetCraftPrice()
     {
-        if (_PlayerModel.CraftInfo.ItemSlotIndex == -1)
-        {
-            return 0;
-        }
-
-        var item = _ItemManageSystem.GetInventory(_PlayerModel.CraftInfo.craftItemInventoryType).Slots[_PlayerModel.CraftInfo.ItemSlotIndex].Item;
-        if (item is not IHasTier)
-        {
-            // Non-tier items get a random price from 1700 to 2199 (the int max is exclusive),
-            // drawn anew on every call. That is why the price is cached in _CraftPrice rather than
-            // recomputed at payment.
-            return UnityEngine.Random.Range(1700, 2200);
-        }
-        var hasTier = item as IHasTier;
-        if (_PlayerModel.CraftInfo.CurrentCraftMode == CraftMode.Polish)
-        {
-            // Polish cost grows by 1.7x per tier and is rounded up. For example, tier 0 costs 30
-            // and tier 2 costs ceil(30 × 2.89) = 87.
-            return Mathf.CeilToInt(30 * Mathf.Pow(1.7f, hasTier.GetTier()));
-        }
-        else
-        {
-            // Refine cost is linear in tier. For example, tier 2 costs 3 × 1400 = 4200.
-            return (hasTier.GetTier() + 1) * 1400;
-        }
+        return _CraftSystem.GetCraftPrice();
     }
 
 

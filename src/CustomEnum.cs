@@ -258,6 +258,9 @@ public enum GuidanceTopic
     FusionCollect,
 }
 
+/// <summary>
+/// Features that can be unlocked from the guild entry. Each one maps to a flag in GameUnlockInfo.
+/// </summary>
 [Serializable]
 public enum GuildEntryUnlockType
 {
@@ -587,6 +590,7 @@ public enum PetSkillType
 {
     BaseAttackSkill,
     ActiveSkill,
+    PassiveSkill,
 }
 
 public enum PetStatsGrowthType
@@ -740,6 +744,7 @@ public enum QuestType
     BuyEgg,
     MergeEgg,
     BuyFromBlackMarket,
+    CollectItem,
     QuestMax
 }
 
@@ -761,6 +766,7 @@ public enum ResourceType
 [Flags]
 public enum RuleItemType
 {
+    None = 0,
     Weapon_Sword = 1 << 0,
     Weapon_GiantSword = 1 << 1,
     Weapon_Spear = 1 << 2,

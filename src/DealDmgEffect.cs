@@ -3,7 +3,7 @@ using System.Linq;
 using QFramework;
 using UnityEngine;
 
-public enum AdditionalCondition{ None, TargetHasBuff, CasterInjured, TargetInjured,InSolo,SacrificeSummons }
+public enum AdditionalCondition{ None, TargetHasBuff, CasterInjured, TargetInjured,InSolo,SacrificeSummons, CasterHasBuff }
 
 [System.Serializable]
 public class DealDmgEffect: SkillEffect
@@ -86,7 +86,7 @@ public class DealDmgEffect: SkillEffect
             {
                 extraAtk |= ExtraAttackType.Splash;
             }
-            if (skillInstance.SkillType == SkillType.BasicAttack && playerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.ElementPatternEnhance)&& caster.UnitBuffs.GetBuffLayer(BuffDB.ElementPattern) >= 100)
+            if (skillInstance.SkillType == SkillType.NormalAttack && playerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.ElementPatternEnhance)&& caster.UnitBuffs.GetBuffLayer(BuffDB.ElementPattern) >= 100)
             {
                 extraAtk |= ExtraAttackType.Explode;
             }
@@ -222,7 +222,7 @@ public class DealDmgEffect: SkillEffect
         }
 
         bool canBlock = false;
-        if(skillInstance.SkillType==SkillType.BasicAttack)
+        if(skillInstance.SkillType==SkillType.NormalAttack)
         {
             canBlock = true;
         }
@@ -271,7 +271,7 @@ public class DealDmgEffect: SkillEffect
         //玩家被动火焰为元素基础攻击附加火焰元素
         if (battleManageSystem.IsPlayerCharacterUnit(targetUnit) && playerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BaseAtkAsFire))
         {
-            if(skillInstance.SkillType==SkillType.BasicAttack && targetUnit.UnitBuffs.HasBuff(BuffDB.Ignite))
+            if(skillInstance.SkillType==SkillType.NormalAttack && targetUnit.UnitBuffs.HasBuff(BuffDB.Ignite))
             {
                 // These checks look at the target, not the caster: the Fire tag is added because
                 // of buffs on the unit being hit.
@@ -347,11 +347,13 @@ public class DealDmgEffect: SkillEffect
             {
                 if (sweepTargets[i] != null && sweepTargets[i].IsAlive)
                 {
+                    // Each target gets the 2.5x on its own, so the bonus does not compound.
+                    SuperNumber targetSweepDmg = sweepDmgMultiplier;
                     if (isPlayer && playerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.SweepDmgEnh150))
                     {
-                       sweepDmgMultiplier *= 2.5f;
+                       targetSweepDmg *= 2.5f;
                     }
-                    battleManageSystem.CastSkill(caster, sweepTargets[i].BattlePosition, new SkillInstance(SkillDB.Sweep, 1, SkillType.ExtraSkill,skillInstance.IsAutoRelease),sweepDmgMultiplier);
+                    battleManageSystem.CastSkill(caster, sweepTargets[i].BattlePosition, new SkillInstance(SkillDB.Sweep, 1, SkillType.ExtraSkill,skillInstance.IsAutoRelease),targetSweepDmg);
 
                     hasTarget = true;
                 }
@@ -438,7 +440,7 @@ public class DealDmgEffect: SkillEffect
         //出血Buff（流血buff可以被减伤，所以流血buff里会单独算一个伤害）
         int bleedProb = BleedProb;
 
-        if(skillInstance.SkillType==SkillType.BasicAttack)
+        if(skillInstance.SkillType==SkillType.NormalAttack)
         {
             bleedProb += casterTempStats.GetStatsValue(StatsType.BaseAtkBleedRate_Percent);
         }
@@ -506,7 +508,7 @@ public class DealDmgEffect: SkillEffect
 
                 // Only the rounded-up value is given to the buff, and the buff works out its own
                 // damage when it ticks.
-                buffSystem.AddBuff(caster, targetUnit, BuffDB.BleedBuff, damageValue: bleedBuffDamage.CeilToInt());
+                buffSystem.AddBuff(caster, targetUnit, BuffDB.BleedBuff, buffmodifiedValue: bleedBuffDamage.CeilToInt());
             }
         }
     }
@@ -679,7 +681,7 @@ public class DealDmgEffect: SkillEffect
             {
                 elementDamageTypes.Add(ElementDamageType.Chaos);
             }
-            if(playerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BaseAtkChaos)&&skillInstance.SkillType==SkillType.BasicAttack)
+            if(playerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BaseAtkChaos)&&skillInstance.SkillType==SkillType.NormalAttack)
             {
                 elementDamageTypes.Add(ElementDamageType.Chaos);
             }

@@ -96,7 +96,7 @@ public class DropItemCommand : AbstractCommand
                 {
                     // Roughly 3 in 100000 per stone under the Torture chest effect, replacing a
                     // normal stone roll.
-                    item = itemManageSystem.GenerateItem(ItemDB.AscensionStone, 1, one: 1);
+                    item = itemManageSystem.GenerateItem(ItemDB.AscensionStone, 1, dropLv: 1);
                 }
                 else
                 {
@@ -146,7 +146,7 @@ public class DropItemCommand : AbstractCommand
             if (judge < equipProbablity) item = GenEquipment();
             else if (judge < gemProbablity && DropLevel > 3) item = GenSkillGem();
             else if (judge < stoneProbablity && DropLevel > 4) item = GenStone();
-            else if (judge < eggProbablity && DropLevel >= 15 && heroSaveData.UnlockedFunctionTypes[(int)FunctionType.BattlePet]) item = itemManageSystem.GenerateItem(ItemDB.Egg, 1, 1);
+            else if (judge < eggProbablity && DropLevel >= 15 && heroSaveData.UnlockedFunctionTypes[(int)FunctionType.PetEquip]) item = itemManageSystem.GenerateItem(ItemDB.Egg, 1, 1);
             else item = itemManageSystem.GenerateItem(ItemDB.GoldStack, Random.Range(1, DropLevel * 2), DropLevel);
             this.SendEvent(new DropItemEvent(BattleUnitPosition, item));
         }
@@ -177,7 +177,7 @@ public class DropItemCommand : AbstractCommand
                 // time.
                 int[] equipIds = GetLegendEquipIDs();
                 var bossDropItem = equipIds[Random.Range(0, equipIds.Length)];
-                this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(bossDropItem, 1, one: DropLevel)));
+                this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(bossDropItem, 1, dropLv: DropLevel)));
             }
         }
 
@@ -218,7 +218,7 @@ public class DropItemCommand : AbstractCommand
             }
             for (int i = 0; i < dropItemAmount1; i++)
             {
-                this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.SkillStoneUpgradeMaterialLv2, 1, one: 1)));
+                this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.SkillStoneUpgradeMaterialLv2, 1, dropLv: 1)));
             }
         }
     }
@@ -228,7 +228,7 @@ public class DropItemCommand : AbstractCommand
     public void GenPetMergeMaterial()
     {
         var heroSaveData = this.SendQuery(new HeroSaveQuery());
-        if (DropLevel < 15 || !heroSaveData.UnlockedFunctionTypes[(int)FunctionType.BattlePet])
+        if (DropLevel < 15 || !heroSaveData.UnlockedFunctionTypes[(int)FunctionType.PetEquip])
         {
             return;
         }
@@ -259,7 +259,7 @@ public class DropItemCommand : AbstractCommand
         int materialItemId = PetCultivationRules.GetMergeMaterialItemId((PetMergeMaterialType)Random.Range(1, 4), materialTier);
         if (materialItemId >= 0)
         {
-            this.SendEvent(new DropItemEvent(BattleUnitPosition, this.GetSystem<ItemManageSystem>().GenerateItem(materialItemId, 1, one: 1)));
+            this.SendEvent(new DropItemEvent(BattleUnitPosition, this.GetSystem<ItemManageSystem>().GenerateItem(materialItemId, 1, dropLv: 1)));
         }
     }
     /// <summary>
@@ -268,7 +268,7 @@ public class DropItemCommand : AbstractCommand
     public void GenTickets()
     {
         var heroSaveData = this.SendQuery(new HeroSaveQuery());
-        if (!heroSaveData.UnlockedChallengeTypes[(int)ChallengeType.Trial] || DropLevel < 50)
+        if (!heroSaveData.UnlockedChallengeTypes[(int)ChallengeType.BossChanllenge] || DropLevel < 50)
         {
             return;
         }
@@ -278,13 +278,13 @@ public class DropItemCommand : AbstractCommand
         var battleModel = this.GetModel<BattleStatsModel>();
         if (judge < 2)
         {
-            this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.GoblinTicket, 1, one: 1)));
+            this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.GoblinTicket, 1, dropLv: 1)));
         }
         else if (judge < 32)
         {
             if (DropBattleUnitType == BattleUnitType.Boss && DropLevel >= 60)
             {
-                this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.WereWolfTicket, 1, one: 1)));
+                this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.WereWolfTicket, 1, dropLv: 1)));
             }
         }
         else if (judge < 35)
@@ -292,7 +292,7 @@ public class DropItemCommand : AbstractCommand
             //狂暴木乃伊
             if (battleModel.ChallengeType == ChallengeType.LimitTimeKill && DropLevel >= 60)
             {
-                this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.MummyTicket, 1, one: 1)));
+                this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.MummyTicket, 1, dropLv: 1)));
             }
         }
         else if (judge < 65)
@@ -300,7 +300,7 @@ public class DropItemCommand : AbstractCommand
             //炎龙票
             if (battleModel.ChallengeType == ChallengeType.Adventure && DropBattleUnitType == BattleUnitType.Boss && DropLevel >= 60)
             {
-                this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.FireDragonTicket, 1, one: 1)));
+                this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.FireDragonTicket, 1, dropLv: 1)));
             }
         }
         else if (judge < 400)
@@ -308,7 +308,7 @@ public class DropItemCommand : AbstractCommand
             //【骨龙票：BOSS挑战专属掉落】
             if (battleModel.ChallengeType == ChallengeType.BossChanllenge && DropBattleUnitType == BattleUnitType.Boss)
             {
-                this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.BoneDragonTicket, 1, one: 1)));
+                this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.BoneDragonTicket, 1, dropLv: 1)));
             }
         }
         else if (judge < Mathf.RoundToInt(400 + 30 * (1 + heroSaveData.SelectedAbyssFloor * 0.01f)) && battleModel.ChallengeType == ChallengeType.Abyss)
@@ -316,7 +316,7 @@ public class DropItemCommand : AbstractCommand
             //魔王票
             if (DropBattleUnitType == BattleUnitType.Boss && DropLevel >= 80)
             {
-                this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.FinalBossTicket, 1, one: 1)));
+                this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.FinalBossTicket, 1, dropLv: 1)));
             }
         }
     }
@@ -338,10 +338,10 @@ public class DropItemCommand : AbstractCommand
         }
         var itemManageSystem = this.GetSystem<ItemManageSystem>();
         //小怪粉尘掉落
-        this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(Random.Range(ItemDB.NormalBraveDust, ItemDB.NormalSelfControlDust + 1), 1, one: 1)));
-        if (battleModel.SecretRealmModeInfo.SecretRealmStoneType >= SecretRealmStoneType.SecretRealmStoneType_17 && battleModel.SecretRealmModeInfo.SecretRealmStoneType <= SecretRealmStoneType.SecretRealmStoneType_18)
+        this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(Random.Range(ItemDB.NormalBraveDust, ItemDB.NormalSelfControlDust + 1), 1, dropLv: 1)));
+        if (battleModel.SecretRealmModeInfo.SecretRealmStoneType >= SharedCurrencyType.SecretRealmStone_4 && battleModel.SecretRealmModeInfo.SecretRealmStoneType <= SharedCurrencyType.SecretRealmStone_5)
         {
-            this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(Random.Range(ItemDB.AdvancedBraveDust, ItemDB.AdvancedSelfControlDust + 1), 1, one: 1)));
+            this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(Random.Range(ItemDB.AdvancedBraveDust, ItemDB.AdvancedSelfControlDust + 1), 1, dropLv: 1)));
         }
     }
     /// <summary>
@@ -371,7 +371,7 @@ public class DropItemCommand : AbstractCommand
             var itemManageSystem = this.GetSystem<ItemManageSystem>();
             for (int i = 0; i < dropItemAmount; i++)
             {
-                this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.AbyssTicket, 1, one: 1)));
+                this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.AbyssTicket, 1, dropLv: 1)));
             }
         }
     }
@@ -388,7 +388,7 @@ public class DropItemCommand : AbstractCommand
             {
                 //BOSS掉落秘境罗盘
                 int dropId = ItemDB.SecretRealmStone_1 + Mathf.Clamp(DropLevel / 25, 0, 3) + Random.Range(0, 2);
-                this.SendEvent(new DropItemEvent(BattleUnitPosition, this.GetSystem<ItemManageSystem>().GenerateItem(dropId, 1, one: 1)));
+                this.SendEvent(new DropItemEvent(BattleUnitPosition, this.GetSystem<ItemManageSystem>().GenerateItem(dropId, 1, dropLv: 1)));
             }
         }
     }
@@ -489,7 +489,7 @@ public class DropItemCommand : AbstractCommand
                 probablity_magicStone -= Mathf.RoundToInt((probablity_ascensionStone + (abyssFloor - 59) * 0.5f) * multi);
                 if (randomNum > probablity_magicStone)
                 {
-                    return itemManageSystem.GenerateItem(ItemDB.AscensionStone, 1, one: 1);
+                    return itemManageSystem.GenerateItem(ItemDB.AscensionStone, 1, dropLv: 1);
                 }
             }
 
@@ -501,7 +501,7 @@ public class DropItemCommand : AbstractCommand
 
                 if (randomNum > probablity_magicStone)
                 {
-                    return itemManageSystem.GenerateItem(ItemDB.PerfectBlendStone, 1, one: 1);
+                    return itemManageSystem.GenerateItem(ItemDB.PerfectBlendStone, 1, dropLv: 1);
                 }
             }
 
@@ -513,7 +513,7 @@ public class DropItemCommand : AbstractCommand
 
                 if (randomNum > probablity_magicStone)
                 {
-                    return itemManageSystem.GenerateItem(ItemDB.AdvanChaosStone, 1, one: 1);
+                    return itemManageSystem.GenerateItem(ItemDB.AdvanChaosStone, 1, dropLv: 1);
                 }
             }
 
@@ -523,7 +523,7 @@ public class DropItemCommand : AbstractCommand
 
             if (randomNum > probablity_magicStone)
             {
-                return itemManageSystem.GenerateItem(ItemDB.BlendingStone, 1, one: 1);
+                return itemManageSystem.GenerateItem(ItemDB.BlendingStone, 1, dropLv: 1);
             }
 
             probablity_magicStone -= Mathf.RoundToInt(
@@ -532,7 +532,7 @@ public class DropItemCommand : AbstractCommand
 
             if (randomNum > probablity_magicStone)
             {
-                return itemManageSystem.GenerateItem(ItemDB.CuttingStone, 1, one: 1);
+                return itemManageSystem.GenerateItem(ItemDB.CuttingStone, 1, dropLv: 1);
             }
         }
         if (battleModel.ChallengeType == ChallengeType.DemonicAbyss)
@@ -541,12 +541,12 @@ public class DropItemCommand : AbstractCommand
             probablity_magicStone -= Mathf.RoundToInt((probablity_mirrorStone + floor * 0.5f) * multi);
             if (randomNum > probablity_magicStone)
             {
-                return itemManageSystem.GenerateItem(ItemDB.MirrorStone, 1, one: 1);
+                return itemManageSystem.GenerateItem(ItemDB.MirrorStone, 1, dropLv: 1);
             }
             probablity_magicStone -= Mathf.RoundToInt((probablity_legacyStatsModifyStone + floor * 0.8f) * multi);
             if (randomNum > probablity_magicStone)
             {
-                return itemManageSystem.GenerateItem(ItemDB.LegancyStatsModifyStone, 1, one: 1);
+                return itemManageSystem.GenerateItem(ItemDB.LegancyStatsModifyStone, 1, dropLv: 1);
             }
         }
 
@@ -561,29 +561,29 @@ public class DropItemCommand : AbstractCommand
                 // material to Lv3.
                 if (battleModel.ChallengeType == ChallengeType.Abyss && this.SendQuery(new HeroSaveQuery()).SelectedAbyssFloor > 70 && this.GetUtility<Utility>().IsSuccessTrigger(Mathf.RoundToInt(5 * multi)))
                 {
-                    return itemManageSystem.GenerateItem(ItemDB.SkillStoneUpgradeMaterialLv3, 1, one: 1);
+                    return itemManageSystem.GenerateItem(ItemDB.SkillStoneUpgradeMaterialLv3, 1, dropLv: 1);
                 }
-                return itemManageSystem.GenerateItem(ItemDB.SkillStoneUpgradeMaterialLv1, 1, one: 1);
+                return itemManageSystem.GenerateItem(ItemDB.SkillStoneUpgradeMaterialLv1, 1, dropLv: 1);
             }
         }
 
         probablity_magicStone -= Mathf.RoundToInt(probablity_chaosStone * multi);
         if (randomNum > probablity_magicStone)
         {
-            return itemManageSystem.GenerateItem(ItemDB.ChaosStone, 1, one: 1);
+            return itemManageSystem.GenerateItem(ItemDB.ChaosStone, 1, dropLv: 1);
         }
         probablity_magicStone -= Mathf.RoundToInt(probablity_refineStone * multi);
         if (randomNum > probablity_magicStone)
         {
-            return itemManageSystem.GenerateItem(ItemDB.RefineStone, 1, one: 1);
+            return itemManageSystem.GenerateItem(ItemDB.RefineStone, 1, dropLv: 1);
         }
         probablity_magicStone -= Mathf.RoundToInt(probablity_mysticalStone * multi);
         if (randomNum > probablity_magicStone)
         {
-            return itemManageSystem.GenerateItem(ItemDB.MysticalStone, 1, one: 1);
+            return itemManageSystem.GenerateItem(ItemDB.MysticalStone, 1, dropLv: 1);
         }
 
-        return itemManageSystem.GenerateItem(ItemDB.MagicStone, 1, one: 1);
+        return itemManageSystem.GenerateItem(ItemDB.MagicStone, 1, dropLv: 1);
     }
     public int[] GetLegendEquipIDs()
     {

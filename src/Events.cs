@@ -94,3 +94,100 @@ public struct BattleUnitAttackProgressModifyEvent
         SkillInstance = skillInstance;
     }
 }
+
+/// <summary>
+/// A unit has been placed at BattleUnitPosition; its display builds itself from the unit there.
+/// </summary>
+public struct SpawnUnitEvent
+{
+    public BattlePosition BattleUnitPosition;
+
+    public SpawnUnitEvent(BattlePosition battleUnitPosition)
+    {
+        BattleUnitPosition = battleUnitPosition;
+    }
+}
+
+public struct ReviveUnitEvent
+{
+    public BattlePosition BattleUnitPosition;
+}
+
+public struct RemoveBattleUnitEvent
+{
+    public BattleUnit BattleUnit;
+
+    public RemoveBattleUnitEvent(BattleUnit battleUnit)
+    {
+        BattleUnit = battleUnit;
+    }
+}
+
+/// <summary>
+/// The player picked a new target; each display shows the marker only at this position.
+/// </summary>
+public struct PickTargetEvent
+{
+    public BattlePosition TargetPosition;
+
+    public PickTargetEvent(BattlePosition targetPosition)
+    {
+        TargetPosition = targetPosition;
+    }
+}
+
+/// <summary>
+/// A filled attack bar: the caster's display plays the animation and casts the skill at Target
+/// after DelayTime.
+/// </summary>
+public struct UnitCastSequenceEvent
+{
+    public BattleUnit Caster;
+    public BattlePosition Target;
+    public SkillInstance SkillInstance;
+    public float DelayTime;
+
+    public UnitCastSequenceEvent(BattleUnit caster, BattlePosition target, SkillInstance skillInstance, float delayTime)
+    {
+        Caster = caster;
+        Target = target;
+        SkillInstance = skillInstance;
+        DelayTime = delayTime;
+    }
+}
+
+/// <summary>
+/// Casts a skill now; ExtraValue is handed to the skill as its modify value when it is not the
+/// default.
+/// </summary>
+public struct UnitCastEvent
+{
+    public BattleUnit Caster;
+    public BattlePosition TargetPosition;
+    public SkillInstance SkillInstance;
+    public SuperNumber ExtraValue;
+
+    public UnitCastEvent(BattleUnit caster, BattlePosition targetPosition, SkillInstance skillInstance, SuperNumber extraValue)
+    {
+        Caster = caster;
+        TargetPosition = targetPosition;
+        SkillInstance = skillInstance;
+        ExtraValue = extraValue;
+    }
+}
+
+/// <summary>
+/// SkillIdx is the cast sequence slot, or -1 for the click attack; the percent left is 0 when the
+/// skill is ready.
+/// </summary>
+public struct SkillCooldownModifyEvent
+{
+    public int SkillIdx;
+    public float CurrentCooldownPercent;
+
+    public SkillCooldownModifyEvent(int skillIdx, float currentCooldownPercent = 0f)
+    {
+        SkillIdx = skillIdx;
+        CurrentCooldownPercent = currentCooldownPercent;
+    }
+}

@@ -30,7 +30,7 @@ public class GoldChestDropCommand : AbstractCommand
         for(int i=0;i< dropItemAmount; i++)
         {
             // Each drop is a cutting stone, not gold.
-            this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.CuttingStone, 1, one: 1)));
+            this.SendEvent(new DropItemEvent(BattleUnitPosition, itemManageSystem.GenerateItem(ItemDB.CuttingStone, 1, dropLv: 1)));
         }
     }
 }

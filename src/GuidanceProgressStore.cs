@@ -62,7 +62,7 @@ public static class GuidanceProgressStore
             message += "\n" + GuidanceView.Text("Guide_After") + ": " + (newEntries.Length > 0 ? newEntries[0].Trim() : "—");
             if (oldEntries.Length > 1 || newEntries.Length > 1) message += "\n" + GuidanceView.Text("Guide_MoreChanges");
         }
-        Complete(item is Potion ? GuidanceTopic.CraftPotion : GuidanceTopic.CraftEgg, message);
+        Complete(item is Potion ? GuidanceTopic.PotionCraft : GuidanceTopic.EggCraft, message);
     }
     public static string Describe(Item item)
     {

@@ -233,7 +233,7 @@ public static class GuidanceRules
     /// </summary>
     public static int UsefulPotionSlot()
     {
-        var player = Architecture<GameCore>.Interface.GetModel<BattleStatsModel>().PlayerUnits?.FirstOrDefault(u => u != null && u.UnitType == UnitType.Player && u.IsAlive);
+        var player = Architecture<GameCore>.Interface.GetModel<BattleStatsModel>().PlayerUnits?.FirstOrDefault(u => u != null && u.UnitType == BattleUnitType.Player && u.IsAlive);
         if (player == null) return -1;
         var battle = Architecture<GameCore>.Interface.GetSystem<BattleManageSystem>();
         if (player.CurHp < player.UnitStats.MaxHP && battle.CanUsePotion(0)) return 0;

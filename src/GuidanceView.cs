@@ -185,7 +185,7 @@ public class GuidanceView : MonoBehaviour, IController
     /// The card stays hidden while the target is off screen for the pointer. A lesson counts as
     /// shown, and the open panels as offered, only when a running lesson has a visible target.
     /// </summary>
-    private void Show(string title,string body,string step,RectTransform target,bool go){TitleText.text=Text(title);BodyText.text=body;StepText.text=step;bool visible=target==null||Pointer==null||Pointer.Visible(target);GoButton.gameObject.SetActive(false);Card.SetActive(visible);_target=target;Highlight.gameObject.SetActive(target!=null);if(Pointer!=null)Pointer.Focus(_source,target);if(_running&&_topic.HasValue&&target!=null&&(Pointer==null||Pointer.Visible(target))){GuidanceProgressStore.Get()?.MarkShown(_topic.Value);_offeredPanels.UnionWith(this.GetModel<PlayerModel>().ActivePanelSet);} }
+    private void Show(string title,string body,string step,RectTransform target,bool go){TitleText.text=Text(title);BodyText.text=body;StepText.text=step;bool visible=target==null||Pointer==null||Pointer.Visible(target);GoButton.gameObject.SetActive(go);Card.SetActive(visible);_target=target;Highlight.gameObject.SetActive(target!=null);if(Pointer!=null)Pointer.Focus(_source,target);if(_running&&_topic.HasValue&&target!=null&&(Pointer==null||Pointer.Visible(target))){GuidanceProgressStore.Get()?.MarkShown(_topic.Value);_offeredPanels.UnionWith(this.GetModel<PlayerModel>().ActivePanelSet);} }
     private void RefreshLesson()
     {
         // Settings may drop the lesson at run time; the lesson then ends instead of showing empty

@@ -1,16 +1,5 @@
 using QFramework;
 
-/// <summary>
-/// Features that can be unlocked from the guild entry. Each one maps to a flag in GameUnlockInfo.
-/// </summary>
-public enum GuildEntryUnlockType
-{
-    ItemFilter,
-    PetExpedition,
-    StarMap,
-    AutoUsePotion,
-}
-
 public class GuildEntryUnlockCommand : AbstractCommand
 {
     public GuildEntryUnlockType Type;

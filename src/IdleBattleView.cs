@@ -76,8 +76,8 @@ public class IdleBattleView : MonoBehaviour, IController
 
         // Without-notify setters load saved state without firing the change handlers that would
         // write it back.
-        AutoNextStageToggle.SetIsOnWithoutNotify(endOption == BattleEndOperation.NextStage);
-        AutoRepeatStageToggle.SetIsOnWithoutNotify(endOption == BattleEndOperation.RepeatStage);
+        AutoNextStageToggle.SetIsOnWithoutNotify(endOption == BattleEndOperation.AutoChallenge);
+        AutoRepeatStageToggle.SetIsOnWithoutNotify(endOption == BattleEndOperation.AutoRepeat);
 
         for (int i = 0; i < AutoUseHPPotionToggleEntrys.Length; i++)
         {

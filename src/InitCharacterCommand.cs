@@ -30,7 +30,7 @@ public class InitCharacterCommand : AbstractCommand
         playerModel.MainHandSkillInstance = heroData.BaseMainHandSkill;
         playerModel.OffHandSkillInstance = null;
         playerModel.ClickSkillInstance = heroData.BaseClickSkill;
-        playerModel.MassarceModeInfo = new MassarceModeInfo();
+        playerModel.MassarceModeInfo = new MassarceModeInfo(null, -1);
         playerModel.CurrentObservePet = null;
         
         playerModel.UsedSoulPoint = 0;

@@ -144,7 +144,7 @@ public class InventoryBuybackView : MonoBehaviour, IController
                 }
                 else
                 {
-                    EnumQaulity quality = item.GetQuality();
+                    QualityType quality = item.GetQuality();
                     num = (int)quality;
                 }
                 qualityBackground.sprite = qualitySprites[num];

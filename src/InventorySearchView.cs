@@ -182,7 +182,7 @@ public class InventorySearchView : MonoBehaviour, IController
     {
         get
         {
-            if (Inventory.InventoryType != InventoryType.Bag)
+            if (Inventory.InventoryType != InventoryType.Inventory)
             {
                 return 80;
             }

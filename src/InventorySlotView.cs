@@ -283,7 +283,7 @@ public class InventorySlotView : MonoBehaviour, IController, IPointerExitHandler
                 // 如果鼠标在未装备上而拖拽物品，直接将装备切换至装备中
                 if (thisSlot.InventoryType != InventoryType.Equipment && 
                     _ItemManageSystem.GetInventory(InventoryType.Equipment, 0).Slots[0].Item == null && 
-                    thisSlot.Item != null && ((Equipment)thisSlot.Item).EquipmentType < EquipmentType.Cloak)
+                    thisSlot.Item is Equipment && ((Equipment)thisSlot.Item).EquipmentType < EquipmentType.Cloak)
                 {
                     EquipFromSlot = _ItemManageSystem.GetEquipedSlot((Equipment)thisSlot.Item);
                 }
@@ -1404,7 +1404,7 @@ public class InventorySlotView : MonoBehaviour, IController, IPointerExitHandler
                 int cnt = 0;
                 // A right click on the stone store moves currency back to the bag, capped at what
                 // the slot holds. For example, an allowance of 20 from a stack of 7 moves 7.
-                if (_ItemManageSystem.GetInventoryCurrencyAddAmount(sourceSlot.Item.ItemID, out cnt))
+                if (_ItemManageSystem.GetInventoryCurrencyAddAmount(sourceSlot.Item.ItemID, ref cnt))
                 {
                     // The item is kept before taking from the slot, so the add still has it if the
                     // slot empties.

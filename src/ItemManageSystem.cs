@@ -80,7 +80,7 @@ public class ItemManageSystem : AbstractSystem
 	/// fill empty slots. Any amount that does not fit is dropped without notice, so callers check
 	/// CheckItemCanAddToInventory first.
 	/// </summary>
-	public void AddItem(Item item, int amount, InventoryType inventoryType)
+	public void AddItem(Item item, int amount, InventoryType inventoryType = InventoryType.Inventory)
 	{
 		if (inventoryType == InventoryType.Repository)
 		{
@@ -351,7 +351,7 @@ public class ItemManageSystem : AbstractSystem
 		}
 		_PlayerModel.PlayerStats.AddEquipmentStats(equipment, equipmentSlot);
 		int extraSkillId = ((EquipmentConfigSO)GetItemConfig(equipment.ItemID)).ExtraSkillId;
-		if (equipmentSlot.EquipmentSlotType == EquipmentSlotType.MainHand)
+		if (equipmentSlot.EquipmentSlotType == EquipmentSlotType.Weapon)
 		{
 			if (extraSkillId != -1)
 			{
@@ -379,7 +379,7 @@ public class ItemManageSystem : AbstractSystem
 			return;
 		}
 		_PlayerModel.PlayerStats.RemoveEquipmentStats(equipmentSlot);
-		if (equipmentSlot.EquipmentSlotType == EquipmentSlotType.MainHand)
+		if (equipmentSlot.EquipmentSlotType == EquipmentSlotType.Weapon)
 		{
 			_PlayerModel.MainHandSkillInstance = _GameCoreModel.GameSaveData.HeroSaveDatas[_PlayerModel.SelectSaveIdx].BaseMainHandSkill;
 			this.SendEvent<BaseSkillModifyEvent>(new BaseSkillModifyEvent(true));
@@ -496,9 +496,9 @@ public class ItemManageSystem : AbstractSystem
 		return true;
 	}
 	/// <summary>
-	/// Checks level, attributes, then slot rules. The main hand accepts any type up to Weapon_Stick
-	/// in enum order. The offhand requires an available main-hand item and depends on what it
-	/// holds: a giant crossbow blocks it, a staff needs the StaffGem effect plus a magic offhand, a
+	/// Checks level, attributes, then slot rules. The main hand accepts any weapon type, up to
+	/// Weapon_Flail in enum order. The offhand requires an available main-hand item and depends on
+	/// what it holds: a giant crossbow blocks it, a staff needs the StaffGem effect plus a magic offhand, a
 	/// bow needs a quiver, a wand needs magic, a flail needs a shield, and a crossbow needs another
 	/// crossbow. Two-handed main hands need WearTwoHandWithOneHand. Other slots just compare slot
 	/// types.
@@ -513,9 +513,9 @@ public class ItemManageSystem : AbstractSystem
 		{
 			return false;
 		}
-		if (equipmentSlot.EquipmentSlotType == EquipmentSlotType.MainHand)
+		if (equipmentSlot.EquipmentSlotType == EquipmentSlotType.Weapon)
 		{
-			return equipment.EquipmentType <= EquipmentType.Weapon_Stick;
+			return equipment.EquipmentType <= EquipmentType.Weapon_Flail;
 		}
 		if (equipmentSlot.EquipmentSlotType == EquipmentSlotType.Offhand)
 		{
@@ -599,7 +599,7 @@ public class ItemManageSystem : AbstractSystem
 					equipment.PrimaryStats = new StatsEntry(GetStatsModifierConfig(equipmentConfigSO.PrimaryStatsID), 0);
 				}
 			}
-			else if (equipmentConfigSO.EquipmentType <= EquipmentType.Trinket)
+			else if (equipmentConfigSO.EquipmentType <= EquipmentType.Ring)
 			{
 				equipment = new Equipment();
 				InitEquipStats(equipment, equipmentConfigSO, dropLv, extraRarity);
@@ -1062,7 +1062,7 @@ public class ItemManageSystem : AbstractSystem
 		}
 		return false;
 	}
-	public InventoryType GetPickupInventoryType(int itemId, int itemAmount)
+	public InventoryType GetPickupInventoryType(int itemId, int itemAmount = 1)
 	{
 		ItemConfigSO itemConfig = GetItemConfig(itemId);
 		if (itemConfig != null && PetCultivationRules.TryGetMergeMaterial(itemConfig.ItemName, out _, out _))
@@ -1234,7 +1234,7 @@ public class ItemManageSystem : AbstractSystem
 				return;
 			}
 			heroSaveData.ExtraTalentPoints++;
-			this.GetSystem<TalentTreeSystem>().AddTalentPoints(1);
+			this.GetSystem<TalentTreeSystem>().AddTalentPoints(1, TalentTreeType.common);
 			return;
 		}
 		if (!_GameCoreModel.GameSaveData.SharedCurrencyDict.ContainsKey(sharedCurrencyType))
@@ -1719,11 +1719,11 @@ public class ItemManageSystem : AbstractSystem
 		if (statsType == StatsType.DodgeToDeflect_Percent)
 		{
 			float num = this.GetSystem<BattleManageSystem>().CalculateCurrentDodgeRate(playerStats.GetStatsValue(StatsType.DodgeValue), _GameCoreModel.GameSaveData.HeroSaveDatas[_PlayerModel.SelectSaveIdx].HeroLevel.CurLevel);
-			return new StatsModifier(StatsType.DeflectionRate_Percent, num * (float)playerStats.GetStatsValue(StatsType.DodgeToDeflect_Percent));
+			return new StatsModifier(StatsType.DeflectionRate_Percent, num * (float)playerStats.GetStatsValue(StatsType.DodgeToDeflect_Percent), ModifierType.Increase);
 		}
 		if (statsType == StatsType.MpAddShield_Percent)
 		{
-			return new StatsModifier(StatsType.MaxShield, (float)(playerStats.MaxMP * (SuperNumber)playerStats.GetStatsValue(StatsType.MpAddShield_Percent) * (SuperNumber)0.01f).ToIntClamped());
+			return new StatsModifier(StatsType.MaxShield, (float)(playerStats.MaxMP * (SuperNumber)playerStats.GetStatsValue(StatsType.MpAddShield_Percent) * (SuperNumber)0.01f).ToIntClamped(), ModifierType.Increase);
 		}
 		return null;
 	}
@@ -1974,11 +1974,11 @@ public class ItemManageSystem : AbstractSystem
 		InventorySlot inventorySlot2 = inventory.Slots[1];
 		// Potions map to potion slots in enum order. A ring goes to the second ring slot when the
 		// first is occupied.
-		if (equipment.EquipmentType >= EquipmentType.Potion_HealthPotion)
+		if (equipment.EquipmentType >= EquipmentType.BloodPotion)
 		{
-			return GetInventory(InventoryType.Potion).Slots[equipment.EquipmentType - EquipmentType.Potion_HealthPotion];
+			return GetInventory(InventoryType.Potion).Slots[equipment.EquipmentType - EquipmentType.BloodPotion];
 		}
-		if (equipment.EquipmentType >= EquipmentType.Amulet)
+		if (equipment.EquipmentType >= EquipmentType.Offhand_Shield)
 		{
 			int num = (int)this.GetUtility<ItemUtils>().GetEquipmentSlotType(equipment.EquipmentType);
 			if (equipment.EquipmentType == EquipmentType.Ring && inventory.Slots[num].Item != null)
@@ -2456,7 +2456,7 @@ public class ItemManageSystem : AbstractSystem
 		}
 		return false;
 	}
-	public void ShowEquipmentInfo(EquipmentInformation equipmentInformation, Equipment equipment, bool isShowDetail)
+	public void ShowEquipmentInfo(EquipmentInformation equipmentInformation, Equipment equipment, bool isShowDetail = false)
 	{
 		EquipmentConfigSO equipmentConfigSO = GetItemConfig(equipment.ItemID) as EquipmentConfigSO;
 		equipmentInformation.EquipmentBaseInfoText.text = new LocalizedString("GameInfoTable", "EquipmentTypeHint").GetLocalizedString() + " : " + new LocalizedString("ItemTable", equipmentConfigSO.EquipmentType.ToString()).GetLocalizedString();
@@ -2483,11 +2483,11 @@ public class ItemManageSystem : AbstractSystem
 			equipmentInformation.EquipmentBaseInfoText.text += "\n<color=#" + ((7 - equipment.GetTier() == 0) ? "FF9600" : "00FF5A") + ">" + new LocalizedString("GameInfoTable", "TierHint").GetLocalizedString() + " : T" + (7 - equipment.GetTier()) + "</color>";
 		}
 		equipmentInformation.EquipmentBaseAttributeText.text = "";
-		if (equipment.EquipmentType >= EquipmentType.Potion_HealthPotion)
+		if (equipment.EquipmentType >= EquipmentType.BloodPotion)
 		{
 			equipmentInformation.PotionFill.sprite = GetPotionFillSprite(equipment);
 			equipmentInformation.PotionFill.gameObject.SetActive(true);
-			if (equipment.EquipmentType >= EquipmentType.Potion_HealthPotion)
+			if (equipment.EquipmentType >= EquipmentType.BloodPotion)
 			{
 				Potion potion = equipment as Potion;
 				equipmentInformation.EquipmentBaseAttributeText.text += new LocalizedString("ItemTable", equipment.ItemName + "_Desc").GetLocalizedString(potion.ResourceRecovery) + "\n";
@@ -2518,7 +2518,7 @@ public class ItemManageSystem : AbstractSystem
 			equipmentInformation.TrinketHint.SetActive(true);
 		}
 	}
-	public void ShowStatsEntrys(TextMeshProUGUI[] statsEntryTexts, List<StatsEntry> statsEntries, StatsPositionType statsPositionType, Item item, bool isShowDetail)
+	public void ShowStatsEntrys(TextMeshProUGUI[] statsEntryTexts, List<StatsEntry> statsEntries, StatsPositionType statsPositionType, Item item, bool isShowDetail = false)
 	{
 		for (int i = 0; i < statsEntryTexts.Length; i++)
 		{
@@ -2598,7 +2598,7 @@ public class ItemManageSystem : AbstractSystem
 				string text7 = (num3 == 0) ? "FF9600" : "000000";
 				text5 = " [<color=#" + text7 + ">T" + num3 + "</color>:" + string.Format(" ({0}% - {1}%)]", num, num2);
 			}
-			if (statsPositionType != StatsPositionType.Implicit && statsPositionType != StatsPositionType.Chaos && isShowDetail)
+			if (statsPositionType != StatsPositionType.Primary && statsPositionType != StatsPositionType.Chaos && isShowDetail)
 			{
 				text4 = text4 + "<color=black>" + text5 + "</color>";
 			}
@@ -3029,7 +3029,7 @@ public class ItemManageSystem : AbstractSystem
 			{
 				str += string.Format("({0}% - {1}%)", num, num3);
 			}
-			if (isCloak && statsPositionType == StatsPositionType.Implicit)
+			if (isCloak && statsPositionType == StatsPositionType.Primary)
 			{
 				str = num.ToString();
 				if (statsModifierConfig2.ModifierType != ModifierType.Increase || statsModifierConfig2.AttributeType.ToString().Contains("Percent"))

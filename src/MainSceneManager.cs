@@ -80,7 +80,7 @@ public class MainSceneManager : MonoBehaviour, IController
     public void ChangeStatue(Difficulty selectDifficulty)
     {
         //隐藏所有层级
-        for (Difficulty difficulty = Difficulty.Easy; difficulty < Difficulty.Torture; difficulty++)
+        for (Difficulty difficulty = Difficulty.Easy; difficulty <= Difficulty.Torture; difficulty++)
         {
             int index = StatueView.NPCAnimator.GetLayerIndex(difficulty.ToString());
             if (index != -1)

@@ -17,7 +17,7 @@ public class MapView : MonoBehaviour, IController
         var battleModel = this.GetModel<BattleStatsModel>();
         // Story mode draws from the current chapter's set, and chapters 4 and above all use the
         // volcano set. Other modes draw from every set.
-        if (battleModel.ChallengeType == ChallengeType.StoryMode)
+        if (battleModel.ChallengeType == ChallengeType.Story)
         {
             if (battleModel.StoryModeInfo.CurrentStoryChapter == 0)
             {

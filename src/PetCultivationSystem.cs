@@ -2,56 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-public enum PetMergeMaterialType
-{
-    None,
-    Growth,
-    Property,
-    Passive,
-}
-
-public enum PetMergeMaterialTier
-{
-    None,
-    Low,
-    Middle,
-    High,
-}
-
-public enum PetExpeditionTaskTier
-{
-    None,
-    Short,
-    Middle,
-    Long,
-}
-
-public struct PetMergeMaterialSelection
-{
-    public PetMergeMaterialType Type;
-    public PetMergeMaterialTier Tier;
-
-    public PetMergeMaterialSelection(PetMergeMaterialType type, PetMergeMaterialTier tier)
-    {
-        Type = type;
-        Tier = tier;
-    }
-}
-
-public struct PetExpeditionRewardPreview
-{
-    public int Gold;
-    public int ExperienceBook;
-    public float ExtraMergeMaterialRate;
-
-    public PetExpeditionRewardPreview(int gold, int experienceBook, float extraMergeMaterialRate)
-    {
-        Gold = gold;
-        ExperienceBook = experienceBook;
-        ExtraMergeMaterialRate = extraMergeMaterialRate;
-    }
-}
-
 /// <summary>
 /// Pure rules for pet merging, growth grades, expeditions and training. Nothing here holds state;
 /// the training methods change only the struct passed by ref.
@@ -464,9 +414,9 @@ public static class PetCultivationRules
         float expMultiplier = hasMoreExp ? 1.1f : 1f;
         return new PetExpeditionRewardPreview
         {
-            Gold = (int)Math.Round(ExpeditionAverageBaseReward * petLevel * rewardMultiplier),
-            ExperienceBook = (int)Math.Round(ExpeditionAverageBaseReward * petLevel * expMultiplier),
-            ExtraMergeMaterialRate = 0.5f * rewardMultiplier * (hasMoreMarks ? 1.25f : 1f),
+            GoldPerHour = (int)Math.Round(ExpeditionAverageBaseReward * petLevel * rewardMultiplier),
+            ExperienceBookPerHour = (int)Math.Round(ExpeditionAverageBaseReward * petLevel * expMultiplier),
+            MergeMaterialsPerHour = 0.5f * rewardMultiplier * (hasMoreMarks ? 1.25f : 1f),
         };
     }
 
@@ -517,8 +467,8 @@ public static class PetCultivationRules
 
     private static bool IsExpeditionProperty(PetProperty property)
     {
-        return property == PetProperty.GetGrowth
-            || property == PetProperty.GetEnhance
+        return property == PetProperty.PetExpeditionMoreMarks
+            || property == PetProperty.PetExpeditionMoreTrainingFruits
             || (property >= PetProperty.GetDust && property <= PetProperty.GetLegendEquip);
     }
 

@@ -207,8 +207,8 @@ public class PetInformationView : MonoBehaviour, IController
         if (PetTrainingMaterialPanel != null) PetTrainingMaterialPanel.SetActive(false);
         HidePetTrainingChoices();
         // The slot lock is released when the panel closes, except while the game state is
-        // GameStart.
-        if (GameCore.GameState.Value != GameState.GameStart)
+        // StartScreen.
+        if (GameCore.GameState.Value != GameStates.StartScreen)
         {
             _ItemManageSystem.ModifyLockedSlotIndex(-1, SlotIndex, InventoryType.Inventory, this.InventoryType);
         }

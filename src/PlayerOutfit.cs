@@ -455,9 +455,9 @@ public class PlayerOutfit : MonoBehaviour,IController
     //获取当前控制的英雄存档
     public HeroSaveData GetHeroSaveData()
     {
-        // During GameInit no hero is active yet, so the save is picked directly by
+        // On the start screen no hero is active yet, so the save is picked directly by
         // HeroSaveSlotIdx.
-        if (GameCore.GameState.Value != EnumGameState.GameInit)
+        if (GameCore.GameState.Value != GameStates.StartScreen)
         {
             return this.SendQuery(new HeroSaveQuery());
         }

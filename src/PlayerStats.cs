@@ -204,7 +204,7 @@ public class PlayerStats : UnitStats
       }
     }
     // 武器
-    if (equipment.EquipmentType <= EquipmentType.Weapon_Crystal_Earth)
+    if (equipment.EquipmentType <= EquipmentType.Weapon_Flail)
     {
       for (int i = 0; i < statsTemp.StatsModifiers.Count; i++)
       {

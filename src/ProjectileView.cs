@@ -151,8 +151,8 @@ public class ProjectileView : SkillEffectView
         // Tracking begins only after 0.2 seconds of life, so the launch direction holds briefly.
         if (LifeTimer >= 0.2f && IsTracing == true)
         {
-            if (_TargetDisplay == null || _TargetDisplay.GetUnitInstance() == null || 
-                _TargetDisplay.GetUnitInstance().IsAlive == false)
+            if (_TargetDisplay != null && (_TargetDisplay.GetUnitInstance() == null || 
+                _TargetDisplay.GetUnitInstance().IsAlive == false))
             {
                 BattleManageSystem battleManageSystem = this.GetSystem<BattleManageSystem>();
                 battleManageSystem.SwitchTargetUnit(this, _TargetDisplay.BattlePosition);

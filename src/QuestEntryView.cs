@@ -76,10 +76,10 @@ public class QuestEntryView : MonoBehaviour, IController
         QuestContentText.text = _QuestSystem.GetQuestInfo(v);
         for (int i = 0; i < QuestRewardItemViews.Length; i++)
         {
-            QuestRewardItemViews[i].ShowRewardItemView(QuestIndex);
+            QuestRewardItemViews[i].ShowRewardItemView(QuestIndex, false);
         }
 
-        if (v.QualityType == QuestQualityType.Common)
+        if (v.QualityType == QualityType.Normal)
         {
             //在common 情况下不显示描边
             QuestImage.materialForRendering.SetFloat("_OuterOutlineFade", 0);

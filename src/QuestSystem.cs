@@ -73,9 +73,18 @@ public class QuestSystem : AbstractSystem
 
     public void AbandonQuest(int questIndex)
     {
-        // Clears only the tracking slot. The board entry keeps its Track status.
-        _GameCoreModel.GameSaveData.HeroSaveDatas[_PlayerModel.SelectSaveIdx].TrackQuests[questIndex] = null;
+        var heroSaveData = _GameCoreModel.GameSaveData.HeroSaveDatas[_PlayerModel.SelectSaveIdx];
+        var quest = heroSaveData.TrackQuests[questIndex];
+        heroSaveData.TrackQuests[questIndex] = null;
         this.SendEvent<QuestTrackModifyEvent>(new QuestTrackModifyEvent(questIndex));
+        // The board holds the same Quest object, so it is offered again unless a reroll has
+        // already replaced it.
+        var boardIndex = quest == null ? -1 : System.Array.IndexOf(heroSaveData.AvailableQuests, quest);
+        if (boardIndex >= 0)
+        {
+            quest.QuestStatus = QuestStatus.Avaliable;
+            this.SendEvent<QuestModifyEvent>(new QuestModifyEvent(boardIndex));
+        }
     }
 
     public Quest GenerateQuest(QuestRefreshType questRefreshType)
@@ -206,7 +215,7 @@ public class QuestSystem : AbstractSystem
 
         // Quest types tied to challenges are offered only once that challenge is unlocked. Before
         // that, only KillBoss and KillMonster can be drawn, each with even odds.
-        if (curSaveData.UnlockedChallengeTypes[(int)ChallengeType.AbyssChallenge])
+        if (curSaveData.UnlockedChallengeTypes[(int)ChallengeType.Abyss])
         {
             questTypeEnumValues.Add(QuestType.CompleteAbyss);
         }

@@ -97,14 +97,14 @@ public class RogueModeView : MonoBehaviour, IController
             return secretRealmRewards.ToArray();
         }
 
-        if (_BattleStatsModel.SecretRealmModeInfo.SecretRealmStoneType >= SharedCurrencyType.SecretRealmStoneNormLv1 &&
-            _BattleStatsModel.SecretRealmModeInfo.SecretRealmStoneType <= SharedCurrencyType.SecretRealmStoneNormLv3)
+        if (_BattleStatsModel.SecretRealmModeInfo.SecretRealmStoneType >= SharedCurrencyType.SecretRealmStone_1 &&
+            _BattleStatsModel.SecretRealmModeInfo.SecretRealmStoneType <= SharedCurrencyType.SecretRealmStone_3)
         {
             secretRealmRewards.Add(ItemDB.SecretRealmNormDust);
         }
 
-        if (_BattleStatsModel.SecretRealmModeInfo.SecretRealmStoneType >= SharedCurrencyType.SecretRealmStoneAdvLv1 &&
-            _BattleStatsModel.SecretRealmModeInfo.SecretRealmStoneType <= SharedCurrencyType.SecretRealmStoneAdvLv2)
+        if (_BattleStatsModel.SecretRealmModeInfo.SecretRealmStoneType >= SharedCurrencyType.SecretRealmStone_4 &&
+            _BattleStatsModel.SecretRealmModeInfo.SecretRealmStoneType <= SharedCurrencyType.SecretRealmStone_5)
         {
             secretRealmRewards.Add(ItemDB.SecretRealmAdvDust);
             secretRealmRewards.Add(ItemDB.SkillStoneUpgradeMaterialLv2);

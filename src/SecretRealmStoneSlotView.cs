@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Shows the selected stone and opens or closes the picker. SecretRealmStonesPickSlotViews must be
-/// ordered by stone type, starting at SecretRealmStoneNormLv1.
+/// ordered by stone type, starting at SecretRealmStone_1.
 /// </summary>
 public class SecretRealmStoneSlotView : MonoBehaviour, IController, IPointerClickHandler {
     public Image SelectedSecretRealmStoneDiapley;
@@ -24,10 +24,10 @@ public class SecretRealmStoneSlotView : MonoBehaviour, IController, IPointerClic
 
         // 秘境石数量变化时更新
         this.RegisterEvent<SharedCurrencyModifyEvent>(e => {
-            if (e.SharedCurrencyType >= SharedCurrencyType.SecretRealmStoneNormLv1 && e.SharedCurrencyType <= SharedCurrencyType.SecretRealmStoneAdvLv2) {
+            if (e.SharedCurrencyType >= SharedCurrencyType.SecretRealmStone_1 && e.SharedCurrencyType <= SharedCurrencyType.SecretRealmStone_5) {
                 // Subtracting the first stone type turns the enum value into an array index. For
-                // example, NormLv1 maps to 0, and the next stone type maps to 1.
-                SecretRealmStonesPickSlotViews[e.SharedCurrencyType - SharedCurrencyType.SecretRealmStoneNormLv1].UpdateSecretRealmStoneCount();
+                // example, SecretRealmStone_1 maps to 0, and the next stone type maps to 1.
+                SecretRealmStonesPickSlotViews[e.SharedCurrencyType - SharedCurrencyType.SecretRealmStone_1].UpdateSecretRealmStoneCount();
             }
         }).UnRegisterWhenGameObjectDestroyed(gameObject);
     }
@@ -52,8 +52,8 @@ public class SecretRealmStoneSlotView : MonoBehaviour, IController, IPointerClic
     /// Any value outside the stone range, such as None, falls back to the empty slot sprite.
     /// </summary>
     private Sprite GetDisplaySprite(SharedCurrencyType secretRealmStoneType) {
-        if (secretRealmStoneType >= SharedCurrencyType.SecretRealmStoneNormLv1 && secretRealmStoneType <= SharedCurrencyType.SecretRealmStoneAdvLv2) {
-            return SecretRealmStonesPickSlotViews[secretRealmStoneType - SharedCurrencyType.SecretRealmStoneNormLv1].StoneSprite;
+        if (secretRealmStoneType >= SharedCurrencyType.SecretRealmStone_1 && secretRealmStoneType <= SharedCurrencyType.SecretRealmStone_5) {
+            return SecretRealmStonesPickSlotViews[secretRealmStoneType - SharedCurrencyType.SecretRealmStone_1].StoneSprite;
         }
         return NormalSlotSprite;
     }

@@ -49,7 +49,7 @@ public class SecretRealmStonesPickSlotView : MonoBehaviour, IController, IPointe
     public void OnPointerEnter(PointerEventData eventData) {
         // Stone item IDs must run consecutively from SecretRealmStone_1 in the same order as the
         // stone enum values.
-        CommonToolTip<ItemConfigSO>.ShowToolTip(_ItemManageSystem.GetItemConfig(ItemDB.SecretRealmStone_1 + (int)SecretRealmStoneType - (int)SharedCurrencyType.SecretRealmStoneNormLv1));
+        CommonToolTip<ItemConfigSO>.ShowToolTip(_ItemManageSystem.GetItemConfig(ItemDB.SecretRealmStone_1 + (int)SecretRealmStoneType - (int)SharedCurrencyType.SecretRealmStone_1));
     }
 
     public void OnPointerExit(PointerEventData eventData) {

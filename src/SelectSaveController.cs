@@ -63,11 +63,11 @@ public class SelectSaveController : MonoBehaviour, IController
         if (!_PlayerPartDict.ContainsKey(PlayerPartType.Hair))
             return;
         HairPartText.text =
-            new LocalizedString(nameof(GameInfoTable), "Hair").GetLocalizedString()
+            new LocalizedString("GameInfoTable", "Hair").GetLocalizedString()
             + " "
             + _PlayerPartDict[PlayerPartType.Hair];
         EyePartText.text =
-            new LocalizedString(nameof(GameInfoTable), "Eye").GetLocalizedString()
+            new LocalizedString("GameInfoTable", "Eye").GetLocalizedString()
             + " "
             + _PlayerPartDict[PlayerPartType.Eye];
     }
@@ -97,11 +97,11 @@ public class SelectSaveController : MonoBehaviour, IController
         this.PlayerNameInput.characterLimit = 12;
         // 初始化外观面板
         HairPartText.text =
-            new LocalizedString(nameof(GameInfoTable), "Hair").GetLocalizedString()
+            new LocalizedString("GameInfoTable", "Hair").GetLocalizedString()
             + " "
             + (0).ToString();
         EyePartText.text =
-            new LocalizedString(nameof(GameInfoTable), "Eye").GetLocalizedString()
+            new LocalizedString("GameInfoTable", "Eye").GetLocalizedString()
             + " "
             + (0).ToString();
         // The dictionary is filled only after the texts are set, so locale changes before this
@@ -159,7 +159,7 @@ public class SelectSaveController : MonoBehaviour, IController
         if (_PlayerPartDict[PlayerPartType.Hair] + modifyValue >= 8 || _PlayerPartDict[PlayerPartType.Hair] + modifyValue < 0) return;
         _PlayerPartDict[PlayerPartType.Hair] += modifyValue;
         HairPartText.text =
-            new LocalizedString(nameof(GameInfoTable), "Hair").GetLocalizedString()
+            new LocalizedString("GameInfoTable", "Hair").GetLocalizedString()
             + " "
             + _PlayerPartDict[PlayerPartType.Hair];
         PlayerOutfit.SetResolverLabel(PlayerPartType.Hair, "Hair" + _PlayerPartDict[PlayerPartType.Hair]);
@@ -170,7 +170,7 @@ public class SelectSaveController : MonoBehaviour, IController
         if (_PlayerPartDict[PlayerPartType.Eye] + modifyValue >= 5 || _PlayerPartDict[PlayerPartType.Eye] + modifyValue < 0) return;
         _PlayerPartDict[PlayerPartType.Eye] += modifyValue;
         EyePartText.text =
-            new LocalizedString(nameof(GameInfoTable), "Eye").GetLocalizedString()
+            new LocalizedString("GameInfoTable", "Eye").GetLocalizedString()
             + " "
             + _PlayerPartDict[PlayerPartType.Eye];
         PlayerOutfit.SetResolverLabel(PlayerPartType.Eye, "Eye" + _PlayerPartDict[PlayerPartType.Eye]);
@@ -188,7 +188,7 @@ public class SelectSaveController : MonoBehaviour, IController
     {
         if (this.SendQuery(new ActiveSaveCountQuery()) >= 50)
         {
-            SystemManager.instance.ModalWindow.ShowWindow("", new LocalizedString(nameof(GameInfoTable), "SaveSlotFull").GetLocalizedString(), null, new LocalizedString(nameof(GameInfoTable), "ModalWindowConfirm").GetLocalizedString(), "", "", () =>
+            SystemManager.instance.ModalWindow.ShowWindow("", new LocalizedString("GameInfoTable", "SaveSlotFull").GetLocalizedString(), null, new LocalizedString("GameInfoTable", "ModalWindowConfirm").GetLocalizedString(), "", "", () =>
             {
                 SystemManager.instance.ModalWindow.ClosePanel();
             }, () =>

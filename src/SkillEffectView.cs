@@ -400,7 +400,7 @@ public class SkillEffectView : MonoBehaviour, IController, IPointerClickHandler
                 var playerModel = this.GetModel<PlayerModel>();
                 if (playerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BaseAtkDealIgniteDmg))
                 {
-                    UnitBuffInstance buffInstance = targetUnit.UnitBuffs.GetBuffInstance(BuffDB.Ignite);
+                    BuffInstance buffInstance = targetUnit.UnitBuffs.GetBuffInstance(BuffDB.Ignite);
                     (buffInstance.BuffSO as PeriodicEffectBuffSO).Effect.ApplyEffect(targetUnit, buffInstance);
                 }
             }

@@ -28,9 +28,10 @@ public class SkillInstance////玩家持有的技能实例类，记录了技能�
 
     /// <summary>
     /// Five gem slots. ClickAttack and TrinketSkill get fixed inventory indices here, and other
-    /// types keep the default until SetSupportGemInventoryIdx is called.
+    /// types keep the default until SetSupportGemInventoryIdx is called. Without a type the skill is
+    /// a normal attack, as equipment skills are.
     /// </summary>
-    public SkillInstance(int skillID, int level, SkillType skillType, bool isAutoRelease = false)
+    public SkillInstance(int skillID, int level, SkillType skillType = SkillType.NormalAttack, bool isAutoRelease = false)
     {
         SkillID = skillID;
         Level = level;

@@ -89,14 +89,14 @@ public class SkillSlotView : MonoBehaviour, IController, IPointerExitHandler, IP
 		this.RegisterEvent<PlayerResourceModifyEvent> (
 			(e)=> {
 				// Only slot types that show the resource-shortage image react to resource changes.
-				if(ViewType == SkillViewType.CastSeq || ViewType == SkillViewType.TrinketSkill || ViewType == SkillViewType.ClickSkill)
+				if(ViewType == SkillViewType.CastSeq || ViewType == SkillViewType.TrinketSkill || ViewType == SkillViewType.BaseAttack)
 					RefreshResLackImage();
 			}
 		).UnRegisterWhenGameObjectDestroyed(gameObject);
 	}
 
 	public SkillInstance GetSkillInstanceInSlot() {
-		if(ViewType == SkillViewType.ClickSkill) {
+		if(ViewType == SkillViewType.BaseAttack) {
 			if(SlotIdx == 0) 
 				return _SkillSystem.GetClickSkillInstance();
 			if(SlotIdx == 1)
@@ -167,7 +167,7 @@ public class SkillSlotView : MonoBehaviour, IController, IPointerExitHandler, IP
 			UnavaliableImage.SetActive(GetSkillInstanceInSlot().IsLocked && !_SkillSystem.CanUseSkillInstance(GetSkillInstanceInSlot()));
 		}
 
-		if(ViewType == SkillViewType.CastSeq || ViewType == SkillViewType.TrinketSkill || ViewType == SkillViewType.ClickSkill)
+		if(ViewType == SkillViewType.CastSeq || ViewType == SkillViewType.TrinketSkill || ViewType == SkillViewType.BaseAttack)
 			RefreshResLackImage();
 		SkillIcon.gameObject.SetActive(true);
 		SkillIcon.sprite = baseSkillInfo.SkillIcon;
@@ -196,7 +196,7 @@ public class SkillSlotView : MonoBehaviour, IController, IPointerExitHandler, IP
 	public void OnBeginDrag(PointerEventData eventData) {
 		// Skip conditions match those in OnEndDrag, so the drag image is shown and hidden under
 		// the same rules.
-		if(ViewType == SkillViewType.ClickSkill || ViewType == SkillViewType.PetSkill) return;
+		if(ViewType == SkillViewType.BaseAttack || ViewType == SkillViewType.PetSkill) return;
 		if(GetSkillInstanceInSlot() == null) return;
 		if(GetSkillInstanceInSlot().SkillType == SkillType.SoulSkill) return;
 		if(GetSkillInstanceInSlot().IsLocked && ViewType == SkillViewType.SkillPanel) return;
@@ -212,7 +212,7 @@ public class SkillSlotView : MonoBehaviour, IController, IPointerExitHandler, IP
 	}
 	
 	public void OnEndDrag(PointerEventData eventData) {
-		if(ViewType == SkillViewType.ClickSkill || ViewType == SkillViewType.PetSkill){ 
+		if(ViewType == SkillViewType.BaseAttack || ViewType == SkillViewType.PetSkill){ 
 			return;
 		}
 		if(GetSkillInstanceInSlot() == null) return;

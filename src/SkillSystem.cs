@@ -78,7 +78,7 @@ public class SkillSystem : AbstractSystem
             manaCost= Mathf.RoundToInt(casterStats.GetStatsValue(StatsType.ManaCost_Percent) * 0.01f * casterStats.GetStatsValue(StatsType.ClickManaCost)) < 0 ? 0 : Mathf.RoundToInt(casterStats.GetStatsValue(StatsType.ManaCost_Percent) * 0.01f * casterStats.GetStatsValue(StatsType.ClickManaCost));
         }
         
-        if (skillInstance.SkillType == SkillType.AttackSkill)
+        if (skillInstance.SkillType == SkillType.NormalAttack)
         {
             extraHpCost = casterStats.GetStatsValue(StatsType.BaseAtkHpCost);
             // The basic attack mana cost is a percentage of max MP, clamped to int before scaling.
@@ -363,33 +363,33 @@ public class SkillSystem : AbstractSystem
         float researchSupBonus = soulSkill.ContainsSupportGem(SupportGemDB.ResearchSup) ? 1.1f : 1f;
         switch (soulSkill.SkillID)
         {
-            case SkillDB.MagicFirewood:
+            case var id when id == SkillDB.MagicFirewood:
                 return new StatsModifier(StatsType.ExtraIgniteDmg, (playerStats.MaxMP.ToIntClamped()) * (0.01f + 0.001f * soulSkill.RealLevel) * researchSupBonus, ModifierType.Multiply);
-            case SkillDB.PoisonResearch:
+            case var id when id == SkillDB.PoisonResearch:
                 return new StatsModifier(StatsType.PoisonDmg_Percent,
-                    playerStats.GetStatsValue(StatsType.Dexterity) / 5 * (3 + 0.2f * soulSkill.RealLevel) * researchSupBonus);
-            case SkillDB.PetTraining:
+                    playerStats.GetStatsValue(StatsType.Dexterity) / 5 * (3 + 0.2f * soulSkill.RealLevel) * researchSupBonus, ModifierType.Increase);
+            case var id when id == SkillDB.PetTraining:
                 // The Research bonus applies only to the per-level part here, not to the 0.2 base.
                 return new StatsModifier(StatsType.AllDamage_Percent, 0.2f + soulSkill.RealLevel * 0.01f * researchSupBonus, ModifierType.MultiplySeperate);
-            case SkillDB.ShakeEarth:
-                return new StatsModifier(StatsType.TerrainDmg_Percent, playerStats.GetStatsValue(StatsType.Strength) * (1 + 0.1f * soulSkill.RealLevel) * researchSupBonus);
-            case SkillDB.HolyShieldEcho:
+            case var id when id == SkillDB.ShakeEarth:
+                return new StatsModifier(StatsType.TerrainDmg_Percent, playerStats.GetStatsValue(StatsType.Strength) * (1 + 0.1f * soulSkill.RealLevel) * researchSupBonus, ModifierType.Increase);
+            case var id when id == SkillDB.HolyShieldEcho:
                 return new StatsModifier(StatsType.BlockShieldRegen,
-                    playerStats.MaxShield.ToIntClamped() * (0.005f + 0.0005f * soulSkill.RealLevel) * researchSupBonus);
-            case SkillDB.ThunderShelter:
+                    playerStats.MaxShield.ToIntClamped() * (0.005f + 0.0005f * soulSkill.RealLevel) * researchSupBonus, ModifierType.Increase);
+            case var id when id == SkillDB.ThunderShelter:
                 return new StatsModifier(StatsType.ThunderDmg_Percent, (15 + soulSkill.RealLevel) * researchSupBonus, ModifierType.Increase, StatsConditionType.ShieldActive);
-            case SkillDB.ThornArmor:
+            case var id when id == SkillDB.ThornArmor:
                 // The value is capped at 80 even with the Research bonus.
-                return new StatsModifier(StatsType.ThornsIgnoreArmor_Percent, Mathf.Min(80, (20 + 2 * soulSkill.RealLevel) * researchSupBonus));
-            case SkillDB.FaithReturn:
+                return new StatsModifier(StatsType.ThornsIgnoreArmor_Percent, Mathf.Min(80, (20 + 2 * soulSkill.RealLevel) * researchSupBonus), ModifierType.Increase);
+            case var id when id == SkillDB.FaithReturn:
             {
                 float actualValue = playerStats.MaxMP.ToIntClamped() * (0.005f + 0.0005f * soulSkill.RealLevel) * researchSupBonus;
                 // At least 1 is granted, so low max MP still regenerates something.
-                return new StatsModifier(StatsType.BlockMpRegen,Mathf.Max(1, actualValue));
+                return new StatsModifier(StatsType.BlockMpRegen,Mathf.Max(1, actualValue), ModifierType.Increase);
             }
-            case SkillDB.ImmovableFortress:
+            case var id when id == SkillDB.ImmovableFortress:
                 return new StatsModifier(StatsType.ExtraMaxBlockRate_Percent,
-                    Mathf.Min(20, (5 + 0.5f * soulSkill.RealLevel) * researchSupBonus));
+                    Mathf.Min(20, (5 + 0.5f * soulSkill.RealLevel) * researchSupBonus), ModifierType.Increase);
         }
 
         // Soul skills not listed here give no stat modifier. ApplySoulEffect then only clears the
@@ -878,7 +878,7 @@ public class SkillSystem : AbstractSystem
         {
             string buffKey = $"buff{buffIdx++}";
             args[$"{buffKey}Duration"] = buffSystem
-                .GenerateBuffDuration(addBuff.GetLevelDuration(skill.RealLevel), addBuff.Buff, isPlayer, stats, skill: skill)
+                .GenerateBuffDuration(addBuff.GetLevelDuration(skill.RealLevel), addBuff.Buff, isPlayer, stats, addBuffSkill: skill)
                 .ToString("0.#");
             args[$"{buffKey}Prob"] = addBuff.AddBuffProb.ToString();
 
@@ -917,30 +917,30 @@ public class SkillSystem : AbstractSystem
 
         switch (skill.SkillID)
         {
-            case SkillDB.TempleHolyShield:
+            case var id when id == SkillDB.HolyProtection:
                 args["regenAmount"] = GetSuperNumberDesInfo(stats.MaxShield * TempleSkillEffect.GetHolyProtectionShieldPercent(skill.RealLevel), numberStyle);
                 break;
-            case SkillDB.TempleHolyPunishment:
+            case var id when id == SkillDB.HolyPunishment:
                 args["attack"] = GetSuperNumberDesInfo(GetDynamicAttack(SkillDB.TempleHolyPunishmentHit, default, skill, stats, numberStyle, isPlayer), numberStyle);
                 break;
-            case SkillDB.TempleShieldBlast:
+            case var id when id == SkillDB.ShieldBlast:
                 args["attack"] = GetSuperNumberDesInfo(GetDynamicAttack(SkillDB.TempleShieldBlastDamage, default, skill, stats, numberStyle, isPlayer), numberStyle);
                 break;
-            case SkillDB.TempleJudgment:
+            case var id when id == SkillDB.JudgmentHammer:
                 args["splashDamage"] = GetSuperNumberDesInfo(GetDynamicAttack(SkillDB.TempleJudgmentSplash, default, skill, stats, numberStyle, isPlayer), numberStyle);
                 break;
-            case SkillDB.TempleHolyExecution:
+            case var id when id == SkillDB.HolyLightExecution:
                 args["sweepDamage"] = GetSuperNumberDesInfo(GetDynamicAttack(SkillDB.TempleHolyExecutionSweep, default, skill, stats, numberStyle, isPlayer), numberStyle);
                 args["repeatDamage"] = GetSuperNumberDesInfo(GetDynamicAttack(SkillDB.TempleHolyExecutionRepeat, default, skill, stats, numberStyle, isPlayer), numberStyle);
                 break;
-            case SkillDB.TempleHolyFlame:
+            case var id when id == SkillDB.HolyFlame:
                 args["attack"] = GetSuperNumberDesInfo(GetDynamicAttack(SkillDB.TempleHolyFlameHit, default, skill, stats, numberStyle, isPlayer), numberStyle);
                 args["regenAmount"] = GetSuperNumberDesInfo(stats.MaxShield * 0.05f, numberStyle);
                 break;
-            case SkillDB.TempleHolyBarrier:
+            case var id when id == SkillDB.HolyBarrier:
                 args["attack"] = GetSuperNumberDesInfo(GetDynamicAttack(SkillDB.TempleHolyBarrierTerrain, default, skill, stats, numberStyle, isPlayer), numberStyle);
                 break;
-            case SkillDB.TempleHolyInfusion:
+            case var id when id == SkillDB.HolyInfusion:
             {
                 SuperNumber baseInf = GetDynamicAttack(SkillDB.TempleHolyInfusionShock, TempleSkillEffect.GetInfusionDamage(stats, skill.RealLevel, 0), skill, stats, numberStyle, isPlayer);
                 args["attack"] = GetSuperNumberDesInfo(baseInf, numberStyle);
@@ -949,10 +949,10 @@ public class SkillSystem : AbstractSystem
                 args["attackOpt"] = GetSuperNumberDesInfo(GetDynamicAttack(SkillDB.TempleHolyInfusionShock, TempleSkillEffect.GetInfusionDamage(stats, skill.RealLevel, 1), skill, stats, numberStyle, isPlayer) - baseInf, numberStyle);
                 break;
             }
-            case SkillDB.TempleDetonation:
+            case var id when id == SkillDB.HolyEnergyDetonation:
                 args["attack"] = GetSuperNumberDesInfo(GetDynamicAttack(SkillDB.TempleDetonationDamage, TempleSkillEffect.GetDetonationDamage(stats, skill.RealLevel), skill, stats, numberStyle, isPlayer), numberStyle);
                 break;
-            case SkillDB.TempleShieldDescent:
+            case var id when id == SkillDB.ShieldDescent:
                 args["attack"] = GetSuperNumberDesInfo(GetDynamicAttack(SkillDB.TempleShieldDescentExplosion, TempleSkillEffect.GetShieldDescentDamage(stats, skill.RealLevel), skill, stats, numberStyle, isPlayer), numberStyle);
                 break;
         }
@@ -969,7 +969,7 @@ public class SkillSystem : AbstractSystem
         // gives the same scaling as the real cast. Single() requires that prefab to have exactly
         // one damage effect.
         var dynamicSkill = new SkillInstance(id, skill.RealLevel,
-            id == SkillDB.TempleHolyBarrierTerrain ? SkillType.ActiveSkill : SkillType.TriggerSkill, skill.IsAutoRelease);
+            id == SkillDB.TempleHolyBarrierTerrain ? SkillType.ActiveSkill : SkillType.ExtraSkill, skill.IsAutoRelease);
         dynamicSkill.CopySupportGems(skill);
         dynamicSkill.ModifyVaule = value;
         DealDmgEffect dealDmgEffect = GetSkillConfig(id).EffectPrefab.GetComponent<SkillEffectView>().Effects.OfType<DealDmgEffect>().Single();
@@ -1245,7 +1245,7 @@ public class SkillSystem : AbstractSystem
     
     public SkillInstance GetTrinketSkillInstance()
     {
-        Equipment equipment = this.GetSystem<ItemManageSystem>().GetInventory(InventoryType.Equipment, 0).Slots[(int)TemplateItemEquipmentType.Trinket].Item as Equipment;
+        Equipment equipment = this.GetSystem<ItemManageSystem>().GetInventory(InventoryType.Equipment, 0).Slots[(int)EquipmentSlotType.Trinket].Item as Equipment;
         if (equipment != null)
             return equipment.EquipmentSkill;
         return null;

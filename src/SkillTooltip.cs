@@ -1,3 +1,4 @@
+using QFramework;
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -243,7 +244,7 @@ public class SkillTooltip : CommonToolTip<SkillInstruction>
 
 
 
-                    if (addBuffEffect.Buff.Config.BuffType == BuffType.StatBuff)
+                    if (addBuffEffect.Buff.Config.BuffType == BuffType.StatsBuff)
                     {
                         ExtraEffectDescription.text += "\n";
                         var statBuff = (StatBuffSO)addBuffEffect.Buff;
@@ -299,7 +300,7 @@ public class SkillTooltip : CommonToolTip<SkillInstruction>
             ExtraDisplayIcon.sprite = skillConfigSO.SkillIcon;
             ExtraEffectDescription.text = skillSys.GetSkillInfo(autoCastSkillInstance, content.OwnerStats, content.IsPlayer);
             ExtraEffectTags.text = GetTagsStr(skillConfigSO.Tags);
-            var cost = skillSys.GetSkillCost(autoCastSkillInstance, playerStats);
+            cost = skillSys.GetSkillCost(autoCastSkillInstance, playerStats);
             SetSkillCostText(ExtraEffectCost, cost, ExtraEffextCostRoot);
             hasEffect = true;
         }
@@ -357,7 +358,7 @@ public class SkillTooltip : CommonToolTip<SkillInstruction>
         {
             var statConfig = statsBuffSO.StatModifierConfigs[i];
             string statsConditionStrPrefix = "";
-            if (statConfig.StatsConditionType != StatsConditionType.DefaultType)
+            if (statConfig.StatsConditionType != StatsConditionType.None)
             {
                 statsConditionStrPrefix = new LocalizedString("AttributeTable",
                     statConfig.StatsConditionType.ToString()).GetLocalizedString();
@@ -386,7 +387,7 @@ public class SkillTooltip : CommonToolTip<SkillInstruction>
             }
             // Plain additions to non-percent stats show no "%"; "TenTimes" stats are divided by
             // 10, e.g. 25 shows as 2.5.
-            if (statConfig.ModifierType == ModifierType.Add &&
+            if (statConfig.ModifierType == ModifierType.Increase &&
                 !statConfig.AttributeType.ToString().Contains("Percent"))
             {
                 if (statConfig.AttributeType.ToString().Contains("TenTimes"))

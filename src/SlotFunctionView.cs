@@ -69,7 +69,7 @@ public class SlotFunctionView : MonoBehaviour, IPointerExitHandler, IController
         instance.EquipButton.SetActive(cfg.Type == ItemType.Equipment);
         // Salvage is offered only for unlocked equipment above Common quality; the cast is reached
         // only when the type check has already passed.
-        instance.DecomposeButton.SetActive(cfg.Type == ItemType.Equipment && (item as Equipment).GetQuality() > Quality.Common  && !item.IsLocked);
+        instance.DecomposeButton.SetActive(cfg.Type == ItemType.Equipment && (item as Equipment).GetQuality() > QualityType.Normal  && !item.IsLocked);
         instance.SellButton.SetActive(true);
         if (instance.SplitButton != null)
         {

@@ -95,7 +95,7 @@ public class StatsEntryView : MonoBehaviour, IPointerEnterHandler,IPointerExitHa
             // read, not the argument.
             statsValue = this.GetSystem<InfoSystem>().GetPlayerStats().GetStatsValue(StatsType);
         }
-        else if (StatsType == StatsType.Hp || StatsType == StatsType.MaxMP || StatsType == StatsType.MaxShield)
+        else if (StatsType == StatsType.MaxHP || StatsType == StatsType.MaxMP || StatsType == StatsType.MaxShield)
         {
             statsValue = _UnitStats.GetResourceStatsValue(StatsType).ToIntClamped();
         }

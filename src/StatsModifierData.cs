@@ -90,7 +90,7 @@ public class StatsEntry  // 外层 Entry 类
             float value = UnityEngine.Random.Range(baseValue, maxValue);
             // Flat Add values are rounded to whole numbers, while other types keep the fractional
             // roll. The non-random path returns the bottom of the window.
-            if(config.ModifierType == ModifierType.Add)
+            if(config.ModifierType == ModifierType.Increase)
             {
                 value = Mathf.RoundToInt(value);
             }
@@ -156,7 +156,7 @@ public class StatsModifier : IModifier
 
     public void AddValue(ref float baseValue)////根据修饰符，修饰基本属性值
     {
-        if (ModifierType == ModifierType.Add)
+        if (ModifierType == ModifierType.Increase)
         {
             baseValue += GetFinalModifierValue();
         }

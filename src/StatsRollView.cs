@@ -27,7 +27,7 @@ public class StatsRollView : MonoBehaviour
         // gives 20 to 25.
         start = config.StandardValue + level * config.StandardDiffValue;
         end = start + config.StandardDiffValue;
-        if (config.ModifierType == ModifierType.Add)
+        if (config.ModifierType == ModifierType.Increase)
         {
             // Additive stats are whole numbers, so the range ends are rounded to match.
             start = Mathf.RoundToInt(start);

@@ -115,7 +115,7 @@ public class SkillStone : Item
         // Only the plain SkillStone ID gives an active skill. Every other ID is treated as
         // passive.
         SkillType skillType = itemConfig.ItemID == ItemDB.SkillStone ?
-            SkillType.Active : SkillType.Passive;
+            SkillType.ActiveSkill : SkillType.SoulSkill;
 
         skill = new SkillInstance
             (-1,

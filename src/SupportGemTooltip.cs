@@ -1,3 +1,4 @@
+using QFramework;
 using System;
 using TMPro;
 using UnityEngine;

@@ -58,7 +58,7 @@ public class TalentTooltip : CommonToolTip<StatsModifierConfigSO>
             }
             // Flat adds to stats without "Percent" in the name show no percent sign; "TenTimes"
             // stats are stored ten times larger, so 25 shows as 2.5.
-            if (modifier.ModifierType == ModifierType.Add && !modifier.AttributeType.ToString().Contains("Percent"))
+            if (modifier.ModifierType == ModifierType.Increase && !modifier.AttributeType.ToString().Contains("Percent"))
             {
                 if (modifier.AttributeType.ToString().Contains("TenTimes"))
                 {

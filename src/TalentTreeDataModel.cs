@@ -1,16 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum NodeType
-{
-    Core,
-    Normal,
-    AreaEnter,
-    StatsModifier,
-    Feature,
-    Light
-}
-
 /// <summary>
 /// One talent node; ConnectLines must match Connections by index.
 /// </summary>

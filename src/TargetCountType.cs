@@ -21,4 +21,5 @@ public enum TargetCountType
     Pet = 14,
     BleedTarget = 15,
     PoisonTarget = 16,
+    TwoByTwoTarget = 17,
 }

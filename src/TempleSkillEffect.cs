@@ -197,7 +197,7 @@ public class TempleSkillEffect : SkillEffect
         SkillConfigSO blast = GameCore.Interface.GetSystem<SkillSystem>().GetSkillConfig(SkillDB.TempleShieldBlastDamage);
         TargetCountType countType = ShouldShieldBlastHitAll(consumed.ToFloat(), caster.UnitStats.MaxShield.ToFloat())
             ? TargetCountType.TwoByTwoTarget
-            : TargetCountType.SingleTarget;
+            : TargetCountType.Single;
         foreach (BattlePosition position in battle.GetBattlePositionsByTargetCountType(target.BattlePosition, blast, source, 0, countType))
         {
             CastHelper(caster, battle.GetUnitInstance(position), source, SkillDB.TempleShieldBlastDamage, consumed);

@@ -1,4 +1,5 @@
 using System;
+using QFramework;
 using UnityEngine;
 
 /// <summary>

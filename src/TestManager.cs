@@ -31,9 +31,9 @@ public class TestManager : MonoBehaviour, IController
     }
     public void UnlockAllFunction()
     {
-        // Unlocks every enum value from Shop through Transmog inclusive, so the order of
-        // FunctionType members decides which are included.
-        for (FunctionType i = FunctionType.Shop; i <= FunctionType.Transmog; ++i)
+        // Unlocks every enum value from Shop up to FunctionTypeMax, so the order of FunctionType
+        // members decides which are included.
+        for (FunctionType i = FunctionType.Shop; i < FunctionType.FunctionTypeMax; ++i)
         {
             this.GetSystem<QuestSystem>().UnlockFunction(i);
         }
@@ -41,8 +41,8 @@ public class TestManager : MonoBehaviour, IController
 
     public void UnlockedAllChallenges()
     {
-        // Likewise every ChallengeType from Story through Tower in declaration order.
-        for (ChallengeType i = ChallengeType.Story; i <= ChallengeType.Tower; ++i)
+        // Likewise every ChallengeType from Story through DemonicAbyss in declaration order.
+        for (ChallengeType i = ChallengeType.Story; i <= ChallengeType.DemonicAbyss; ++i)
         {
             this.GetSystem<QuestSystem>().UnlockChallenge(i);
         }

@@ -42,7 +42,7 @@ public class TutorialView : MonoBehaviour, IController {
             new List<string> { "Massacre_Tutorial" }
         },
         {
-            TutorialType.BossChanllengeTutorial,
+            TutorialType.BossFightTutorial,
             new List<string> { "BossChanllenge_Tutorial" }
         },
         {

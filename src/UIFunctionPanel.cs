@@ -25,11 +25,11 @@ public class UIFunctionPanel : MonoBehaviour, IController {
             if (uIManageSystem.IsExtraPanel(e.PanelType) || uIManageSystem.IsExtraPanel(PanelType)) {
                 return;
             }
-            // Left-side panels and the main panel may stay open together, in either order.
-            if (uIManageSystem.IsLeftUI(e.PanelType) && PanelType == UIPanelType.Main) {
+            // Left-side panels and the inventory panel may stay open together, in either order.
+            if (uIManageSystem.IsLeftUI(e.PanelType) && PanelType == UIPanelType.Inventory) {
                 return;
             }
-            if (uIManageSystem.IsLeftUI(PanelType) && e.PanelType == UIPanelType.Main) {
+            if (uIManageSystem.IsLeftUI(PanelType) && e.PanelType == UIPanelType.Inventory) {
                 return;
             }
             // Any other activated panel hides this one, which in turn triggers OnDisable and

@@ -17,7 +17,7 @@ public class UnlockInventoryView : MonoBehaviour, IController
         {
             UpdateReposityToggles();
         }
-        if (InventoryType == InventoryType.Tatical)
+        if (InventoryType == InventoryType.Inventory)
         {
             UpdateInventoryToggles();
         }

@@ -1,0 +1,6 @@
+/// <summary>
+/// Sent when the buyback list gains or loses an entry.
+/// </summary>
+public struct BuybackChangedEvent
+{
+}

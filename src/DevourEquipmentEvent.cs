@@ -1,0 +1,6 @@
+/// <summary>
+/// Sent after the cloak has devoured a piece of equipment.
+/// </summary>
+public struct DevourEquipmentEvent
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Sent when a pet's experience or level changed.
+/// </summary>
+public struct PetExpModifyEvent
+{
+}

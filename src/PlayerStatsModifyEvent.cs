@@ -1,0 +1,6 @@
+/// <summary>
+/// Sent after the player's stats have changed, so stat displays read them again.
+/// </summary>
+public struct PlayerStatsModifyEvent
+{
+}

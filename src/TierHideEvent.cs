@@ -1,0 +1,6 @@
+/// <summary>
+/// Sent when the hide-tier setting changes; inventory slots redraw their items.
+/// </summary>
+public struct TierHideEvent
+{
+}
