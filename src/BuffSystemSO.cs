@@ -3,11 +3,6 @@ using System.Collections.Generic;
 using QFramework;
 using UnityEngine;
 
-public abstract class BuffSO : ScriptableObject
-{
-    public BuffConfig Config;
-    public List<BuffEffect> Effect;
-}
 /// <summary>
 /// Aura buff that applies AuraAddBuff to units, and also to the caster when IsIncludeSelf is set.
 /// </summary>
