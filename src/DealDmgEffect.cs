@@ -564,7 +564,7 @@ public class DealDmgEffect: SkillEffect
         SuperNumber ap;
         // These three stats are read as resource values. All other stats are read through
         // GetStatsValue.
-        if (DmgStatsType==StatsType.AttackPower||DmgStatsType== StatsType.MaxMP||DmgStatsType== StatsType.MaxShield)
+        if (DmgStatsType==StatsType.MaxHP||DmgStatsType== StatsType.MaxMP||DmgStatsType== StatsType.MaxShield)
         {
             ap = casterStats.GetResourceStatsValue(DmgStatsType);
         }
