@@ -94,9 +94,11 @@ namespace UnityEngine.StandIn
             Compact();
         }
 
-        /// <summary>Forgets every object, coroutine, pending call, preference and clock value.</summary>
+        /// <summary>Destroys every object (OnDisable/OnDestroy run), then forgets them, coroutines, pending calls, preferences and the clock.</summary>
         public static void Reset()
         {
+            foreach (var go in sceneObjects.ToArray())
+                if (!go.destroyed && go.transform.parentValue == null) DestroyNow(go);
             foreach (var go in sceneObjects) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
             sceneObjects.Clear(); scripts.Clear(); destroys.Clear();
             foreach (var co in coroutines) co.Stop();

@@ -20,7 +20,6 @@ public class BattleTests : IDisposable
     readonly GameStates _State = GameCore.GameState.Value;
     readonly List<IUnRegister> _Handlers = new List<IUnRegister>();
     readonly List<GameObject> _Displays = new List<GameObject>();
-    readonly SystemManager _System;
 
     public BattleTests()
     {
@@ -28,28 +27,12 @@ public class BattleTests : IDisposable
         _Core = TestGame.Core;
         _Bms = _Core.GetSystem<BattleManageSystem>();
         _Battle = _Core.GetModel<BattleStatsModel>();
-        // The start scene's SystemManager with its inspector references as the host fills them;
-        // its Start takes the instance (kill counters go to its SteamAchievement).
-        if (SystemManager.instance == null)
-        {
-            if (Player.HasQuit) Player.Reset();
-            var slot = new GameObject("SystemManager");
-            slot.SetActive(false);
-            _System = slot.AddComponent<SystemManager>();
-            Placeholders.Fill(_System);
-            slot.SetActive(true);
-            Player.Frame(0f);
-        }
     }
 
     public void Dispose()
     {
         _Handlers.ForEach(h => h.UnRegister());
         _Displays.ForEach(UnityEngine.Object.DestroyImmediate);
-        if (_System != null)
-        {
-            UnityEngine.Object.DestroyImmediate(_System.gameObject);
-        }
         GameCore.GameState.Value = _State;
     }
 

@@ -28,12 +28,6 @@ public class ItemTests : IDisposable
         player = core.GetModel<PlayerModel>();
         // The main scene's manager sets this; the inventory can only be changed there.
         GameCore.GameState.Value = GameStates.MainScreen;
-        // The main scene's SystemManager (its modal window and Steam achievements), kept inactive
-        // so that its Start never runs.
-        if (SystemManager.instance == null)
-        {
-            SystemManager.instance = Make<SystemManager>(false);
-        }
         UnityEngine.Random.InitState(7);
     }
 
@@ -59,10 +53,6 @@ public class ItemTests : IDisposable
             UnityEngine.Object.DestroyImmediate(behaviour.gameObject);
         }
         // So that a scene the host loads later makes its own managers.
-        if (made.Contains(SystemManager.instance))
-        {
-            SystemManager.instance = null;
-        }
         if (made.Contains(SoundManager.Instance))
         {
             typeof(SoundManager).GetProperty(nameof(SoundManager.Instance)).SetValue(null, null);

@@ -20,34 +20,9 @@ public class PetQuestTalentTests : IDisposable
 
     public void Dispose() => GameCore.GameState.Value = _SavedState;
 
-    /// <summary>
-    /// The start scene's SystemManager, started (its level-up handler gives talent points) and with
-    /// its inspector references (modal window, Steam achievements) as the host fills them.
-    /// </summary>
-    static void EnsureSystemManager()
-    {
-        SystemManager manager = SystemManager.instance;
-        if (manager == null)
-        {
-            var go = new GameObject("SystemManager");
-            go.SetActive(false);
-            manager = go.AddComponent<SystemManager>();
-        }
-        Placeholders.Fill(manager);
-        if (!manager.gameObject.activeSelf)
-        {
-            // Not started yet: Start takes the instance only while none is set.
-            SystemManager.instance = null;
-            manager.gameObject.SetActive(true);
-            Player.Frame(0f);
-        }
-        Assert.Same(manager, SystemManager.instance);
-    }
-
     /// <summary>A new hero, loaded and standing in the main screen as MainSceneManager leaves it.</summary>
     static HeroSaveData NewHeroInMainScreen()
     {
-        EnsureSystemManager();
         HeroSaveData hero = TestGame.NewHero();
         GameCore.GameState.Value = GameStates.MainScreen;
         return hero;

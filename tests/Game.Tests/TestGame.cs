@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using QFramework;
+using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
 
 // GameCore is one architecture for the whole process, so the tests run one at a time.
@@ -30,9 +32,25 @@ public static class TestGame
         }
     }
 
+    /// <summary>
+    /// The start scene's SystemManager (modal window, Steam achievements, level-up handler), started
+    /// with its inspector references as the host fills them; a later scene load keeps it.
+    /// </summary>
+    static void StartSystemManager()
+    {
+        if (SystemManager.instance != null) return;
+        if (Player.HasQuit) Player.Reset();
+        var go = new GameObject("SystemManager");
+        go.SetActive(false);
+        Placeholders.Fill(go.AddComponent<SystemManager>());
+        go.SetActive(true);
+        Player.Frame(0f);
+    }
+
     /// <summary>Clears the save slots, then creates and loads a hero as SelectSaveController.ConfirmCreate does.</summary>
     public static HeroSaveData NewHero(int careerIdx = 0)
     {
+        StartSystemManager();
         IArchitecture core = Core;
         Array.Clear(core.GetModel<GameCoreModel>().GameSaveData.HeroSaveDatas);
         var parts = new Dictionary<PlayerPartType, int> { { PlayerPartType.Hair, 0 }, { PlayerPartType.Eye, 0 }, { PlayerPartType.HairColor, 0 } };
