@@ -32,11 +32,15 @@ public partial class BattleManageSystem : AbstractSystem
             AddConditionStats(StatsConditionType.ShieldInactive, ref GetPlayerUnit().UnitStats);
         }
 
-        // HighMP is granted whenever the battle stats have any max MP. LowMP is never added here,
-        // although DeInit removes it.
+        // HighMP is granted whenever the battle stats have any max MP. LowMP is tested against
+        // the low-MP threshold, as Injured is for HP.
         if (_BattleStatsModel.PlayerBattleStats.MaxMP > 0)
         {
             AddConditionStats(StatsConditionType.HighMP, ref GetPlayerUnit().UnitStats);
+        }
+        if (playerUnit.CurMp <= GetLowMPThrehold(playerUnit))
+        {
+            AddConditionStats(StatsConditionType.LowMP, ref playerUnit.UnitStats);
         }
     }
 

@@ -237,6 +237,23 @@ public class BattleTests : IDisposable
     }
 
     [Fact]
+    public void AHeroWithNoManaStartsTheBattleWithItsLowMPStats()
+    {
+        PlayerStats stats = _Core.GetModel<PlayerModel>().PlayerStats;
+        stats.SetStatsValue(StatsType.MaxMP, SuperNumber.Zero);
+        stats.ConditionStatsDict[StatsConditionType.LowMP] = new List<StatsModifier>
+            { new StatsModifier(StatsType.AttackPower, 7, ModifierType.Increase, StatsConditionType.LowMP) };
+        int attackPower = stats.AttackPower;
+
+        BattleUnit player = StartStoryBattle(6);
+
+        HashSet<StatsConditionType> added = _Core.GetModel<PlayerModel>().AddedConditionStats;
+        Assert.Contains(StatsConditionType.LowMP, added);
+        Assert.DoesNotContain(StatsConditionType.HighMP, added);
+        Assert.Equal(attackPower + 7, player.UnitStats.AttackPower);
+    }
+
+    [Fact]
     public void SweepGivesEachTargetTheSameShareOfTheHit()
     {
         BattleUnit player = StartStoryBattle(5);
