@@ -496,9 +496,9 @@ public class ItemManageSystem : AbstractSystem
 		return true;
 	}
 	/// <summary>
-	/// Checks level, attributes, then slot rules. The main hand accepts any weapon type, up to
-	/// Weapon_Flail in enum order. The offhand requires an available main-hand item and depends on
-	/// what it holds: a giant crossbow blocks it, a staff needs the StaffGem effect plus a magic offhand, a
+	/// Checks level, attributes, then slot rules. The main hand accepts any type up to Weapon_Flail
+	/// in enum order. The offhand requires an available main-hand item and depends on what it
+	/// holds: a giant crossbow blocks it, a staff needs the StaffGem effect plus a magic offhand, a
 	/// bow needs a quiver, a wand needs magic, a flail needs a shield, and a crossbow needs another
 	/// crossbow. Two-handed main hands need WearTwoHandWithOneHand. Other slots just compare slot
 	/// types.
@@ -1035,7 +1035,8 @@ public class ItemManageSystem : AbstractSystem
 			this.SendEvent(new InventorySlotModifyEvent(lockedInventoryType, lockedSlotIndex, 0, false));
 		}
 		Inventory inventory2 = GetInventory(unlockedInventoryType);
-		if (unlockedSlotIndex >= 0 && unlockedSlotIndex < inventory2.Slots.Length)
+		// Re-picking the slot that is already locked releases nothing, so it stays locked.
+		if (unlockedSlotIndex >= 0 && unlockedSlotIndex < inventory2.Slots.Length && (unlockedSlotIndex != lockedSlotIndex || unlockedInventoryType != lockedInventoryType))
 		{
 			inventory2.Slots[unlockedSlotIndex].IsLocked = false;
 			this.SendEvent(new InventorySlotModifyEvent(unlockedInventoryType, unlockedSlotIndex, 0, false));
@@ -1719,11 +1720,11 @@ public class ItemManageSystem : AbstractSystem
 		if (statsType == StatsType.DodgeToDeflect_Percent)
 		{
 			float num = this.GetSystem<BattleManageSystem>().CalculateCurrentDodgeRate(playerStats.GetStatsValue(StatsType.DodgeValue), _GameCoreModel.GameSaveData.HeroSaveDatas[_PlayerModel.SelectSaveIdx].HeroLevel.CurLevel);
-			return new StatsModifier(StatsType.DeflectionRate_Percent, num * (float)playerStats.GetStatsValue(StatsType.DodgeToDeflect_Percent), ModifierType.Increase);
+			return new StatsModifier(StatsType.DeflectionRate_Percent, num * (float)playerStats.GetStatsValue(StatsType.DodgeToDeflect_Percent));
 		}
 		if (statsType == StatsType.MpAddShield_Percent)
 		{
-			return new StatsModifier(StatsType.MaxShield, (float)(playerStats.MaxMP * (SuperNumber)playerStats.GetStatsValue(StatsType.MpAddShield_Percent) * (SuperNumber)0.01f).ToIntClamped(), ModifierType.Increase);
+			return new StatsModifier(StatsType.MaxShield, (float)(playerStats.MaxMP * (SuperNumber)playerStats.GetStatsValue(StatsType.MpAddShield_Percent) * (SuperNumber)0.01f).ToIntClamped());
 		}
 		return null;
 	}

@@ -37,8 +37,7 @@ public class SetMassarceTicketCommand : AbstractCommand
         {
             var lastTicketSlotIdx = playerModel.MassarceModeInfo.SelectedTicketIndex;
             playerModel.MassarceModeInfo.SelectedTicketIndex = TicketIndex;
-            // Picking the current ticket again releases nothing, so its slot stays locked.
-            itemManageSystem.ModifyLockedSlotIndex(TicketIndex, lastTicketSlotIdx == TicketIndex ? -1 : lastTicketSlotIdx, InventoryType.Inventory, InventoryType.Inventory);
+            itemManageSystem.ModifyLockedSlotIndex(TicketIndex, lastTicketSlotIdx, InventoryType.Inventory, InventoryType.Inventory);
             // The slot item is read after locking. The model stores its own MassarceTicket built
             // from it, while the event carries the inventory item itself.
             var newTicket = itemManageSystem.GetInventory(InventoryType.Inventory).Slots[TicketIndex].Item as MassarceTicket;
