@@ -5,7 +5,7 @@
 //   Type.Method / Type.Method:arg / Type#N.Method   a click on a handler, as a bound button calls it, or a
 //                                                   pointer or mouse message (OnPointerClick, OnMouseEnter);
 //                                                   on the first active object of that type (#N: the Nth,
-//                                                   from 0; #*: each one, as a mouse sweeping over them)
+//                                                   from 0; #*: each one there is, as a mouse sweeping over them)
 //   Type.Field=text                                 text typed into the TMP_InputField in that field
 //   key:Escape                                      a key press (a UnityEngine.KeyCode name)
 //   --seconds N                                     N seconds of game time
@@ -110,8 +110,9 @@ public static class Program
         var type = FindType(typeName) ?? throw new ArgumentException("no type " + typeName + " in " + input);
         var active = UnityEngine.Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None)
             .Where(c => type.IsInstanceOfType(c) && c.isActiveAndEnabled).ToArray();
-        if (active.Length <= Math.Max(index, 0)) return false;
-        var obj = active[Math.Max(index, 0)];
+        // #* acts on each active one, none included (a sweep over no loot); the others wait for theirs.
+        if (index >= 0 && active.Length <= index) return false;
+        var obj = active.Length > 0 ? active[Math.Max(index, 0)] : null;
 
         if (eq >= 0)
         {

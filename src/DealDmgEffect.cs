@@ -347,7 +347,7 @@ public class DealDmgEffect: SkillEffect
             {
                 if (sweepTargets[i] != null && sweepTargets[i].IsAlive)
                 {
-                    // Each target gets the 2.5x on its own, so the bonus does not compound.
+                    // Each target gets the 2.5x on its own.
                     SuperNumber targetSweepDmg = sweepDmgMultiplier;
                     if (isPlayer && playerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.SweepDmgEnh150))
                     {

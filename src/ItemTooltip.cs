@@ -266,10 +266,11 @@ public class ItemTooltip : CommonToolTip<ItemInstruction>
                     // declared between BloodPotion and MagicPotion.
                     if ((int)equipment.EquipmentType >= (int)EquipmentType.BloodPotion && (int)equipment.EquipmentType <= (int)EquipmentType.MagicPotion)
                     {
-                        // Potions live in the Potion inventory rather than the Equipment
-                        // inventory, so the slot-type value is shifted down by 13 to index that
-                        // inventory's Slots. This relies on those slot types coming right after
-                        // the equipment slot types in order; reordering that enum moves the index.
+                        // Potions live in the Potion inventory rather than the
+                        // Equipment inventory, so the slot-type value is shifted down by 13 to
+                        // index that inventory's Slots. This relies on those slot types coming
+                        // right after the equipment slot types in order; reordering that enum
+                        // moves the index.
                         slotIdx = (int)this.GetUtility<ItemUtils>().GetEquipmentSlotType(equipment.EquipmentType) - 13;
                         equiped = _ItemManageSystem.GetInventory(InventoryType.Potion).Slots[slotIdx].Item;
                     }

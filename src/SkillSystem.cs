@@ -367,29 +367,29 @@ public class SkillSystem : AbstractSystem
                 return new StatsModifier(StatsType.ExtraIgniteDmg, (playerStats.MaxMP.ToIntClamped()) * (0.01f + 0.001f * soulSkill.RealLevel) * researchSupBonus, ModifierType.Multiply);
             case var id when id == SkillDB.PoisonResearch:
                 return new StatsModifier(StatsType.PoisonDmg_Percent,
-                    playerStats.GetStatsValue(StatsType.Dexterity) / 5 * (3 + 0.2f * soulSkill.RealLevel) * researchSupBonus, ModifierType.Increase);
+                    playerStats.GetStatsValue(StatsType.Dexterity) / 5 * (3 + 0.2f * soulSkill.RealLevel) * researchSupBonus);
             case var id when id == SkillDB.PetTraining:
                 // The Research bonus applies only to the per-level part here, not to the 0.2 base.
                 return new StatsModifier(StatsType.AllDamage_Percent, 0.2f + soulSkill.RealLevel * 0.01f * researchSupBonus, ModifierType.MultiplySeperate);
             case var id when id == SkillDB.ShakeEarth:
-                return new StatsModifier(StatsType.TerrainDmg_Percent, playerStats.GetStatsValue(StatsType.Strength) * (1 + 0.1f * soulSkill.RealLevel) * researchSupBonus, ModifierType.Increase);
+                return new StatsModifier(StatsType.TerrainDmg_Percent, playerStats.GetStatsValue(StatsType.Strength) * (1 + 0.1f * soulSkill.RealLevel) * researchSupBonus);
             case var id when id == SkillDB.HolyShieldEcho:
                 return new StatsModifier(StatsType.BlockShieldRegen,
-                    playerStats.MaxShield.ToIntClamped() * (0.005f + 0.0005f * soulSkill.RealLevel) * researchSupBonus, ModifierType.Increase);
+                    playerStats.MaxShield.ToIntClamped() * (0.005f + 0.0005f * soulSkill.RealLevel) * researchSupBonus);
             case var id when id == SkillDB.ThunderShelter:
                 return new StatsModifier(StatsType.ThunderDmg_Percent, (15 + soulSkill.RealLevel) * researchSupBonus, ModifierType.Increase, StatsConditionType.ShieldActive);
             case var id when id == SkillDB.ThornArmor:
                 // The value is capped at 80 even with the Research bonus.
-                return new StatsModifier(StatsType.ThornsIgnoreArmor_Percent, Mathf.Min(80, (20 + 2 * soulSkill.RealLevel) * researchSupBonus), ModifierType.Increase);
+                return new StatsModifier(StatsType.ThornsIgnoreArmor_Percent, Mathf.Min(80, (20 + 2 * soulSkill.RealLevel) * researchSupBonus));
             case var id when id == SkillDB.FaithReturn:
             {
                 float actualValue = playerStats.MaxMP.ToIntClamped() * (0.005f + 0.0005f * soulSkill.RealLevel) * researchSupBonus;
                 // At least 1 is granted, so low max MP still regenerates something.
-                return new StatsModifier(StatsType.BlockMpRegen,Mathf.Max(1, actualValue), ModifierType.Increase);
+                return new StatsModifier(StatsType.BlockMpRegen,Mathf.Max(1, actualValue));
             }
             case var id when id == SkillDB.ImmovableFortress:
                 return new StatsModifier(StatsType.ExtraMaxBlockRate_Percent,
-                    Mathf.Min(20, (5 + 0.5f * soulSkill.RealLevel) * researchSupBonus), ModifierType.Increase);
+                    Mathf.Min(20, (5 + 0.5f * soulSkill.RealLevel) * researchSupBonus));
         }
 
         // Soul skills not listed here give no stat modifier. ApplySoulEffect then only clears the

@@ -112,7 +112,7 @@ public class StatsModifier : IModifier
     public StatsConditionType StatsConditionType { get; set; }  //修改条件类型，如是否使用了技能，是否开启条件修饰符等
     public int Layer = 1;                           // 该修饰符的层数
 
-    public StatsModifier(StatsType attributeType, float value, ModifierType modifierType, StatsConditionType statsConditionType = StatsConditionType.None)
+    public StatsModifier(StatsType attributeType, float value, ModifierType modifierType = ModifierType.Increase, StatsConditionType statsConditionType = StatsConditionType.None)
     {
         StatsConditionType = statsConditionType;
         AttributeType = attributeType;

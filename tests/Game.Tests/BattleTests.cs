@@ -38,16 +38,13 @@ public class BattleTests : IDisposable
 
     void On<T>(Action<T> handler) => _Handlers.Add(_Core.RegisterEvent(handler));
 
-    /// <summary>What BattleManager.Start and its InitBattle do for a story stage.</summary>
+    /// <summary>The first story stage, started as BattleManager starts it.</summary>
     BattleUnit StartStoryBattle(int seed)
     {
         UnityEngine.Random.InitState(seed);
         _Battle.ChallengeType = ChallengeType.Story;
         _Core.SendCommand(new SetStoryChapterCommand(0));
-        _Core.SendCommand(new InitBattleStatsCommand());
-        _Bms.InitPlayerUnits();
-        _Bms.InitBattle();
-        return _Bms.GetPlayerUnit();
+        return TestGame.StartBattle();
     }
 
     /// <summary>
@@ -56,15 +53,13 @@ public class BattleTests : IDisposable
     /// </summary>
     BattleUnitDisplay DisplayOf(BattleUnit unit)
     {
-        var slot = new GameObject("Display");
-        _Displays.Add(slot);
-        slot.SetActive(false);
-        var display = slot.AddComponent<BattleUnitDisplay>();
-        display.BattlePosition = unit.BattlePosition;
-        Placeholders.Fill(display);
-        display.UnitDisplay.gameObject.AddComponent<EventTrigger>();
-        display.ResourceBorders = new Sprite[3];
-        slot.SetActive(true);
+        var display = TestGame.Make<BattleUnitDisplay>(d =>
+        {
+            d.BattlePosition = unit.BattlePosition;
+            d.UnitDisplay.gameObject.AddComponent<EventTrigger>();
+            d.ResourceBorders = new Sprite[3];
+        });
+        _Displays.Add(display.gameObject);
         display.Init();
         display.UnitAnimCtr.Parent = display;
         return display;

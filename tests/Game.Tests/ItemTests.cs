@@ -33,14 +33,9 @@ public class ItemTests : IDisposable
 
     readonly List<MonoBehaviour> made = new List<MonoBehaviour>();
 
-    /// <summary>One of the scene's behaviours, with placeholders for its inspector references.</summary>
-    T Make<T>(bool active = true) where T : MonoBehaviour
+    T Make<T>() where T : MonoBehaviour
     {
-        var go = new GameObject(typeof(T).Name);
-        go.SetActive(false);
-        T behaviour = go.AddComponent<T>();
-        Placeholders.Fill(behaviour);
-        go.SetActive(active);
+        T behaviour = TestGame.Make<T>();
         made.Add(behaviour);
         return behaviour;
     }
@@ -177,7 +172,6 @@ public class ItemTests : IDisposable
     [Fact]
     public void RingsAreEquipmentForBothRingSlotsAndGearAboveTheHerosLevelIsRefused()
     {
-        // GenerateItem once took every type above Trinket, Ring included, for a potion.
         foreach (InventorySlot slot in new[] { Give(Ring), Give(Ring) })
         {
             var ring = Assert.IsType<Equipment>(slot.Item);

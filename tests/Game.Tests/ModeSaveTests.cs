@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using QFramework;
-using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -16,17 +15,6 @@ using Xunit;
 /// </summary>
 public class ModeSaveTests
 {
-    /// <summary>Puts a view on an inactive object, lets wire set what the scene would, then activates it.</summary>
-    static T View<T>(Action<T> wire) where T : MonoBehaviour
-    {
-        var go = new GameObject(typeof(T).Name);
-        go.SetActive(false);
-        T view = go.AddComponent<T>();
-        wire(view);
-        go.SetActive(true);
-        return view;
-    }
-
     static GameObject Shown() => new GameObject();
     static TC With<TC>() where TC : Component => new GameObject().AddComponent<TC>();
 
@@ -36,8 +24,8 @@ public class ModeSaveTests
         Player.Reset();
         IArchitecture core = TestGame.Core;
         HeroSaveData hero = TestGame.NewHero();
-        var entries = Enumerable.Range(0, 5).Select(_ => View<DifficultEntry>(e => { e.PickedImage = Shown(); e.LockImg = Shown(); })).ToArray();
-        var panel = View<DifficultManageView>(v => v.DifficultEntries = entries);
+        var entries = Enumerable.Range(0, 5).Select(_ => TestGame.Make<DifficultEntry>(e => { e.PickedImage = Shown(); e.LockImg = Shown(); })).ToArray();
+        var panel = TestGame.Make<DifficultManageView>(v => v.DifficultEntries = entries);
         panel.Start();
         Assert.False(entries[1].LockImg.activeSelf);
         Assert.True(entries[2].LockImg.activeSelf);
@@ -100,19 +88,14 @@ public class ModeSaveTests
         Assert.Equal(0, story.StoryModeInfo.CurrentStoryChapter);
         Assert.Equal(2, story.StoryModeInfo.CurrentStoryStage);
 
-        var stages = Enumerable.Range(0, 5).Select(_ => View<StageOptionView>(s =>
+        var stages = Enumerable.Range(0, 5).Select(_ => TestGame.Make<StageOptionView>(s =>
         {
             s.LockedImage = With<Image>();
             s.SelectedImage = Shown();
         })).ToArray();
-        var view = View<StoryModeView>(v =>
+        var view = TestGame.Make<StoryModeView>(v =>
         {
             v.StageOptionViews = stages;
-            v.PreiousChapterButton = With<Button>();
-            v.NextChapterButton = With<Button>();
-            v.ChapterDropDown = With<TMP_Dropdown>();
-            v.ChapterInfoText = With<TextMeshProUGUI>();
-            v.EnemyLevelInfoText = With<TextMeshProUGUI>();
             // The scene binds the dropdown to SetChapter.
             v.ChapterDropDown.onValueChanged.AddListener(v.SetChapter);
         });
@@ -203,11 +186,10 @@ public class ModeSaveTests
         var battle = core.GetModel<BattleStatsModel>();
         core.GetSystem<ItemManageSystem>().ModifySharedCurrency(SharedCurrencyType.SecretRealmStone_2, 1);
 
-        SecretRealmStonesPickSlotView Stone(SharedCurrencyType type) => View<SecretRealmStonesPickSlotView>(v =>
+        SecretRealmStonesPickSlotView Stone(SharedCurrencyType type) => TestGame.Make<SecretRealmStonesPickSlotView>(v =>
         {
             v.SecretRealmStoneType = type;
             v.MaskImage = Shown();
-            v.SecretRealmStoneCountText = With<TextMeshProUGUI>();
         });
         var none = Stone(SharedCurrencyType.SecretRealmStone_1);
         var owned = Stone(SharedCurrencyType.SecretRealmStone_2);
@@ -221,11 +203,7 @@ public class ModeSaveTests
         // Picking spends nothing; the stone is paid when the run's rewards are concluded.
         Assert.Equal(1, core.SendQuery(new SharedCurrencyAmountQuery(SharedCurrencyType.SecretRealmStone_2)));
 
-        var choice = View<SecretRealmSelectionView>(v =>
-        {
-            v.SecretRealmChallengeTypeText = With<TextMeshProUGUI>();
-            v.NegativeEffectText = With<TextMeshProUGUI>();
-        });
+        var choice = TestGame.Make<SecretRealmSelectionView>();
         choice.SetSecretRealmSelectionTexts(SecretRealmChallengeType.Massacre, new SecretRealmNegative(true, SkillDB.SecretRealmWeak));
         Assert.Equal("SecretRealm_Massacre", choice.SecretRealmChallengeTypeText.text);
 

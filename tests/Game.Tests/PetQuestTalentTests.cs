@@ -4,7 +4,6 @@ using QFramework;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
-using TMPro;
 using UnityEngine.UI;
 using Xunit;
 
@@ -162,11 +161,8 @@ public class PetQuestTalentTests : IDisposable
     }
 
     /// <summary>The common talent tree panel as the main scene holds it: one node view per node id, one line.</summary>
-    static TalentTreeView BuildCommonTalentTreeView()
+    static TalentTreeView BuildCommonTalentTreeView() => TestGame.Make<TalentTreeView>(view =>
     {
-        var root = new GameObject("TalentTreeView");
-        root.SetActive(false);
-        var view = root.AddComponent<TalentTreeView>();
         view.currentTalentTreeType = TalentTreeType.common;
         var line = new GameObject("Line").AddComponent<ConnectLineView>();
         line.LineImg = line.gameObject.AddComponent<Image>();
@@ -176,26 +172,13 @@ public class PetQuestTalentTests : IDisposable
         for (int id = 0; id < nodes; id++)
         {
             var node = new GameObject("Node" + id);
-            node.transform.SetParent(root.transform);
+            node.transform.SetParent(view.transform);
             var nodeView = node.AddComponent<TalentNodeView>();
             nodeView.TalentID = id;
             nodeView.NodeDisplay = node.AddComponent<Image>();
             view.TalentNodeViews[id] = nodeView;
         }
-        var info = new GameObject("Info").AddComponent<TalentTreeInfo>();
-        info.TotalTalentPointsText = info.gameObject.AddComponent<TextMeshProUGUI>();
-        info.TalentPointsLeftText = new GameObject("Left").AddComponent<TextMeshProUGUI>();
-        view.TalentTreeInfo = info;
-        view.ConfirmPanel = new GameObject("Confirm");
-        view.ConfirmPanel.SetActive(false);
-        view.GoldNeed = new GameObject("GoldNeed").AddComponent<TextMeshProUGUI>();
-        view.SpecImage = new GameObject("Spec").AddComponent<Image>();
-        view.SwitchSpecButton = new GameObject("Switch").AddComponent<Button>();
-        view.SwitchSpecIntro = new GameObject("Intro");
-        view.LevelOneSpecTalentTreeButton = new GameObject("L1").AddComponent<Button>();
-        view.LevelTwoSpecTalentTreeButton = new GameObject("L2").AddComponent<Button>();
-        return view;
-    }
+    });
 
     static void Click(TalentTreeView view, int talentId, PointerEventData.InputButton button) =>
         view.TalentNodeViews[talentId].OnPointerClick(new PointerEventData(null) { button = button });
@@ -212,7 +195,6 @@ public class PetQuestTalentTests : IDisposable
         StatsModifierConfig nearStat = talents.GetStatsModifierConfig(talents.GetTalentNodeConfig(near).StatsModifierID).statsModifierConfig[0];
         Assert.Equal((StatsType.MaxHP, ModifierType.Increase), (nearStat.AttributeType, nearStat.ModifierType));
         var view = BuildCommonTalentTreeView();
-        view.gameObject.SetActive(true);
         Player.Frame(0f);
 
         // A new hero has no talent points: nothing can be learned.

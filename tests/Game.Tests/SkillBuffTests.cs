@@ -41,11 +41,7 @@ public class SkillBuffTests : IDisposable
             items.AddItem(stone, 1, InventoryType.SkillEquip);
             _Core.GetSystem<SkillSystem>().EquipSkill(0);
         }
-        _Core.SendCommand(new InitBattleStatsCommand());
-        var bms = _Core.GetSystem<BattleManageSystem>();
-        bms.InitPlayerUnits();
-        bms.InitBattle();
-        return bms.GetPlayerUnit();
+        return TestGame.StartBattle();
     }
 
     /// <summary>Runs frames for the given seconds as BattleManager.Update does.</summary>

@@ -40,11 +40,23 @@ public static class TestGame
     {
         if (SystemManager.instance != null) return;
         if (Player.HasQuit) Player.Reset();
-        var go = new GameObject("SystemManager");
-        go.SetActive(false);
-        Placeholders.Fill(go.AddComponent<SystemManager>());
-        go.SetActive(true);
+        Make<SystemManager>();
         Player.Frame(0f);
+    }
+
+    /// <summary>
+    /// One of the scene's behaviours: on an inactive object it gets its inspector references as the
+    /// host fills them and then what wire sets, and wakes when the object is activated.
+    /// </summary>
+    public static T Make<T>(Action<T> wire = null) where T : MonoBehaviour
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        T behaviour = go.AddComponent<T>();
+        Placeholders.Fill(behaviour);
+        wire?.Invoke(behaviour);
+        go.SetActive(true);
+        return behaviour;
     }
 
     /// <summary>Clears the save slots, then creates and loads a hero as SelectSaveController.ConfirmCreate does.</summary>
@@ -60,5 +72,16 @@ public static class TestGame
         core.SendCommand(new InitCharacterCommand());
         core.GetSystem<QuestSystem>().RefreshQuests(QuestRefreshType.Normal);
         return core.SendQuery(new HeroSaveQuery());
+    }
+
+    /// <summary>What BattleManager.Start and its InitBattle do for the loaded hero; returns the hero's unit.</summary>
+    public static BattleUnit StartBattle()
+    {
+        IArchitecture core = Core;
+        core.SendCommand(new InitBattleStatsCommand());
+        var bms = core.GetSystem<BattleManageSystem>();
+        bms.InitPlayerUnits();
+        bms.InitBattle();
+        return bms.GetPlayerUnit();
     }
 }
