@@ -3,42 +3,27 @@
 // through the stand-in's asset loader (Data/<key>.json) at the moment it is asked for, so every
 // handle comes back already finished: succeeded with its Result, or failed with the exception.
 using System;
-using System.Collections;
 using System.Threading.Tasks;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus { None, Succeeded, Failed }
-
-    // The finished operation a handle points at.
-    internal sealed class FinishedOperation
+    public struct AsyncOperationHandle<TObject>
     {
-        public object Result;
-        public Exception Exception;
-        public bool Released;
-        public AsyncOperationStatus Status => Exception == null ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
-    }
-
-    public struct AsyncOperationHandle<TObject> : IEnumerator
-    {
-        internal FinishedOperation op;
+        internal TObject result;
+        internal Exception exception;
 
         internal static AsyncOperationHandle<TObject> Done(TObject result) =>
-            new AsyncOperationHandle<TObject> { op = new FinishedOperation { Result = result } };
+            new AsyncOperationHandle<TObject> { result = result };
 
         internal static AsyncOperationHandle<TObject> Failed(Exception exception) =>
-            new AsyncOperationHandle<TObject> { op = new FinishedOperation { Exception = exception } };
+            new AsyncOperationHandle<TObject> { exception = exception };
 
-        public TObject Result => op != null && op.Result is TObject r ? r : default;
-        public AsyncOperationStatus Status => op?.Status ?? AsyncOperationStatus.None;
-        public bool IsDone => op != null;
-        public Exception OperationException => op?.Exception;
-        public bool IsValid() => op != null && !op.Released;
+        public TObject Result => result;
 
-        public Task<TObject> Task => op == null || op.Exception == null
-            ? System.Threading.Tasks.Task.FromResult(Result)
-            : System.Threading.Tasks.Task.FromException<TObject>(op.Exception);
+        public Task<TObject> Task => exception == null
+            ? System.Threading.Tasks.Task.FromResult(result)
+            : System.Threading.Tasks.Task.FromException<TObject>(exception);
 
         // The operation has finished already, so a handler runs as soon as it is added.
         public event Action<AsyncOperationHandle<TObject>> Completed
@@ -47,30 +32,11 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             remove { }
         }
 
-        public TObject WaitForCompletion() => Result;
-
-        public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle) =>
-            new AsyncOperationHandle { op = handle.op };
-
-        object IEnumerator.Current => null;
-        bool IEnumerator.MoveNext() => !IsDone;
-        void IEnumerator.Reset() { }
+        public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle) => default;
     }
 
-    public struct AsyncOperationHandle : IEnumerator
-    {
-        internal FinishedOperation op;
-
-        public object Result => op?.Result;
-        public AsyncOperationStatus Status => op?.Status ?? AsyncOperationStatus.None;
-        public bool IsDone => op != null;
-        public Exception OperationException => op?.Exception;
-        public bool IsValid() => op != null && !op.Released;
-
-        object IEnumerator.Current => null;
-        bool IEnumerator.MoveNext() => !IsDone;
-        void IEnumerator.Reset() { }
-    }
+    // What GameDBModel keeps to release; nothing is read from it.
+    public struct AsyncOperationHandle { }
 }
 
 namespace UnityEngine.AddressableAssets
@@ -90,9 +56,7 @@ namespace UnityEngine.AddressableAssets
             }
         }
 
-        public static void Release(AsyncOperationHandle handle)
-        {
-            if (handle.op != null) handle.op.Released = true;
-        }
+        // A loaded asset is held by nothing here, so releasing it frees nothing.
+        public static void Release(AsyncOperationHandle handle) { }
     }
 }

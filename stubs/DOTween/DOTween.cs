@@ -15,7 +15,7 @@ namespace DG.Tweening
     public delegate void TweenCallback();
     public delegate void DOSetter<in T>(T pNewValue);
 
-    public enum Ease { Unset, Linear, OutQuad, InCubic, Flash }
+    public enum Ease { Linear, OutQuad, InCubic, Flash }
 
     public enum LoopType { Restart, Yoyo }
 
@@ -213,7 +213,7 @@ namespace DG.Tweening
         }
 
         public static Tweener To(DOSetter<float> setter, float startValue, float endValue, float duration) =>
-            ValueTweener.Make<float>(null, () => startValue, v => setter(v), endValue, duration, (a, b, k) => a + (b - a) * k);
+            ValueTweener.Make<float>(null, () => startValue, v => setter(v), endValue, duration, Mathf.Lerp);
 
         internal static void Add(Tween tween)
         {
@@ -236,17 +236,10 @@ namespace DG.Tweening
             tweens.Remove(tween);
         }
 
-        internal static int KillTarget(object target, bool complete)
+        internal static void KillTarget(object target)
         {
-            int count = 0;
             foreach (var t in tweens.ToArray())
-            {
-                if (!t.active || !ReferenceEquals(t.target, target)) continue;
-                if (complete) { t.GotoElapsed(t.FullDuration); t.Complete(); }
-                Kill(t);
-                count++;
-            }
-            return count;
+                if (t.active && ReferenceEquals(t.target, target)) Kill(t);
         }
 
         // One step of every running tween: dt seconds of game time.
@@ -289,28 +282,24 @@ namespace DG.Tweening
     public static class TweenExtensions
     {
         public static T Play<T>(this T t) where T : Tween { t.playing = true; return t; }
-        public static void Kill(this Tween t, bool complete = false)
+        public static void Kill(this Tween t)
         {
-            if (t == null || !t.active) return;
-            if (complete) { t.GotoElapsed(t.FullDuration); t.Complete(); }
-            DOTween.Kill(t);
+            if (t != null) DOTween.Kill(t);
         }
         public static YieldInstruction WaitForCompletion(this Tween t) => new TweenCompletion(t);
     }
 
     public static class ShortcutExtensions
     {
-        static Vector3 Lerp(Vector3 a, Vector3 b, float k) => a + (b - a) * k;
-
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration) =>
-            ValueTweener.Make(target, () => target.position, v => target.position = v, endValue, duration, Lerp);
+            ValueTweener.Make(target, () => target.position, v => target.position = v, endValue, duration, Vector3.Lerp);
 
         public static Tweener DOMoveX(this Transform target, float endValue, float duration) =>
             ValueTweener.Make(target, () => target.position.x,
-                x => { var p = target.position; p.x = x; target.position = p; }, endValue, duration, (a, b, k) => a + (b - a) * k);
+                x => { var p = target.position; p.x = x; target.position = p; }, endValue, duration, Mathf.Lerp);
 
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration) =>
-            ValueTweener.Make(target, () => target.localScale, v => target.localScale = v, endValue, duration, Lerp);
+            ValueTweener.Make(target, () => target.localScale, v => target.localScale = v, endValue, duration, Vector3.Lerp);
 
         // Moves to endValue while rising and falling numJumps times, jumpPower high.
         public static Sequence DOJump(this Transform target, Vector3 endValue, float jumpPower, int numJumps, float duration)
@@ -322,7 +311,7 @@ namespace DG.Tweening
                 (a, b, k) =>
                 {
                     float phase = k * jumps - (float)Math.Floor(k * jumps);
-                    return Lerp(a, b, k) + Vector3.up * (jumpPower * 4f * phase * (1f - phase));
+                    return Vector3.Lerp(a, b, k) + Vector3.up * (jumpPower * 4f * phase * (1f - phase));
                 });
             move.ease = Ease.Linear;
             s.AppendTween(move);
@@ -331,8 +320,8 @@ namespace DG.Tweening
 
         public static Tweener DOFade(this SpriteRenderer target, float endValue, float duration) =>
             ValueTweener.Make(target, () => target.color.a,
-                a => { var c = target.color; c.a = a; target.color = c; }, endValue, duration, (a, b, k) => a + (b - a) * k);
+                a => { var c = target.color; c.a = a; target.color = c; }, endValue, duration, Mathf.Lerp);
 
-        public static int DOKill(this Component target, bool complete = false) => DOTween.KillTarget(target, complete);
+        public static void DOKill(this Component target) => DOTween.KillTarget(target);
     }
 }

@@ -5,39 +5,25 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using UnityEngine.Events;
 using UnityEngine.Localization.Settings;
 using UnityEngine.Localization.Tables;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace UnityEngine.Localization
 {
-    [Serializable]
     public class LocalizedString
     {
-        public TableReference TableReference { get; set; }
-        public TableEntryReference TableEntryReference { get; set; }
+        readonly TableEntryReference _entry;
 
-        public LocalizedString() { }
+        public LocalizedString(TableReference tableReference, TableEntryReference entryReference) { _entry = entryReference; }
 
-        public LocalizedString(TableReference tableReference, TableEntryReference entryReference)
-        {
-            TableReference = tableReference;
-            TableEntryReference = entryReference;
-        }
-
-        public string GetLocalizedString(params object[] arguments) =>
-            LocalizationSettings.StringDatabase.GetLocalizedString(TableReference, TableEntryReference, arguments);
-
-        public override string ToString() => TableReference + "/" + TableEntryReference;
+        public string GetLocalizedString(params object[] arguments) => LocalizedStringDatabase.Text(_entry, arguments);
     }
 
-    [Serializable]
     public struct LocaleIdentifier
     {
         public string Code { get; }
         public LocaleIdentifier(string code) { Code = code ?? ""; }
-        public override string ToString() => Code;
     }
 
     public class Locale : ScriptableObject
@@ -47,35 +33,29 @@ namespace UnityEngine.Localization
 
         internal static Locale Make(string code, string localeName) =>
             new Locale { Identifier = new LocaleIdentifier(code), LocaleName = localeName };
-
-        public override string ToString() => LocaleName;
     }
 }
 
 namespace UnityEngine.Localization.Tables
 {
-    [Serializable]
+    // The table is named but never read: there are no string tables here.
     public struct TableReference
     {
-        public TableReference(string tableCollectionName) { TableCollectionName = tableCollectionName; }
-        public string TableCollectionName { get; }
+        public TableReference(string tableCollectionName) { }
         public static implicit operator TableReference(string tableCollectionName) => new TableReference(tableCollectionName);
-        public override string ToString() => TableCollectionName ?? "";
     }
 
-    [Serializable]
     public struct TableEntryReference
     {
         public TableEntryReference(string key) { Key = key; }
         public string Key { get; }
         public static implicit operator TableEntryReference(string key) => new TableEntryReference(key);
-        public override string ToString() => Key ?? "";
     }
 }
 
 namespace UnityEngine.Localization.Settings
 {
-    public enum FallbackBehavior { UseProjectSettings, DontUseFallback, UseFallback }
+    public enum FallbackBehavior { UseProjectSettings }
 
     public class LocalesProvider
     {
@@ -85,10 +65,9 @@ namespace UnityEngine.Localization.Settings
     public class LocalizedStringDatabase
     {
         // No string tables here: the entry's key stands for its text.
-        public string GetLocalizedString(TableReference tableReference, TableEntryReference tableEntryReference,
-            params object[] arguments)
+        internal static string Text(TableEntryReference entry, object[] arguments)
         {
-            string key = tableEntryReference.Key ?? "";
+            string key = entry.Key ?? "";
             if (arguments == null || arguments.Length == 0 || key.IndexOf('{') < 0) return key;
             try { return string.Format(CultureInfo.CurrentCulture, key, arguments); }
             catch (FormatException) { return key; }
@@ -97,7 +76,7 @@ namespace UnityEngine.Localization.Settings
         public AsyncOperationHandle<string> GetLocalizedStringAsync(TableReference tableReference,
             TableEntryReference tableEntryReference, Locale localeOverride = null,
             FallbackBehavior fallbackBehavior = FallbackBehavior.UseProjectSettings, params object[] arguments) =>
-            AsyncOperationHandle<string>.Done(GetLocalizedString(tableReference, tableEntryReference, arguments));
+            AsyncOperationHandle<string>.Done(Text(tableEntryReference, arguments));
     }
 
     public class LocalizationSettings : ScriptableObject
@@ -142,21 +121,6 @@ namespace UnityEngine.Localization.Settings
 
 namespace UnityEngine.Localization.Components
 {
-    public class LocalizeStringEvent : MonoBehaviour
-    {
-        public LocalizedString StringReference = new LocalizedString();
-        public UnityEvent<string> OnUpdateString = new UnityEvent<string>();
-
-        public void RefreshString() => OnUpdateString.Invoke(StringReference.GetLocalizedString());
-
-        void OnEnable()
-        {
-            LocalizationSettings.SelectedLocaleChanged += OnLocaleChanged;
-            RefreshString();
-        }
-
-        void OnDisable() => LocalizationSettings.SelectedLocaleChanged -= OnLocaleChanged;
-
-        void OnLocaleChanged(Locale locale) => RefreshString();
-    }
+    // SystemManager.cs imports this namespace and uses nothing in it; one blank type keeps it present.
+    public class LocalizeStringEvent : MonoBehaviour { }
 }

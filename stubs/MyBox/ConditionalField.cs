@@ -6,12 +6,5 @@ using System;
 [AttributeUsage(AttributeTargets.Field)]
 public sealed class ConditionalFieldAttribute : Attribute
 {
-    public string FieldToCheck { get; }
-    public object[] CompareValues { get; }
-
-    public ConditionalFieldAttribute(string fieldToCheck, params object[] compareValues)
-    {
-        FieldToCheck = fieldToCheck;
-        CompareValues = compareValues;
-    }
+    public ConditionalFieldAttribute(string fieldToCheck, params object[] compareValues) { }
 }

@@ -8,20 +8,14 @@ namespace QFramework
 {
     public interface IArchitecture
     {
-        void RegisterModel<T>(T model) where T : IModel;
-        void RegisterSystem<T>(T system) where T : ISystem;
-        void RegisterUtility<T>(T utility) where T : IUtility;
         T GetModel<T>() where T : class, IModel;
         T GetSystem<T>() where T : class, ISystem;
         T GetUtility<T>() where T : class, IUtility;
         void SendCommand<T>(T command) where T : ICommand;
-        TResult SendCommand<TResult>(ICommand<TResult> command);
         TResult SendQuery<TResult>(IQuery<TResult> query);
         void SendEvent<T>() where T : new();
         void SendEvent<T>(T e);
         IUnRegister RegisterEvent<T>(Action<T> onEvent);
-        void UnRegisterEvent<T>(Action<T> onEvent);
-        void Deinit();
     }
 
     /// <summary>
@@ -57,16 +51,6 @@ namespace QFramework
         }
 
         protected abstract void Init();
-
-        public void Deinit()
-        {
-            foreach (var system in _systems) system.Deinit();
-            foreach (var model in _models) model.Deinit();
-            _systems.Clear();
-            _models.Clear();
-            _container.Clear();
-            if (_instance == this) _instance = null;
-        }
 
         public void RegisterModel<TModel>(TModel model) where TModel : IModel
         {
@@ -104,12 +88,6 @@ namespace QFramework
             command.Execute();
         }
 
-        public TResult SendCommand<TResult>(ICommand<TResult> command)
-        {
-            command.SetArchitecture(this);
-            return command.Execute();
-        }
-
         public TResult SendQuery<TResult>(IQuery<TResult> query)
         {
             query.SetArchitecture(this);
@@ -119,7 +97,6 @@ namespace QFramework
         public void SendEvent<TEvent>() where TEvent : new() => _events.Send<TEvent>();
         public void SendEvent<TEvent>(TEvent e) => _events.Send(e);
         public IUnRegister RegisterEvent<TEvent>(Action<TEvent> onEvent) => _events.Register(onEvent);
-        public void UnRegisterEvent<TEvent>(Action<TEvent> onEvent) => _events.UnRegister(onEvent);
     }
 
     // ---- capability interfaces ----
@@ -140,14 +117,12 @@ namespace QFramework
     public interface IModel : ICanSetArchitecture, ICanGetUtility, ICanSendEvent
     {
         void Init();
-        void Deinit();
     }
 
     public interface ISystem : ICanSetArchitecture, ICanGetModel, ICanGetSystem, ICanGetUtility,
         ICanSendEvent, ICanRegisterEvent
     {
         void Init();
-        void Deinit();
     }
 
     public interface IUtility { }
@@ -156,12 +131,6 @@ namespace QFramework
         ICanSendCommand, ICanSendQuery, ICanSendEvent
     {
         void Execute();
-    }
-
-    public interface ICommand<TResult> : ICanSetArchitecture, ICanGetModel, ICanGetSystem,
-        ICanGetUtility, ICanSendCommand, ICanSendQuery, ICanSendEvent
-    {
-        TResult Execute();
     }
 
     public interface IQuery<TResult> : ICanSetArchitecture, ICanGetModel, ICanGetSystem, ICanSendQuery
@@ -176,8 +145,8 @@ namespace QFramework
         IArchitecture IBelongToArchitecture.GetArchitecture() => _architecture;
         void ICanSetArchitecture.SetArchitecture(IArchitecture architecture) => _architecture = architecture;
         void IModel.Init() => OnInit();
-        void IModel.Deinit() => OnDeinit();
         protected abstract void OnInit();
+        // GameDBModel overrides it; nothing here deinitialises the architecture, so it is not called.
         protected virtual void OnDeinit() { }
     }
 
@@ -187,9 +156,7 @@ namespace QFramework
         IArchitecture IBelongToArchitecture.GetArchitecture() => _architecture;
         void ICanSetArchitecture.SetArchitecture(IArchitecture architecture) => _architecture = architecture;
         void ISystem.Init() => OnInit();
-        void ISystem.Deinit() => OnDeinit();
         protected abstract void OnInit();
-        protected virtual void OnDeinit() { }
 
         // src/BattleManageSystem.6.cs calls GetUtility<T>() without `this.` from a system.
         protected T GetUtility<T>() where T : class, IUtility => _architecture.GetUtility<T>();
@@ -202,15 +169,6 @@ namespace QFramework
         void ICanSetArchitecture.SetArchitecture(IArchitecture architecture) => _architecture = architecture;
         void ICommand.Execute() => OnExecute();
         protected abstract void OnExecute();
-    }
-
-    public abstract class AbstractCommand<TResult> : ICommand<TResult>
-    {
-        private IArchitecture _architecture;
-        IArchitecture IBelongToArchitecture.GetArchitecture() => _architecture;
-        void ICanSetArchitecture.SetArchitecture(IArchitecture architecture) => _architecture = architecture;
-        TResult ICommand<TResult>.Execute() => OnExecute();
-        protected abstract TResult OnExecute();
     }
 
     public abstract class AbstractQuery<TResult> : IQuery<TResult>
@@ -245,9 +203,6 @@ namespace QFramework
     {
         public static void SendCommand<T>(this ICanSendCommand self, T command) where T : ICommand =>
             self.GetArchitecture().SendCommand(command);
-
-        public static TResult SendCommand<TResult>(this ICanSendCommand self, ICommand<TResult> command) =>
-            self.GetArchitecture().SendCommand(command);
     }
 
     public static class CanSendQueryExtension
@@ -269,8 +224,5 @@ namespace QFramework
     {
         public static IUnRegister RegisterEvent<T>(this ICanRegisterEvent self, Action<T> onEvent) =>
             self.GetArchitecture().RegisterEvent(onEvent);
-
-        public static void UnRegisterEvent<T>(this ICanRegisterEvent self, Action<T> onEvent) =>
-            self.GetArchitecture().UnRegisterEvent(onEvent);
     }
 }

@@ -99,7 +99,7 @@ namespace QFramework
     /// <summary>A value holder; src only reads and writes Value.</summary>
     public class BindableProperty<T>
     {
-        public BindableProperty(T defaultValue = default) { Value = defaultValue; }
+        public BindableProperty(T defaultValue) { Value = defaultValue; }
 
         public T Value { get; set; }
     }

@@ -16,11 +16,10 @@ namespace QFramework
         private readonly Func<T> _factory;
         private readonly Action<T> _resetMethod;
 
-        public SimpleObjectPool(Func<T> factoryMethod, Action<T> resetMethod = null, int initCount = 0)
+        public SimpleObjectPool(Func<T> factoryMethod, Action<T> resetMethod)
         {
             _factory = factoryMethod;
             _resetMethod = resetMethod;
-            for (int i = 0; i < initCount; i++) _cache.Push(_factory());
         }
 
         public int CurCount => _cache.Count;
@@ -29,7 +28,7 @@ namespace QFramework
 
         public bool Recycle(T obj)
         {
-            _resetMethod?.Invoke(obj);
+            _resetMethod(obj);
             _cache.Push(obj);
             return true;
         }

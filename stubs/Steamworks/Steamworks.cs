@@ -1,17 +1,9 @@
-// Stand-in for Steamworks.NET (Steamworks): no Steam client is contacted. SteamAPI starts at
-// once; SteamUserStats keeps the achievements and stats set during the run in memory, and
-// StoreStats has nowhere to send them.
+// Stand-in for Steamworks.NET (Steamworks): no Steam client is contacted. SteamUserStats keeps
+// the achievements and stats set during the run in memory, and StoreStats has nowhere to send them.
 using System.Collections.Generic;
 
 namespace Steamworks
 {
-    public static class SteamAPI
-    {
-        public static bool Init() => true;
-        public static void RunCallbacks() { }
-        public static void Shutdown() { }
-    }
-
     public static class SteamUserStats
     {
         static readonly HashSet<string> achieved = new HashSet<string>();
@@ -19,7 +11,6 @@ namespace Steamworks
 
         public static bool SetAchievement(string pchName) { achieved.Add(pchName); return true; }
         public static bool GetAchievement(string pchName, out bool pbAchieved) { pbAchieved = achieved.Contains(pchName); return true; }
-        public static bool ClearAchievement(string pchName) { achieved.Remove(pchName); return true; }
         public static bool SetStat(string pchName, int nData) { stats[pchName] = nData; return true; }
         public static bool GetStat(string pchName, out int pData) { stats.TryGetValue(pchName, out pData); return true; }
         public static bool StoreStats() => true;

@@ -30,8 +30,7 @@ namespace UnityEngine
 
     public class RectOffset
     {
-        public int left, right, top, bottom;
-        public int horizontal => left + right;
+        public int top, bottom;
         public int vertical => top + bottom;
     }
 

@@ -28,8 +28,7 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        protected readonly EventSystem m_EventSystem;
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public struct RaycastResult
@@ -39,7 +38,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left, Right }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
@@ -75,7 +74,7 @@ namespace UnityEngine.EventSystems
         public void SetSelectedGameObject(GameObject selected)
         {
             var pointer = new BaseEventData(this);
-            if (m_Selecting) throw new Exception("Attempting to select " + selected + " while already selecting an object.");
+            if (m_Selecting) throw new InvalidOperationException("SetSelectedGameObject(" + selected + ") was called from inside a select or deselect handler.");
             m_Selecting = true;
             try
             {
@@ -115,12 +114,7 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public enum EventTriggerType
-    {
-        PointerDown = 2,
-        PointerUp = 3,
-        PointerClick = 4,
-    }
+    public enum EventTriggerType { PointerDown, PointerUp, PointerClick }
 
     /// <summary>Runs the callbacks its entries give for the pointer events it receives.</summary>
     public class EventTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler

@@ -4,7 +4,6 @@
 // from code.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -15,15 +14,13 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         // A call bound in the scene: the target object and its method (kept as a delegate bound to
-        // it), and the argument the binding gives, if any. A copy made by Instantiate points the
-        // target at the copy's object, and the call is then bound to that.
+        // it). A copy made by Instantiate points the target at the copy's object, and the call is
+        // then bound to that.
         [Serializable]
         internal sealed class PersistentCall
         {
             public Object target;
             public Delegate method;
-            public bool hasArgument;
-            public object argument;
 
             public Delegate Bound()
             {
@@ -47,31 +44,17 @@ namespace UnityEngine.Events
         protected void AddDelegate(Delegate d) { if (d != null) Listeners.Add(d); }
         protected void RemoveDelegate(Delegate d) => _listeners?.Remove(d);
 
-        internal void AddPersistent(Delegate method, bool hasArgument, object argument)
-        {
-            persistentCalls.Add(new PersistentCall
-            {
-                target = method.Target as Object,
-                method = method,
-                hasArgument = hasArgument,
-                argument = argument,
-            });
-        }
+        internal void AddPersistent(Delegate method) =>
+            persistentCalls.Add(new PersistentCall { target = method.Target as Object, method = method });
 
-        // Persistent calls run first, then the runtime listeners; both are taken before any runs,
-        // so a listener may add or remove listeners while it runs. args are the event's arguments.
-        protected Delegate[] RunPersistentCalls(object[] args)
+        // The persistent calls, then the runtime listeners; all are taken before any runs, so a
+        // listener may add or remove listeners while it runs.
+        protected List<Delegate> Calls()
         {
-            var calls = persistentCalls.ToArray();
-            var listeners = _listeners?.ToArray() ?? Array.Empty<Delegate>();
-            foreach (var call in calls)
-            {
-                var d = call.Bound();
-                object[] callArgs = call.hasArgument ? new[] { call.argument }
-                    : d.Method.GetParameters().Length == 0 ? Array.Empty<object>() : args;
-                d.Method.Invoke(d.Target, BindingFlags.DoNotWrapExceptions, null, callArgs, null);
-            }
-            return listeners;
+            var calls = new List<Delegate>();
+            foreach (var call in persistentCalls) calls.Add(call.Bound());
+            if (_listeners != null) calls.AddRange(_listeners);
+            return calls;
         }
     }
 
@@ -83,7 +66,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
-            foreach (var d in RunPersistentCalls(Array.Empty<object>())) ((UnityAction)d)();
+            foreach (var d in Calls()) ((UnityAction)d)();
         }
     }
 
@@ -95,7 +78,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
-            foreach (var d in RunPersistentCalls(new object[] { arg0 })) ((UnityAction<T0>)d)(arg0);
+            foreach (var d in Calls()) ((UnityAction<T0>)d)(arg0);
         }
     }
 }
@@ -108,27 +91,9 @@ namespace UnityEditor.Events
     public static class UnityEventTools
     {
         public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call)
-            => unityEvent.AddPersistent(call, false, null);
+            => unityEvent.AddPersistent(call);
 
         public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call)
-            => unityEvent.AddPersistent(call, false, null);
-
-        public static void AddVoidPersistentListener(UnityEventBase unityEvent, UnityAction call)
-            => unityEvent.AddPersistent(call, false, null);
-
-        public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument)
-            => unityEvent.AddPersistent(call, true, argument);
-
-        public static void AddFloatPersistentListener(UnityEventBase unityEvent, UnityAction<float> call, float argument)
-            => unityEvent.AddPersistent(call, true, argument);
-
-        public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument)
-            => unityEvent.AddPersistent(call, true, argument);
-
-        public static void AddStringPersistentListener(UnityEventBase unityEvent, UnityAction<string> call, string argument)
-            => unityEvent.AddPersistent(call, true, argument);
-
-        public static void AddObjectPersistentListener<T>(UnityEventBase unityEvent, UnityAction<T> call, T argument) where T : UnityEngine.Object
-            => unityEvent.AddPersistent(call, true, argument);
+            => unityEvent.AddPersistent(call);
     }
 }

@@ -10,11 +10,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum TextOverflowModes
-    {
-        Overflow = 0,
-        Truncate = 3,
-    }
+    public enum TextOverflowModes { Overflow, Truncate }
 
     public class TMP_FontAsset : ScriptableObject { }
 

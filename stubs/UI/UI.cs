@@ -9,14 +9,8 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public enum CanvasUpdate
-    {
-        Prelayout = 0,
-        Layout = 1,
-        PostLayout = 2,
-        PreRender = 3,
-        LatePreRender = 4,
-    }
+    // Only named by FixScrollRect's Rebuild override; nothing is laid out here.
+    public enum CanvasUpdate { }
 
     public abstract class Graphic : UIBehaviour
     {
@@ -69,7 +63,7 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
     {
-        public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
+        public enum Transition { ColorTint, SpriteSwap }
 
         bool m_Interactable = true;
 
@@ -199,7 +193,7 @@ namespace UnityEngine.UI
 
     public class Scrollbar : Selectable
     {
-        public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
+        public enum Direction { LeftToRight, BottomToTop }
 
         float m_Size = 0.2f;
 
@@ -219,8 +213,8 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour
     {
-        public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
-        public enum ScrollbarVisibility { Permanent = 0, AutoHide = 1, AutoHideAndExpandViewport = 2 }
+        public enum MovementType { Elastic, Clamped }
+        public enum ScrollbarVisibility { Permanent, AutoHide }
 
         public RectTransform content { get; set; }
         public bool horizontal { get; set; } = true;

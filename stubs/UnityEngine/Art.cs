@@ -1,7 +1,5 @@
 // Stand-in for UnityEngine's art assets (Sprite, Texture, RenderTexture, Material, AudioClip) and
 // Gizmos: blank placeholders holding only what the game reads.
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     public sealed partial class Sprite
@@ -13,14 +11,13 @@ namespace UnityEngine
     public class Texture : Object { }
     public class RenderTexture : Texture { }
 
+    // Nothing is drawn and nothing reads a shader property back, so setting one keeps nothing.
     public class Material : Object
     {
-        // Shader properties set by name; a copy made from another material starts with its values.
-        readonly Dictionary<string, object> _properties = new Dictionary<string, object>();
         public Material() { }
-        public Material(Material source) { if (source != null) { name = source.name; foreach (var kv in source._properties) _properties[kv.Key] = kv.Value; } }
-        public void SetFloat(string name, float value) => _properties[name] = value;
-        public void SetColor(string name, Color value) => _properties[name] = value;
+        public Material(Material source) { if (source != null) name = source.name; }
+        public void SetFloat(string name, float value) { }
+        public void SetColor(string name, Color value) { }
     }
 
     public sealed class AudioClip : Object

@@ -19,14 +19,13 @@ namespace UnityEngine
         internal override string GetName() => gameObjectValue != null ? gameObjectValue.name : base.GetName();
         internal override void SetName(string value) { if (gameObjectValue != null) gameObjectValue.name = value; else base.SetName(value); }
 
-        public bool CompareTag(string tag) => gameObjectValue.CompareTag(tag);
         public T GetComponent<T>() => gameObjectValue.GetComponent<T>();
         public Component GetComponent(Type type) => gameObjectValue.GetComponent(type);
         public T[] GetComponents<T>() => gameObjectValue.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObjectValue.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObjectValue.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>(bool includeInactive = false) => gameObjectValue.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObjectValue.GetComponentsInParent<T>(includeInactive);
+        public T GetComponentInParent<T>() => gameObjectValue.GetComponentInParent<T>();
+        public T[] GetComponentsInParent<T>() => gameObjectValue.GetComponentsInParent<T>();
     }
 
     public partial class Behaviour
@@ -51,18 +50,15 @@ namespace UnityEngine
     {
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            if (routine == null) throw new NullReferenceException("routine is null");
             if (gameObjectValue == null || !gameObjectValue.activeInHierarchy || destroyed)
             {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                Debug.LogError("StartCoroutine on '" + name + "': the object is inactive, so the coroutine does not start.");
                 return null;
             }
             return Player.StartCoroutine(this, routine);
         }
 
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.Stop(); }
-
-        internal void StopAllCoroutines() => Player.StopCoroutines(this);
     }
 
     public class YieldInstruction { }
@@ -76,7 +72,6 @@ namespace UnityEngine
         // What the coroutine waits for: the update count it yielded at, a clock time, another coroutine.
         internal long yieldStamp;
         internal float resumeAt = float.NegativeInfinity;
-        internal bool realtime;
         internal Coroutine waitFor;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
@@ -96,13 +91,6 @@ namespace UnityEngine
         public object Current => null;
         public bool MoveNext() => keepWaiting;
         public virtual void Reset() { }
-    }
-
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float _until;
-        public WaitForSecondsRealtime(float time) { _until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < _until;
     }
 
     public sealed class WaitUntil : CustomYieldInstruction

@@ -63,8 +63,7 @@ namespace UnityEngine
             }
             if (typeof(Transform).IsAssignableFrom(type)) return _transform;
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && GetComponent(t) == null) AddComponent(t);
+                if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             var c = (Component)Player.CreateInstance(type);
             c.gameObject = this;
             components.Add(c);
@@ -125,22 +124,23 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T GetComponentInParent<T>(bool includeInactive = false)
+        // From this object up through its parents; inactive objects are skipped.
+        public T GetComponentInParent<T>()
         {
             for (var t = _transform; t != null; t = t.parent)
             {
-                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
+                if (!t.gameObject.activeInHierarchy) continue;
                 var c = t.gameObject.GetComponent<T>();
                 if (c != null) return c;
             }
             return default;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        public T[] GetComponentsInParent<T>()
         {
             var list = new List<T>();
             for (var t = _transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
+                if (t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
             return list.ToArray();
         }
 

@@ -5,16 +5,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    // The keys the game reads (the host presses them by name); Mouse0..Mouse2 stand in a row, as
+    // GetMouseButton(n) reads Mouse0 + n.
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        Mouse0 = 323, Mouse1, Mouse2,
+        Escape, C, E, G, I, P, Q, S, T, Z,
+        LeftShift, RightShift, LeftControl, RightControl, LeftAlt, RightAlt,
+        Mouse0, Mouse1, Mouse2,
     }
 
     public static class Input

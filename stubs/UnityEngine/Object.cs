@@ -6,7 +6,7 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
     public enum FindObjectsInactive { Exclude, Include }
 
     public partial class Object
@@ -51,7 +51,7 @@ namespace UnityEngine
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
             if (go is null) return;
-            if (go.transform.parent != null) { Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects."); return; }
+            if (go.transform.parent != null) { Debug.LogWarning("DontDestroyOnLoad: '" + go.name + "' has a parent, so it is not kept."); return; }
             go.dontDestroyOnLoad = true;
         }
 

@@ -89,16 +89,14 @@ namespace UnityEngine.StandIn
             HasQuit = true;
             foreach (var c in scripts.ToArray())
                 if (c.awoken && !c.destroyed && IsLive(c.gameObjectValue)) Call(HooksOf(c).OnApplicationQuit, c);
-            foreach (var go in sceneObjects.ToArray())
-                if (!go.destroyed && go.transform.parentValue == null) DestroyNow(go);
+            DestroyRoots(false);
             Compact();
         }
 
         /// <summary>Destroys every object (OnDisable/OnDestroy run), then forgets them, coroutines, pending calls, preferences and the clock.</summary>
         public static void Reset()
         {
-            foreach (var go in sceneObjects.ToArray())
-                if (!go.destroyed && go.transform.parentValue == null) DestroyNow(go);
+            DestroyRoots(false);
             foreach (var go in sceneObjects) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
             sceneObjects.Clear(); scripts.Clear(); destroys.Clear();
             foreach (var co in coroutines) co.Stop();
@@ -213,7 +211,7 @@ namespace UnityEngine.StandIn
             }
             else if (obj is Component comp)
             {
-                if (comp is Transform) { Debug.LogError("Can't destroy Transform component of '" + comp.name + "'."); return; }
+                if (comp is Transform) { Debug.LogError("Destroy: '" + comp.name + "' keeps its Transform; destroy the GameObject instead."); return; }
                 bool live = IsLive(comp.gameObjectValue);
                 Deactivate(comp, true);
                 if (live && comp.awoken) Call(HooksOf(comp).OnDestroy, comp);
@@ -221,6 +219,15 @@ namespace UnityEngine.StandIn
                 comp.destroyed = true;
             }
             else obj.destroyed = true;
+        }
+
+        // Destroys the scene's root objects (with their children), but for the DontDestroyOnLoad
+        // ones when keepDontDestroyOnLoad.
+        static void DestroyRoots(bool keepDontDestroyOnLoad)
+        {
+            foreach (var go in sceneObjects.ToArray())
+                if (!go.destroyed && go.transform.parentValue == null && !(keepDontDestroyOnLoad && go.dontDestroyOnLoad))
+                    DestroyNow(go);
         }
 
         static void Compact()
@@ -240,8 +247,7 @@ namespace UnityEngine.StandIn
             {
                 string name = pendingScene;
                 pendingScene = null;
-                foreach (var go in sceneObjects.ToArray())
-                    if (!go.destroyed && go.transform.parentValue == null && !go.dontDestroyOnLoad) DestroyNow(go);
+                DestroyRoots(true);
                 Compact();
                 // As when Unity loads a scene: every object is built, then Awake/OnEnable run.
                 int first = sceneObjects.Count;

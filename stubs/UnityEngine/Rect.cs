@@ -10,7 +10,6 @@ namespace UnityEngine
 
         public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
 
-        public Vector2 position => new Vector2(x, y);
         public Vector2 size => new Vector2(width, height);
         public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
         public float xMin => Math.Min(x, x + width);
@@ -20,7 +19,6 @@ namespace UnityEngine
 
         public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
         public bool Overlaps(Rect o) => o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax;
-        public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";
     }
 
     public struct Bounds
@@ -36,6 +34,5 @@ namespace UnityEngine
     {
         public int value;
         public static implicit operator int(LayerMask m) => m.value;
-        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
     }
 }

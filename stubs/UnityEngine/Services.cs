@@ -9,39 +9,31 @@ namespace UnityEngine
 {
     public static class Time
     {
-        static float _timeScale = 1f;
-
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static int frameCount { get; private set; }
-        internal static float realtimeSinceStartup => unscaledTime;
 
-        public static float timeScale
-        {
-            get => _timeScale;
-            set { if (value < 0f) throw new ArgumentException("Time.timeScale can't be negative."); _timeScale = value; }
-        }
+        public static float timeScale { get; set; } = 1f;
 
         internal static void Advance(float dt)
         {
             frameCount++;
             unscaledDeltaTime = dt;
-            deltaTime = dt * _timeScale;
+            deltaTime = dt * timeScale;
             time += deltaTime;
             unscaledTime += dt;
         }
 
         internal static void ResetClock()
         {
-            _timeScale = 1f; deltaTime = 0f; unscaledDeltaTime = 0f; time = 0f; unscaledTime = 0f; frameCount = 0;
+            timeScale = 1f; deltaTime = 0f; unscaledDeltaTime = 0f; time = 0f; unscaledTime = 0f; frameCount = 0;
         }
     }
 
     public static class Debug
     {
-        public static void Log(object message) => Console.Out.WriteLine(message);
         public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
         public static void LogError(object message, Object context) => Console.Error.WriteLine("Error: " + message + (context is null ? "" : " (" + context.name + ")"));

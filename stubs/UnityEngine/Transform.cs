@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.Transform and RectTransform: the parent/child hierarchy with sibling
 // order, local position/rotation/scale composed into world values, and a RectTransform's anchors,
 // pivot and size giving its rect (no layout system).
-using System;
 using System.Collections.Generic;
 using UnityEngine.StandIn;
 
@@ -21,7 +20,6 @@ namespace UnityEngine
 
         public Transform GetChild(int index)
         {
-            if (index < 0 || index >= children.Count) throw new ArgumentOutOfRangeException(nameof(index), "Transform child out of bounds");
             return children[index];
         }
 

@@ -1,8 +1,8 @@
 // Stand-in for small Unity modules the game imports: UnityEngine.U2D.Animation's SpriteResolver
-// (keeps the category and label set on it; there are no sprite libraries here to swap sprites
-// from), and namespaces the game imports without using anything in them
-// (UnityEngine.Rendering, UnityEngine.Animations), each with one blank type, and GraphicsBuffer,
-// which two files import with `using static` and use nothing of.
+// (there are no sprite libraries here, so setting a category and label swaps nothing), and
+// namespaces the game imports without using anything in them (UnityEngine.Rendering,
+// UnityEngine.Animations), each with one blank type, and GraphicsBuffer, which two files import
+// with `using static` and use nothing of.
 namespace UnityEngine
 {
     public sealed class GraphicsBuffer { }
@@ -12,18 +12,7 @@ namespace UnityEngine.U2D.Animation
 {
     public sealed class SpriteResolver : MonoBehaviour
     {
-        [SerializeField] string m_Category = "";
-        [SerializeField] string m_Label = "";
-
-        public bool SetCategoryAndLabel(string category, string label)
-        {
-            m_Category = category ?? "";
-            m_Label = label ?? "";
-            return true;
-        }
-
-        public string GetCategory() => m_Category;
-        public string GetLabel() => m_Label;
+        public void SetCategoryAndLabel(string category, string label) { }
     }
 }
 
@@ -34,6 +23,5 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine.Animations
 {
-    [System.Flags]
-    public enum Axis { None = 0, X = 1, Y = 2, Z = 4 }
+    public enum Axis { }
 }

@@ -79,9 +79,9 @@ namespace UnityEngine
             }
         }
 
-        public void Clear(bool withChildren = true)
+        public void Clear()
         {
-            foreach (var ps in Systems(withChildren)) ps._hasParticles = false;
+            foreach (var ps in Systems(true)) ps._hasParticles = false;
         }
 
         public bool IsAlive(bool withChildren = true)

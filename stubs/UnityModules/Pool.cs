@@ -9,7 +9,6 @@ namespace UnityEngine.Pool
 {
     public interface IObjectPool<T> where T : class
     {
-        int CountInactive { get; }
         T Get();
         void Release(T element);
         void Clear();
@@ -26,8 +25,6 @@ namespace UnityEngine.Pool
         public ObjectPool(Func<T> createFunc, Action<T> actionOnGet = null, Action<T> actionOnRelease = null,
             Action<T> actionOnDestroy = null, bool collectionCheck = true, int defaultCapacity = 10, int maxSize = 10000)
         {
-            if (createFunc == null) throw new ArgumentNullException(nameof(createFunc));
-            if (maxSize <= 0) throw new ArgumentException("Max Size must be greater than 0", nameof(maxSize));
             _inactive = new Stack<T>(defaultCapacity);
             _createFunc = createFunc;
             _actionOnGet = actionOnGet;
@@ -37,36 +34,22 @@ namespace UnityEngine.Pool
             _maxSize = maxSize;
         }
 
-        public int CountAll { get; private set; }
-        public int CountActive => CountAll - CountInactive;
-        public int CountInactive => _inactive.Count;
-
         public T Get()
         {
-            T element;
-            if (_inactive.Count == 0)
-            {
-                element = _createFunc();
-                CountAll++;
-            }
-            else element = _inactive.Pop();
+            T element = _inactive.Count == 0 ? _createFunc() : _inactive.Pop();
             _actionOnGet?.Invoke(element);
             return element;
         }
 
         public void Release(T element)
         {
-            if (_collectionCheck && _inactive.Count > 0)
+            if (_collectionCheck)
                 foreach (var e in _inactive)
                     if (ReferenceEquals(e, element))
-                        throw new InvalidOperationException("Trying to release an object that has already been released to the pool.");
+                        throw new InvalidOperationException("ObjectPool.Release: " + element + " is in the pool already.");
             _actionOnRelease?.Invoke(element);
-            if (CountInactive < _maxSize) _inactive.Push(element);
-            else
-            {
-                CountAll--;
-                _actionOnDestroy?.Invoke(element);
-            }
+            if (_inactive.Count < _maxSize) _inactive.Push(element);
+            else _actionOnDestroy?.Invoke(element);
         }
 
         public void Clear()
@@ -74,7 +57,6 @@ namespace UnityEngine.Pool
             if (_actionOnDestroy != null)
                 foreach (var e in _inactive) _actionOnDestroy(e);
             _inactive.Clear();
-            CountAll = 0;
         }
     }
 }

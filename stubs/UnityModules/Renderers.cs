@@ -83,7 +83,7 @@ namespace UnityEngine
         {
             if (index < 0 || index >= m_Positions.Length)
             {
-                Debug.LogError("LineRenderer.SetPosition index out of bounds!");
+                Debug.LogError("LineRenderer.SetPosition: no position " + index + " among " + m_Positions.Length + ".");
                 return;
             }
             m_Positions[index] = position;
