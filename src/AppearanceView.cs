@@ -87,6 +87,7 @@ public class AppearanceView : MonoBehaviour, IController
     {
         // The list is rebuilt from the saved state and the outfit is set back to the saved hair,
         // eye and colour, so anything not confirmed is dropped.
+        _EquipTransmogDict = new Dictionary<EquipmentSlotType, EquipTransmogInfo>(this.SendQuery(new HeroSaveQuery()).EquipTransmogDict);
         RefreshAppearanceView(_CurrentEquipSlotIdx);
         
         Dictionary<PlayerPartType, int> playerPartDict = this.SendQuery(new HeroSaveQuery()).PlayerPartDict;

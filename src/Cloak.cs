@@ -31,7 +31,7 @@ public class Cloak : Equipment
         if (challengeType == ChallengeType.DemonicAbyss)
         {
             // Demonic Abyss caps experience at the sum still needed to reach level 8, plus
-            // 800000000 of overflow. From level 1 that is 82000000 + 800000000 = 882000000, which
+            // 800000000 of overflow. From level 1 that is 163000000 + 800000000 = 963000000, which
             // fits in an int.
             for (int i = this.Level; i < 8; i++)
             {
