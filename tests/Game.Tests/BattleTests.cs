@@ -12,14 +12,11 @@ using Xunit;
 /// The battle core: a story battle started as BattleManager starts it, a kill through the damage
 /// path, and the hit rules it rests on.
 /// </summary>
-public class BattleTests : IDisposable
+public class BattleTests : GameTest
 {
     readonly IArchitecture _Core;
     readonly BattleManageSystem _Bms;
     readonly BattleStatsModel _Battle;
-    readonly GameStates _State = GameCore.GameState.Value;
-    readonly List<IUnRegister> _Handlers = new List<IUnRegister>();
-    readonly List<GameObject> _Displays = new List<GameObject>();
 
     public BattleTests()
     {
@@ -28,15 +25,6 @@ public class BattleTests : IDisposable
         _Bms = _Core.GetSystem<BattleManageSystem>();
         _Battle = _Core.GetModel<BattleStatsModel>();
     }
-
-    public void Dispose()
-    {
-        _Handlers.ForEach(h => h.UnRegister());
-        _Displays.ForEach(UnityEngine.Object.DestroyImmediate);
-        GameCore.GameState.Value = _State;
-    }
-
-    void On<T>(Action<T> handler) => _Handlers.Add(_Core.RegisterEvent(handler));
 
     /// <summary>The first story stage, started as BattleManager starts it.</summary>
     BattleUnit StartStoryBattle(int seed)
@@ -53,13 +41,12 @@ public class BattleTests : IDisposable
     /// </summary>
     BattleUnitDisplay DisplayOf(BattleUnit unit)
     {
-        var display = TestGame.Make<BattleUnitDisplay>(d =>
+        var display = Make<BattleUnitDisplay>(d =>
         {
             d.BattlePosition = unit.BattlePosition;
             d.UnitDisplay.gameObject.AddComponent<EventTrigger>();
             d.ResourceBorders = new Sprite[3];
         });
-        _Displays.Add(display.gameObject);
         display.Init();
         display.UnitAnimCtr.Parent = display;
         return display;

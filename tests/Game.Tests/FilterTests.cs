@@ -10,14 +10,12 @@ using Xunit;
 /// (DropItemView's auto pickup, with the options set through ItemFilterView's handlers), the
 /// advanced rules (FilterManager) it is judged by, and the inventory batch rules.
 /// </summary>
-public class FilterTests : IDisposable
+public class FilterTests : GameTest
 {
     readonly IArchitecture core;
     readonly ItemManageSystem items;
     readonly FilterManager filters;
     readonly HeroSaveData hero;
-    readonly GameStates savedState = GameCore.GameState.Value;
-    readonly List<MonoBehaviour> made = new List<MonoBehaviour>();
     // Base equipment the code names only by number (ItemDB's WorldDropEquipmentId).
     const int Helmet = 83, LegendChest = 108;
     // Stats modifier ids of helmet affixes: AttackSpeed (prefix), Dexterity (suffix).
@@ -30,22 +28,6 @@ public class FilterTests : IDisposable
         items = core.GetSystem<ItemManageSystem>();
         filters = core.GetUtility<FilterManager>();
         UnityEngine.Random.InitState(11);
-    }
-
-    public void Dispose()
-    {
-        GameCore.GameState.Value = savedState;
-        foreach (MonoBehaviour behaviour in made)
-        {
-            UnityEngine.Object.DestroyImmediate(behaviour.gameObject);
-        }
-    }
-
-    T Make<T>(Action<T> wire = null) where T : MonoBehaviour
-    {
-        T behaviour = TestGame.Make(wire);
-        made.Add(behaviour);
-        return behaviour;
     }
 
     int Gold => core.GetModel<GameCoreModel>().GameSaveData.GetSharedCurrency(SharedCurrencyType.Gold);

@@ -13,27 +13,9 @@ using Xunit;
 /// shop it names unlocked, a guild feature bought, a guidance lesson offered on its panel and opened
 /// from the help button, and the old step-by-step tutorial window.
 /// </summary>
-public class GuidanceTests : IDisposable
+public class GuidanceTests : GameTest
 {
     static IArchitecture Core => TestGame.Core;
-    readonly GameStates _SavedState = GameCore.GameState.Value;
-    readonly List<GameObject> _Made = new List<GameObject>();
-
-    /// <summary>A scene behaviour (TestGame.Make), taken away again when the test ends.</summary>
-    T Make<T>(Action<T> wire = null) where T : MonoBehaviour
-    {
-        T behaviour = TestGame.Make(wire);
-        _Made.Add(behaviour.gameObject);
-        return behaviour;
-    }
-
-    public void Dispose()
-    {
-        foreach (var made in _Made) UnityEngine.Object.Destroy(made);
-        Player.Frame(0f);
-        GameCore.GameState.Value = _SavedState;
-    }
-
     /// <summary>A new hero in the main screen, with no window left open by an earlier test.</summary>
     static HeroSaveData NewHeroInMainScreen()
     {

@@ -9,13 +9,12 @@ using Xunit;
 /// Items through the systems as the inventory, shop, buyback and craft views call them, on the
 /// main screen with a new hero.
 /// </summary>
-public class ItemTests : IDisposable
+public class ItemTests : GameTest
 {
     readonly IArchitecture core;
     readonly ItemManageSystem items;
     readonly CraftSystem craft;
     readonly PlayerModel player;
-    readonly GameStates savedState = GameCore.GameState.Value;
     // Base equipment the code names only by number (ItemDB's WorldDropEquipmentId).
     const int Helmet = 83, Ring = 97;
 
@@ -31,24 +30,13 @@ public class ItemTests : IDisposable
         UnityEngine.Random.InitState(7);
     }
 
-    readonly List<MonoBehaviour> made = new List<MonoBehaviour>();
+    SoundManager madeSoundManager;
 
-    T Make<T>() where T : MonoBehaviour
+    public override void Dispose()
     {
-        T behaviour = TestGame.Make<T>();
-        made.Add(behaviour);
-        return behaviour;
-    }
-
-    public void Dispose()
-    {
-        GameCore.GameState.Value = savedState;
-        foreach (MonoBehaviour behaviour in made)
-        {
-            UnityEngine.Object.DestroyImmediate(behaviour.gameObject);
-        }
+        base.Dispose();
         // So that a scene the host loads later makes its own managers.
-        if (made.Contains(SoundManager.Instance))
+        if (madeSoundManager != null && ReferenceEquals(SoundManager.Instance, madeSoundManager))
         {
             typeof(SoundManager).GetProperty(nameof(SoundManager.Instance)).SetValue(null, null);
         }
@@ -412,7 +400,7 @@ public class ItemTests : IDisposable
         Assert.True(locked.IsLocked);
         if (SoundManager.Instance == null)
         {
-            Make<SoundManager>();
+            madeSoundManager = Make<SoundManager>();
         }
 
         // The "Epic and below" button, confirmed.

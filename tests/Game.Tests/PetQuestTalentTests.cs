@@ -12,13 +12,9 @@ using Xunit;
 /// them: an egg hatched and its pet levelled, a bounty taken, advanced by kills, claimed,
 /// abandoned and retaken, and a talent learned, undone and committed on the talent tree view.
 /// </summary>
-public class PetQuestTalentTests : IDisposable
+public class PetQuestTalentTests : GameTest
 {
     static IArchitecture Core => TestGame.Core;
-    readonly GameStates _SavedState = GameCore.GameState.Value;
-
-    public void Dispose() => GameCore.GameState.Value = _SavedState;
-
     /// <summary>A new hero, loaded and standing in the main screen as MainSceneManager leaves it.</summary>
     static HeroSaveData NewHeroInMainScreen()
     {

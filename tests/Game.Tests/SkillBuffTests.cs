@@ -9,22 +9,11 @@ using Xunit;
 /// BattleManager.Start's InitBattleStatsCommand and InitPlayerUnits and BattleManager.InitBattle's
 /// wave spawn, and each frame runs BattleManager.Update's two calls.
 /// </summary>
-public class SkillBuffTests : IDisposable
+public class SkillBuffTests : GameTest
 {
     const float Frame = 0.02f;
 
     readonly IArchitecture _Core = TestGame.Core;
-    readonly GameStates _State = GameCore.GameState.Value;
-    readonly List<IUnRegister> _Handlers = new List<IUnRegister>();
-
-    public void Dispose()
-    {
-        _Handlers.ForEach(h => h.UnRegister());
-        GameCore.GameState.Value = _State;
-    }
-
-    void On<T>(Action<T> handler) => _Handlers.Add(_Core.RegisterEvent(handler));
-
     /// <summary>
     /// A new hero, with skillId on a skill stone in skill slot 0 and so first in its cast
     /// sequence, put into a story battle.

@@ -85,3 +85,32 @@ public static class TestGame
         return bms.GetPlayerUnit();
     }
 }
+
+/// <summary>
+/// A test's own traces, taken away when it ends: the event handlers it registered, the scene
+/// behaviours it made and the game state it started in.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    readonly GameStates _SavedState = GameCore.GameState.Value;
+    readonly List<IUnRegister> _Handlers = new List<IUnRegister>();
+    readonly List<GameObject> _Made = new List<GameObject>();
+
+    /// <summary>Listens to a game event for the rest of the test.</summary>
+    protected void On<T>(Action<T> handler) => _Handlers.Add(TestGame.Core.RegisterEvent(handler));
+
+    /// <summary>A scene behaviour (TestGame.Make), destroyed when the test ends.</summary>
+    protected T Make<T>(Action<T> wire = null) where T : MonoBehaviour
+    {
+        T behaviour = TestGame.Make(wire);
+        _Made.Add(behaviour.gameObject);
+        return behaviour;
+    }
+
+    public virtual void Dispose()
+    {
+        _Handlers.ForEach(h => h.UnRegister());
+        for (int i = _Made.Count - 1; i >= 0; i--) UnityEngine.Object.DestroyImmediate(_Made[i]);
+        GameCore.GameState.Value = _SavedState;
+    }
+}

@@ -13,15 +13,12 @@ using Xunit;
 /// The appearance panel (a look picked and kept on confirm), the cloak panel (stat picks, quality
 /// steps and devouring legendary gear) and the battle damage statistics the DPS panel reads.
 /// </summary>
-public class TransmogCloakDpsTests : IDisposable
+public class TransmogCloakDpsTests : GameTest
 {
     readonly IArchitecture _Core;
     readonly ItemManageSystem _Items;
     readonly PlayerModel _Player;
     readonly HeroSaveData _Hero;
-    readonly GameStates _State = GameCore.GameState.Value;
-    readonly List<IUnRegister> _Handlers = new List<IUnRegister>();
-    readonly List<GameObject> _Made = new List<GameObject>();
     // Items the code names only by number (ItemDB).
     const int Helmet = 83, Chest = 84, IronSword = 72, Dagger = 78, CloakId = 89, LegendSword = 100, LegendRing = 101;
 
@@ -36,21 +33,10 @@ public class TransmogCloakDpsTests : IDisposable
         UnityEngine.Random.InitState(11);
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        _Handlers.ForEach(h => h.UnRegister());
-        for (int i = _Made.Count - 1; i >= 0; i--) UnityEngine.Object.DestroyImmediate(_Made[i]);
+        base.Dispose();
         CloakView.Instance = null;
-        GameCore.GameState.Value = _State;
-    }
-
-    void On<T>(Action<T> handler) => _Handlers.Add(_Core.RegisterEvent(handler));
-
-    T Make<T>(Action<T> wire = null) where T : MonoBehaviour
-    {
-        T behaviour = TestGame.Make(wire);
-        _Made.Add(behaviour.gameObject);
-        return behaviour;
     }
 
     Inventory Bag => _Items.GetInventory(InventoryType.Inventory);
