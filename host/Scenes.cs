@@ -11,7 +11,7 @@ using UnityEngine.Playables;
 using UnityEngine.StandIn;
 using UnityEngine.Timeline;
 
-public static class Scenes
+public static partial class Scenes
 {
     // How long a fade to or from black plays.
     const double FadeSeconds = 0.5;
@@ -107,6 +107,7 @@ public static class Scenes
         // One pick mark per career (PlayerSpec values 0, 7, 14, ...).
         select.ComfirmPickImgs = Placeholders.Array<GameObject>(Enum.GetValues(typeof(PlayerSpec)).Length / 7, "PickMark", select.CreatePanel.transform);
         select.StartMovie = Obj("StartMovie", select, false);
+        ShellStart();
     }
 
     // ---- MainScene: the hub ----
@@ -117,6 +118,18 @@ public static class Scenes
         Fades(hub.SetMainGameState);
         Add<GoldResourceView>("Gold");
         Add<LevelInfo>("Level");
+        ExtraPanels();
+
+        // The NPCs, shown by the hero's unlocks (MainSceneManager.Start), each opening its panel.
+        hub.StatueView = Npc("Statue", FunctionType.None, UIPanelType.DifficultySelect);
+        hub.Shop = Npc("Shop", FunctionType.Shop, UIPanelType.Shop);
+        hub.PetShop = Npc("PetShop", FunctionType.PetShop, UIPanelType.PetShop);
+        hub.BlackMarket = Npc("BlackMarket", FunctionType.BlackMarket, UIPanelType.BlackMarket);
+        hub.BlackSmith = Npc("BlackSmith", FunctionType.BlackSmith, UIPanelType.BlackSmith);
+        hub.Bar = Npc("Bar", FunctionType.Bar, UIPanelType.Bar);
+        hub.QuestBoard = Npc("QuestBoard", FunctionType.QuestBoard, UIPanelType.QuestBoard);
+        hub.FuncUnlockEffect = Effect("FuncUnlockEffect");
+        CorePanel();
 
         // The portal opens the raid panel: the challenge modes (one toggle per ChallengeType) and
         // the story chapter with its five stages.
@@ -129,8 +142,118 @@ public static class Scenes
         for (int i = 0; i < raid.ModeToggles.Length; i++) raid.ModeToggles[i].ToggleIdx = i;
         var story = Add<StoryModeView>("StoryModeView", panel);
         story.StageOptionViews = Many<StageOptionView>(5, "Stage", story);
-        DragDisplay();
+
+        // Each part's views, in these files: Scenes.Shell.cs, Scenes.Modes.cs, Scenes.Items.cs,
+        // Scenes.Craft.cs, Scenes.Pets.cs.
+        ShellMain(hub);
+        ModesMain(hub, raid);
+        ItemsMain(hub);
+        CraftMain(hub);
+        PetsMain(hub);
     }
+
+    // The UI root that panels hang under.
+    static Canvas canvas;
+
+    // A hub NPC and its panel (inactive until the NPC is clicked).
+    static NPCView Npc(string name, FunctionType function, UIPanelType panelType)
+    {
+        var npc = Add<NPCView>(name, null, false);
+        npc.FunctionType = function;
+        npc.NPCAnimator = npc.gameObject.AddComponent<Animator>();
+        npc.IntroArrow = Obj("IntroArrow", npc, false);
+        npc.NPCPanel = Panel(name + "Panel", panelType, canvas).gameObject;
+        return npc;
+    }
+
+    /// <summary>An inactive UIFunctionPanel of that type.</summary>
+    static UIFunctionPanel Panel(string name, UIPanelType type, Component parent)
+    {
+        var panel = Add<UIFunctionPanel>(name, parent, false);
+        panel.PanelType = type;
+        return panel;
+    }
+
+    // PlayerCorePanel: its seven switch buttons (each Button's click switches it) and their
+    // panels, and the buttons that open the star map, the pet expedition and the equipment guide.
+    static PlayerCorePanel core;
+
+    static void CorePanel()
+    {
+        core = Add<PlayerCorePanel>("PlayerCorePanel", canvas);
+        SwitchBtn Switch(string name)
+        {
+            var btn = Add<SwitchBtn>(name + "Btn", core);
+            btn.BtnDisplay = btn.gameObject.AddComponent<UnityEngine.UI.Image>();
+            btn.Button = btn.gameObject.AddComponent<UnityEngine.UI.Button>();
+            UnityEventTools.AddPersistentListener(btn.Button.onClick, btn.Switch);
+            btn.Hint = Obj("Hint", btn, false);
+            return btn;
+        }
+        core.BagBtn = Switch("Bag");
+        core.BagPanel = Panel("BagPanel", UIPanelType.Inventory, canvas).gameObject;
+        core.SkillBtn = Switch("Skill");
+        core.SkillPanel = Panel("SkillPanel", UIPanelType.SkillBook, canvas).gameObject;
+        core.TalentBtn = Switch("Talent");
+        core.TalentPanel = Panel("TalentPanel", UIPanelType.TalentTree, canvas).gameObject;
+        core.PetBtn = Switch("Pet");
+        core.PetPanel = Panel("PetPanel", UIPanelType.PetPanel, canvas).gameObject;
+        core.MenuBtn = Switch("Menu");
+        core.MenuPanel = Obj("MenuPanel", canvas, false);
+        core.PlayerInfoBtn = Switch("PlayerInfo");
+        core.PlayerInfoPanel = Panel("PlayerInfoPanel", UIPanelType.PlayerInfo, canvas).gameObject;
+        core.SharedCurrencyBtn = Switch("SharedCurrency");
+        core.SharedCurrencyPanel = Obj("SharedCurrencyPanel", canvas, false);
+        core.StarMapBtn = Opener("StarMapBtn", Panel("StarMapPanel", UIPanelType.StarMap, canvas));
+        core.PetExpeditionBtn = Opener("PetExpeditionBtn", Panel("PetExpeditionPanel", UIPanelType.PetExpedition, canvas));
+        core.EquipmentGuideBtn = Opener("EquipmentGuideBtn", Panel("EquipmentGuidePanel", UIPanelType.EquipmentGuide, canvas));
+    }
+
+    // A button whose click shows the panel.
+    static UnityEngine.UI.Button Opener(string name, Component panel)
+    {
+        var btn = Add<UnityEngine.UI.Button>(name, core);
+        UnityEventTools.AddPersistentListener(btn.onClick, () => panel.gameObject.SetActive(true));
+        return btn;
+    }
+
+    // The canvas and the scene's ExtraPanelManager, whose Start makes the shared tooltips and side
+    // panels from these prefabs; each part builds the prefabs of its own views.
+    static ExtraPanelManager extra;
+
+    static void ExtraPanels()
+    {
+        canvas = Add<Canvas>("Canvas");
+        extra = Add<ExtraPanelManager>("ExtraPanelManager");
+        extra.CanvasTransform = canvas.transform;
+        ShellPrefabs(extra);
+        ModesPrefabs(extra);
+        ItemsPrefabs(extra);
+        CraftPrefabs(extra);
+        PetsPrefabs(extra);
+        // Those no part has built yet: a root with the view's component, its fields placeholders.
+        extra.SupportPickView ??= Prefab("SupportPickView", root => { });
+        extra.ItemToolTip ??= Prefab<ItemTooltip>("ItemTooltip");
+        extra.SkillToolTip ??= Prefab<SkillTooltip>("SkillTooltip");
+        extra.SupportTooltip ??= Prefab<SupportGemTooltip>("SupportGemTooltip");
+        extra.DragDisplay ??= Prefab<DragDisplay>("DragDisplay");
+        extra.SideDisplay ??= Prefab<MouseSideDisplay>("SideDisplay");
+        extra.SlotFunctionView ??= Prefab<SlotFunctionView>("SlotFunctionView");
+        extra.TalentTooltip ??= Prefab<TalentTooltip>("TalentTooltip");
+        extra.HelperTooltip ??= Prefab<HelperTooltip>("HelperTooltip");
+        extra.PetDetailView ??= Prefab("PetDetailView", root => { });
+        extra.ItemConfigToolTip ??= Prefab<ItemConfigToolTip>("ItemConfigToolTip");
+        extra.SpecTreeViewsManager ??= Prefab<SpecTreeViewManager>("SpecTreeViewManager");
+        extra.BuffTooltip ??= Prefab<BuffTooltip>("BuffTooltip");
+        extra.SkillPickViewPrefab ??= Prefab<SkillPickView>("SkillPickView");
+        extra.SoulSkillPickViewPrefab ??= Prefab<SkillPickView>("SoulSkillPickView");
+        extra.TrinketView ??= Prefab<TrinketView>("TrinketView");
+        extra.CloakView ??= Prefab<CloakView>("CloakView");
+    }
+
+    /// <summary>A prefab whose root holds a T, its fields blank placeholders unless build sets them.</summary>
+    static GameObject Prefab<T>(string name, Action<T> build = null) where T : Component =>
+        Prefab(name, root => { var c = root.AddComponent<T>(); build?.Invoke(c); Placeholders.Fill(c); });
 
     // ---- BattleScene ----
     static void BattleScene()
@@ -166,11 +289,14 @@ public static class Scenes
         battle.DropItemPrefab = Prefab("DropItem", root => Placeholders.Fill(root.AddComponent<DropItemView>()));
         battle.EnemySpawnEffect = Prefab("EnemySpawnEffect", root => Obj("Particles", root.transform).AddComponent<ParticleSystem>());
         battle.LevelUpEffect = Effect("LevelUpEffect");
-        DragDisplay();
-    }
+        ExtraPanels();
 
-    // The dragged-item icon, which the scene's ExtraPanelManager makes at its Start.
-    static void DragDisplay() => Add<DragDisplay>("DragDisplay");
+        ShellBattle(battle);
+        ModesBattle(battle);
+        ItemsBattle(battle);
+        CraftBattle(battle);
+        PetsBattle(battle);
+    }
 
     static Camera MainCamera()
     {
