@@ -1,4 +1,4 @@
-// The start's scenes: difficulty, the raid panel's modes, the battle screen: click attack, potions, buffs, pets in battle, DPS, idle options, cooldowns, soul skills (shared/scenes/modes-battle.md).
+// The start's scenes: difficulty and the raid panel's modes, with their parts of the battle (shared/scenes/modes-battle.md 7, 8).
 using UnityEngine;
 
 public static partial class Scenes

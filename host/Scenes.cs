@@ -79,7 +79,7 @@ public static partial class Scenes
     // ---- StartScene: the managers that live across scenes, the title and the save slots ----
     static void StartScene()
     {
-        Add<SystemManager>("SystemManager");
+        var system = Add<SystemManager>("SystemManager");
         var sound = Add<SoundManager>("SoundManager");
         sound.SfxSources = Placeholders.Array<AudioSource>(4, "SfxSource", sound);
         sound.BGMList = new[] { new AudioClip { name = "BGM" } };
@@ -107,7 +107,7 @@ public static partial class Scenes
         // One pick mark per career (PlayerSpec values 0, 7, 14, ...).
         select.ComfirmPickImgs = Placeholders.Array<GameObject>(Enum.GetValues(typeof(PlayerSpec)).Length / 7, "PickMark", select.CreatePanel.transform);
         select.StartMovie = Obj("StartMovie", select, false);
-        ShellStart();
+        SystemStart(system);
     }
 
     // ---- MainScene: the hub ----
@@ -143,10 +143,12 @@ public static partial class Scenes
         var story = Add<StoryModeView>("StoryModeView", panel);
         story.StageOptionViews = Many<StageOptionView>(5, "Stage", story);
 
-        // Each part's views, in these files: Scenes.Shell.cs, Scenes.Modes.cs, Scenes.Items.cs,
-        // Scenes.Craft.cs, Scenes.Pets.cs.
+        // Each part's views, in these files: Scenes.System.cs, Scenes.Shell.cs, Scenes.Modes.cs,
+        // Scenes.BattleScreen.cs, Scenes.Items.cs, Scenes.Craft.cs, Scenes.Pets.cs.
+        SystemMain(hub);
         ShellMain(hub);
         ModesMain(hub, raid);
+        BattleScreenMain(hub);
         ItemsMain(hub);
         CraftMain(hub);
         PetsMain(hub);
@@ -226,8 +228,10 @@ public static partial class Scenes
         canvas = Add<Canvas>("Canvas");
         extra = Add<ExtraPanelManager>("ExtraPanelManager");
         extra.CanvasTransform = canvas.transform;
+        SystemPrefabs(extra);
         ShellPrefabs(extra);
         ModesPrefabs(extra);
+        BattleScreenPrefabs(extra);
         ItemsPrefabs(extra);
         CraftPrefabs(extra);
         PetsPrefabs(extra);
@@ -291,8 +295,10 @@ public static partial class Scenes
         battle.LevelUpEffect = Effect("LevelUpEffect");
         ExtraPanels();
 
+        SystemBattle(battle);
         ShellBattle(battle);
         ModesBattle(battle);
+        BattleScreenBattle(battle);
         ItemsBattle(battle);
         CraftBattle(battle);
         PetsBattle(battle);
