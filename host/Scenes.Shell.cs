@@ -3,6 +3,8 @@ using UnityEngine;
 
 public static partial class Scenes
 {
+    static void ShellStart(SystemManager system) { }
+
     static void ShellMain(MainSceneManager hub) { }
 
     static void ShellBattle(BattleManager battle) { }

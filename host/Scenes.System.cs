@@ -11,4 +11,7 @@ public static partial class Scenes
     static void SystemBattle(BattleManager battle) { }
 
     static void SystemPrefabs(ExtraPanelManager extra) { }
+
+    // After every part has built its views (Main and Battle scenes): what points at them.
+    static void SystemLate() { }
 }

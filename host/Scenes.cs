@@ -108,6 +108,7 @@ public static partial class Scenes
         select.ComfirmPickImgs = Placeholders.Array<GameObject>(Enum.GetValues(typeof(PlayerSpec)).Length / 7, "PickMark", select.CreatePanel.transform);
         select.StartMovie = Obj("StartMovie", select, false);
         SystemStart(system);
+        ShellStart(system);
     }
 
     // ---- MainScene: the hub ----
@@ -152,6 +153,7 @@ public static partial class Scenes
         ItemsMain(hub);
         CraftMain(hub);
         PetsMain(hub);
+        SystemLate();
     }
 
     // The UI root that panels hang under.
@@ -206,10 +208,12 @@ public static partial class Scenes
         core.PlayerInfoPanel = Panel("PlayerInfoPanel", UIPanelType.PlayerInfo, canvas).gameObject;
         core.SharedCurrencyBtn = Switch("SharedCurrency");
         core.SharedCurrencyPanel = Obj("SharedCurrencyPanel", canvas, false);
-        core.StarMapBtn = Opener("StarMapBtn", Panel("StarMapPanel", UIPanelType.StarMap, canvas));
-        core.PetExpeditionBtn = Opener("PetExpeditionBtn", Panel("PetExpeditionPanel", UIPanelType.PetExpedition, canvas));
-        core.EquipmentGuideBtn = Opener("EquipmentGuideBtn", Panel("EquipmentGuidePanel", UIPanelType.EquipmentGuide, canvas));
+        core.StarMapBtn = Opener("StarMapBtn", starMapPanel = Panel("StarMapPanel", UIPanelType.StarMap, canvas));
+        core.PetExpeditionBtn = Opener("PetExpeditionBtn", petExpeditionPanel = Panel("PetExpeditionPanel", UIPanelType.PetExpedition, canvas));
+        core.EquipmentGuideBtn = Opener("EquipmentGuideBtn", equipmentGuidePanel = Panel("EquipmentGuidePanel", UIPanelType.EquipmentGuide, canvas));
     }
+
+    static UIFunctionPanel starMapPanel, petExpeditionPanel, equipmentGuidePanel;
 
     // A button whose click shows the panel.
     static UnityEngine.UI.Button Opener(string name, Component panel)
@@ -302,6 +306,7 @@ public static partial class Scenes
         ItemsBattle(battle);
         CraftBattle(battle);
         PetsBattle(battle);
+        SystemLate();
     }
 
     static Camera MainCamera()
