@@ -1,9 +1,11 @@
 // Blank placeholders for the inspector references no scene file sets here. As Unity does for a
-// serialized field, a string is "", an array or list is empty, a [Serializable] class is a new one;
+// serialized field, a string is "", an array or list is empty, a [Serializable] class is a new one
+// and a [Serializable] struct a default one (the project's with their fields filled the same way);
 // a reference to a Unity object gets a blank one: a GameObject is a new inactive child, a
 // component is on a new child (inactive for the project's own classes, so they wake only when the
 // game shows them; a reference to a class an ancestor holds is that ancestor), any other asset is
-// new. The project's placeholders get their own fields filled the same way.
+// new; a reference hidden from the inspector ([HideInInspector]) stays null, for the code fills
+// it. The project's placeholders get their own fields filled the same way.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,8 +21,19 @@ public static class Placeholders
     static readonly Assembly Game = typeof(GameCore).Assembly, Stubs = typeof(GameObject).Assembly;
 
     // The lengths the code indexes of the arrays no scene here builds otherwise: every hero
-    // outfit takes its hair colour from one palette, by the index the save keeps.
-    static readonly Dictionary<string, int> Lengths = new Dictionary<string, int> { ["PlayerOutfit.HairColors"] = 8 };
+    // outfit takes its hair colour from one palette, by the index the save keeps; a sprite per
+    // item quality, by (int)QualityType; a quest's colours from the quality above Normal; a colour
+    // per world difficulty.
+    static readonly int Qualities = Enum.GetValues(typeof(QualityType)).Length;
+    static readonly Dictionary<string, int> Lengths = new Dictionary<string, int>
+    {
+        ["PlayerOutfit.HairColors"] = 8,
+        ["InventorySlotView.QualitySprites"] = Qualities, ["CraftSlotView.QualitySprites"] = Qualities,
+        ["ItemTooltip.QualitySprites"] = Qualities, ["InventoryBuybackRow.QualitySprites"] = Qualities,
+        ["CloakView.Quality"] = Qualities, ["TrinketView.Quality"] = Qualities,
+        ["QuestEntryView.BorderQualityColors"] = Qualities - 1, ["QuestEntryView.TextQualityColors"] = Qualities - 1,
+        ["WorldDifficulty.DifficultyColors"] = Enum.GetValues(typeof(Difficulty)).Length,
+    };
 
     /// <summary>An array of count placeholders of T, made under home.</summary>
     public static T[] Array<T>(int count, string name, Component home) => (T[])Array(typeof(T), count, name, home, 0);
@@ -28,8 +41,8 @@ public static class Placeholders
     static Array Array(Type type, int count, string name, Component home, int depth)
     {
         var all = System.Array.CreateInstance(type, count);
-        if (!type.IsValueType)
-            for (int i = 0; i < count; i++) all.SetValue(Make(type, name + i, home, depth), i);
+        for (int i = 0; i < count; i++)
+            all.SetValue(type.IsValueType ? Struct(all.GetValue(i), home, depth) : Make(type, name + i, home, depth), i);
         return all;
     }
 
@@ -43,13 +56,25 @@ public static class Placeholders
             {
                 if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
                 if (f.IsDefined(typeof(SerializeReference))) continue;
+                // A hidden reference is one no inspector sets: the code fills it at run time.
+                if (f.IsDefined(typeof(HideInInspector)) && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)) continue;
                 object value = f.GetValue(target);
+                if (f.FieldType.IsValueType) { f.SetValue(target, Struct(value, home, depth)); continue; }
                 if (value is UnityEngine.Object o ? o : value != null) continue;
                 object made = f.FieldType.IsArray && Lengths.TryGetValue(t.Name + "." + f.Name, out int length)
                     ? Array(f.FieldType.GetElementType(), length, f.Name, home, depth)
                     : Make(f.FieldType, f.Name, home, depth);
                 if (made != null) f.SetValue(target, made);
             }
+    }
+
+    // A serialized struct of the project's (a default one, as Unity gives it) with its own fields
+    // filled as a class's; any other value as it is.
+    static object Struct(object value, Component home, int depth)
+    {
+        var type = value.GetType();
+        if (type.Assembly == Game && type.IsSerializable && !type.IsEnum && depth <= MaxDepth && home != null) Fill(value, home, depth + 1);
+        return value;
     }
 
     static object Make(Type type, string name, Component home, int depth)
@@ -76,7 +101,9 @@ public static class Placeholders
                 for (var t = home.transform; t != null; t = t.parent)
                     if (t.GetComponent(type) is Component ancestor) return ancestor;
             }
-            var child = new GameObject(name);
+            // A UI component's object has a RectTransform, as in Unity.
+            var child = typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(type)
+                ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
             child.transform.SetParent(home.transform, false);
             if (own) child.SetActive(false);
             if (type == typeof(Transform)) return child.transform;

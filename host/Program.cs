@@ -1,25 +1,47 @@
 // The start: plays the Unity player's part. It points Application.persistentDataPath at the save
 // folder, builds each scene the game loads (Scenes.Build), runs frames of game time and stands in
 // for the mouse and keyboard with the inputs given on the command line, taken in order as soon as
-// their object is active:
-//   Type.Method / Type.Method:arg / Type#N.Method   a click on a handler, as a bound button calls it, or a
-//                                                   pointer or mouse message (OnPointerClick, OnMouseEnter);
-//                                                   on the first active object of that type (#N: the Nth,
-//                                                   from 0; #*: each one there is, as a mouse sweeping over them)
-//   Type.Field=text                                 text typed into the TMP_InputField in that field
-//   key:Escape                                      a key press (a UnityEngine.KeyCode name)
-//   --seconds N                                     N seconds of game time
-// Options: --save DIR (the save folder), --seed N (UnityEngine.Random's seed).
+// their object is active (and, as in Unity, once the objects enabled before have run Start).
+// An object is picked as (PICK below):
+//   Type  Type#2  Type#*        the first active one of that type (a MonoBehaviour: the project's,
+//                               or Button, Toggle, TMP_Dropdown, Slider, TMP_InputField); #N the Nth
+//                               from 0; #* each one there is, as a mouse sweeping over them
+//   Type@Bag  Type@Bag/Slot3#1  the first (#N: the Nth) whose object, or an object above it, is named
+//                               Bag (a path of names: ends with Bag/Slot3); names have no dots
+// The inputs:
+//   PICK.Method  PICK.Method:arg   a call of a handler, as a bound button calls it, or of a pointer or
+//                                  mouse message (OnPointerClick, OnMouseEnter); a pointer's arg is
+//                                  left (the default), right, or double (two left clicks, the second
+//                                  with clickCount 2): InventorySlotView#3.OnPointerClick:right
+//   PICK  PICK:right  PICK:double  a click on that object (pointer down, up, click to its handlers, or
+//                                  those of the first object above it that has some): Button@BagBtn
+//   PICK.Field  PICK.Field[2]      a click on the widget (or object) a field holds, or an array's or
+//                                  list's element: SwitchBtn@BagBtn.Button, Settings.NumTextToggles[1]
+//   PICK.Field=text  PICK=text     into a widget: an input field's text replaced (all selected, typed,
+//                                  the edit ended); a Dropdown's option picked (its index or text); a
+//                                  Slider's value; a Toggle's isOn (clicked if it differs): Slider@MusicSlider=50
+//   drag:PICK,PICK                 a drag from the first object onto the second: pointer down, begin
+//                                  drag and drag on the first, enter the second, pointer up on the first,
+//                                  drop on the second, end drag on the first, then exit the second:
+//                                  drag:InventorySlotView@Inventory/Slot0,InventorySlotView@Inventory/Slot5
+//   key:Escape                     a key press for one frame (a UnityEngine.KeyCode name)
+//   hold:LeftControl ... release:LeftControl   a key held through the inputs between
+//   --seconds N                    N seconds of game time
+// A widget acts only while active and interactable, as a real click. At the end it prints the texts
+// on screen and each achievement Steam was given in the run. Options: --save DIR (the save folder),
+// --seed N (UnityEngine.Random's seed).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using Steamworks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 
 public static class Program
 {
@@ -29,7 +51,7 @@ public static class Program
 
     public static int Main(string[] args) => Run(args);
 
-    /// <summary>Starts the game, takes the inputs, prints the texts on screen; quits unless quit is false.</summary>
+    /// <summary>Starts the game, takes the inputs, prints the texts on screen and the achievements; quits unless quit is false.</summary>
     public static int Run(string[] args, bool quit = true)
     {
         var inputs = new Queue<string>();
@@ -42,6 +64,7 @@ public static class Program
         }
 
         Player.Reset();
+        SteamUserStats.ResetAllStats(true);
         int framesSinceLoad = 0;
         SceneManager.sceneLoaded += (scene, mode) => { framesSinceLoad = -1; Log("scene " + scene.name + " loaded"); };
         Player.SceneBuilder = Scenes.Build;
@@ -62,8 +85,11 @@ public static class Program
                 for (float t = 0f; t < seconds - 1e-4f && !Player.HasQuit; t += FrameTime) Frame();
                 continue;
             }
-            // Taken once the scene has run a frame (its Start calls have run) and the object is active.
-            if (framesSinceLoad >= 1 && Take(input))
+            // Taken once the scene has run a frame and the object is active; what was enabled since
+            // the last frame runs Start first, as Unity runs it before the Update that takes input.
+            bool taken = false;
+            if (framesSinceLoad >= 1) { Player.RunStarts(); taken = Take(input); }
+            if (taken)
             {
                 inputs.Dequeue();
                 waited = 0f;
@@ -80,6 +106,7 @@ public static class Program
         Log("screen:");
         foreach (var text in UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None))
             if (!string.IsNullOrEmpty(text.text)) Console.WriteLine("  " + Path(text.transform) + ": " + text.text);
+        foreach (var name in SteamUserStats.Achieved) Console.WriteLine("  achievement: " + name);
         if (quit) Player.Quit();
         return result;
     }
@@ -91,61 +118,200 @@ public static class Program
     // Performs the input if its object is active; false while it is not.
     static bool Take(string input)
     {
-        if (input.StartsWith("key:"))
+        int colon = input.IndexOf(':');
+        string verb = colon > 0 ? input.Substring(0, colon) : null, rest = input.Substring(colon + 1);
+        if (verb == "key" || verb == "hold" || verb == "release")
         {
-            Input.Press(Enum.Parse<KeyCode>(input.Substring(4)));
-            Log("press " + input.Substring(4));
+            var key = Enum.Parse<KeyCode>(rest);
+            if (verb == "key") Input.Press(key); else if (verb == "hold") Input.Hold(key); else Input.Release(key);
+            Log((verb == "key" ? "press" : verb) + " " + rest);
             return true;
         }
+        if (verb == "drag") return Drag(rest);
+
         int eq = input.IndexOf('=');
+        string value = eq >= 0 ? input.Substring(eq + 1) : null;
         string target = eq >= 0 ? input.Substring(0, eq) : input;
-        int colon = target.IndexOf(':');
+        colon = target.IndexOf(':');
         string arg = colon >= 0 ? target.Substring(colon + 1) : null;
         if (colon >= 0) target = target.Substring(0, colon);
-        int dot = target.IndexOf('.');
-        string typeName = target.Substring(0, dot), member = target.Substring(dot + 1);
-        int index = 0, hash = typeName.IndexOf('#');
-        if (hash >= 0) { string n = typeName.Substring(hash + 1); index = n == "*" ? -1 : int.Parse(n); typeName = typeName.Substring(0, hash); }
+        int dot = target.LastIndexOf('.');
+        string member = dot >= 0 ? target.Substring(dot + 1) : null;
+        var picked = Pick(dot >= 0 ? target.Substring(0, dot) : target, out var type);
+        if (picked == null) return false;
 
-        var type = FindType(typeName) ?? throw new ArgumentException("no type " + typeName + " in " + input);
-        var active = UnityEngine.Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None)
-            .Where(c => type.IsInstanceOfType(c) && c.isActiveAndEnabled).ToArray();
-        // #* acts on each active one, none included (a sweep over no loot); the others wait for theirs.
-        if (index >= 0 && active.Length <= index) return false;
-        var obj = active.Length > 0 ? active[Math.Max(index, 0)] : null;
-
-        if (eq >= 0)
+        // A handler a button binds (with its argument), or a pointer or mouse message (OnPointerClick, OnMouseEnter).
+        var method = member == null || value != null ? null : type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+            .Where(m => m.Name == member && m.GetParameters().Length <= 1)
+            .OrderBy(m => m.GetParameters().Length == (arg == null ? 0 : 1) ? 0 : 1).FirstOrDefault();
+        if (method != null)
         {
-            var field = type.GetField(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            var inputField = (TMP_InputField)field.GetValue(obj);
-            if (!inputField.gameObject.activeInHierarchy) return false;
-            string text = input.Substring(eq + 1);
-            // As the keyboard does: select the field, type each character, then end the edit.
-            var events = EventSystem.current;
-            if (events != null) events.SetSelectedGameObject(inputField.gameObject); else inputField.ActivateInputField();
-            inputField.Append(text);
-            if (events != null) events.SetSelectedGameObject(null); else inputField.DeactivateInputField();
-            Log("type \"" + text + "\" into " + target);
+            var parameter = method.GetParameters().FirstOrDefault();
+            bool pointer = parameter != null && parameter.ParameterType.IsAssignableFrom(typeof(PointerEventData));
+            var (button, clicks) = pointer ? Button(arg) : (PointerEventData.InputButton.Left, 1);
+            Log("click " + input);
+            foreach (var each in picked)
+                for (int n = 1; n <= clicks; n++)
+                {
+                    object[] call = parameter == null ? Array.Empty<object>()
+                        : pointer ? new object[] { Pointer(button, n) } : new[] { Convert(arg, parameter.ParameterType) };
+                    try { method.Invoke(each, BindingFlags.DoNotWrapExceptions, null, call, null); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
             return true;
         }
 
-        // A handler a button binds (with its argument), or a pointer or mouse message (OnPointerClick, OnMouseEnter).
-        var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-            .Where(m => m.Name == member && m.GetParameters().Length <= 1)
-            .OrderBy(m => m.GetParameters().Length == (arg == null ? 0 : 1) ? 0 : 1).FirstOrDefault()
-            ?? throw new ArgumentException("no handler " + member + " on " + typeName);
-        var parameter = method.GetParameters().FirstOrDefault();
-        object[] call = parameter == null ? Array.Empty<object>()
-            : arg == null && parameter.ParameterType.IsAssignableFrom(typeof(PointerEventData))
-                ? new object[] { new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1 } }
-                : new[] { Convert(arg, parameter.ParameterType) };
-        Log("click " + input);
-        foreach (var each in index < 0 ? active : new[] { obj })
+        // A widget: the picked object itself, or one its field holds.
+        var widgets = picked.Select(c => member == null ? c : Held(c, member)).ToArray();
+        if (widgets.Any(w => !w.gameObject.activeInHierarchy)) return false;
+        Log((value == null ? "click " : "set ") + input);
+        foreach (var w in widgets)
         {
-            try { method.Invoke(each, BindingFlags.DoNotWrapExceptions, null, call, null); }
-            catch (Exception e) { Debug.LogException(e); }
+            if (value == null) { var (button, clicks) = Button(arg); Click(w.gameObject, button, clicks); }
+            else Set(w, value);
         }
         return true;
+    }
+
+    // The active objects picked (one, or each for #*); null while there are not enough of them.
+    static Component[] Pick(string pick, out Type type)
+    {
+        int index = 0, hash = pick.IndexOf('#');
+        if (hash >= 0) { string n = pick.Substring(hash + 1); index = n == "*" ? -1 : int.Parse(n); pick = pick.Substring(0, hash); }
+        int at = pick.IndexOf('@');
+        string path = at >= 0 ? pick.Substring(at + 1) : null;
+        if (at >= 0) pick = pick.Substring(0, at);
+        var t = type = FindType(pick) ?? throw new ArgumentException("no type " + pick);
+        var active = UnityEngine.Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None)
+            .Where(c => t.IsInstanceOfType(c) && c.isActiveAndEnabled && (path == null || Under(c.transform, path))).ToArray();
+        // #* acts on each active one, none included (a sweep over no loot); the others wait for theirs.
+        if (index < 0) return active;
+        return active.Length > index ? new Component[] { active[index] } : null;
+    }
+
+    // Whether t or an object above it has that name, or a path of names ending so.
+    static bool Under(Transform t, string path)
+    {
+        for (; t != null; t = t.parent)
+        {
+            string full = Path(t);
+            if (full == path || full.EndsWith("/" + path)) return true;
+        }
+        return false;
+    }
+
+    // The widget (or object) in c's field or property, or in an element of it: Field or Field[2].
+    static Component Held(Component c, string member)
+    {
+        int bracket = member.IndexOf('[');
+        string name = bracket >= 0 ? member.Substring(0, bracket) : member;
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        var field = c.GetType().GetField(name, flags);
+        var property = field == null ? c.GetType().GetProperty(name, flags) : null;
+        if (field == null && property == null) throw new ArgumentException("no handler or field " + name + " on " + c.GetType().Name);
+        object held = field != null ? field.GetValue(c) : property.GetValue(c);
+        if (bracket >= 0) held = ((System.Collections.IList)held)[int.Parse(member.Substring(bracket + 1).TrimEnd(']'))];
+        return held as Component ?? (held as GameObject)?.transform
+            ?? throw new ArgumentException(c.GetType().Name + "." + member + " holds no object");
+    }
+
+    // Left (the default), right or double (two left clicks).
+    static (PointerEventData.InputButton, int) Button(string arg) => arg switch
+    {
+        null or "left" => (PointerEventData.InputButton.Left, 1),
+        "right" => (PointerEventData.InputButton.Right, 1),
+        "double" => (PointerEventData.InputButton.Left, 2),
+        _ => throw new ArgumentException("no pointer button " + arg),
+    };
+
+    static PointerEventData Pointer(PointerEventData.InputButton button, int clickCount) =>
+        new PointerEventData(EventSystem.current) { button = button, clickCount = clickCount, eligibleForClick = true };
+
+    // Sends a pointer event to each active handler of T on the object, or (but for enter and exit)
+    // on the first object above it that has one, as Unity's event system does.
+    static void Send<T>(GameObject go, Action<T> call) where T : class, IEventSystemHandler
+    {
+        bool bubbles = typeof(T) != typeof(IPointerEnterHandler) && typeof(T) != typeof(IPointerExitHandler);
+        for (var t = go.transform; t != null; t = bubbles ? t.parent : null)
+        {
+            var handlers = t.GetComponents<Component>().Where(c => c is T && (!(c is Behaviour b) || b.isActiveAndEnabled)).ToArray();
+            foreach (var handler in handlers)
+            {
+                try { call((T)(object)handler); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+            if (handlers.Length > 0) return;
+        }
+    }
+
+    // A click as the mouse makes it on the object: pointer down, up and click, once a click.
+    static void Click(GameObject go, PointerEventData.InputButton button, int clicks)
+    {
+        for (int n = 1; n <= clicks; n++)
+        {
+            var pointer = Pointer(button, n);
+            pointer.pointerEnter = go;
+            Send<IPointerDownHandler>(go, h => h.OnPointerDown(pointer));
+            Send<IPointerUpHandler>(go, h => h.OnPointerUp(pointer));
+            Send<IPointerClickHandler>(go, h => h.OnPointerClick(pointer));
+        }
+    }
+
+    // A drag from one object onto another, with the left button: pressed on the first, moved onto
+    // the second and released there.
+    static bool Drag(string ends)
+    {
+        int comma = ends.IndexOf(',');
+        var from = Pick(ends.Substring(0, comma), out _);
+        var to = Pick(ends.Substring(comma + 1), out _);
+        if (from == null || to == null || from.Length == 0 || to.Length == 0) return false;
+        GameObject source = from[0].gameObject, target = to[0].gameObject;
+        Log("drag " + ends);
+        var pointer = Pointer(PointerEventData.InputButton.Left, 1);
+        pointer.pointerDrag = source;
+        Send<IPointerDownHandler>(source, h => h.OnPointerDown(pointer));
+        pointer.dragging = true;
+        Send<IBeginDragHandler>(source, h => h.OnBeginDrag(pointer));
+        Send<IDragHandler>(source, h => h.OnDrag(pointer));
+        pointer.pointerEnter = target;
+        pointer.pointerCurrentRaycast = new RaycastResult { gameObject = target };
+        Send<IPointerEnterHandler>(target, h => h.OnPointerEnter(pointer));
+        Send<IPointerUpHandler>(source, h => h.OnPointerUp(pointer));
+        Send<IDropHandler>(target, h => h.OnDrop(pointer));
+        Send<IEndDragHandler>(source, h => h.OnEndDrag(pointer));
+        pointer.dragging = false;
+        pointer.pointerDrag = null;
+        Send<IPointerExitHandler>(target, h => h.OnPointerExit(pointer));
+        return true;
+    }
+
+    // A value given to a widget as the player gives it.
+    static void Set(Component widget, string value)
+    {
+        switch (widget)
+        {
+            case TMP_InputField field:
+                // As the keyboard does: select the field (which selects its text), type each
+                // character over it, then end the edit.
+                var events = EventSystem.current;
+                if (events != null) events.SetSelectedGameObject(field.gameObject); else field.ActivateInputField();
+                if (field.isFocused) field.Append(value);
+                if (events != null) events.SetSelectedGameObject(null); else field.DeactivateInputField();
+                break;
+            case TMP_Dropdown dropdown:
+                int option = int.TryParse(value, out int i) ? i : dropdown.options.FindIndex(o => o.text == value);
+                if (option < 0 || option >= dropdown.options.Count) throw new ArgumentException("no option " + value + " in " + widget.name);
+                if (dropdown.IsActive() && dropdown.IsInteractable()) dropdown.value = option;
+                break;
+            case Slider slider:
+                if (slider.IsActive() && slider.IsInteractable()) slider.value = float.Parse(value, CultureInfo.InvariantCulture);
+                break;
+            case Toggle toggle:
+                if (toggle.isOn != bool.Parse(value)) Click(toggle.gameObject, PointerEventData.InputButton.Left, 1);
+                break;
+            default:
+                throw new ArgumentException("no value to give " + widget.GetType().Name + " " + widget.name);
+        }
     }
 
     static object Convert(string arg, Type type) =>

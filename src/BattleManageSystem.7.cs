@@ -423,10 +423,12 @@ public partial class BattleManageSystem : AbstractSystem
                     new SuperNumber());
             }
         }
-        if(_BattleStatsModel.SecretRealmModeInfo.ChallengeType == SecretRealmChallengeType.Challenge)
+        if(_BattleStatsModel.SecretRealmModeInfo.ChallengeType == SecretRealmChallengeType.Challenge
+            || _BattleStatsModel.SecretRealmModeInfo.ChallengeType == SecretRealmChallengeType.Survive
+            || _BattleStatsModel.SecretRealmModeInfo.ChallengeType == SecretRealmChallengeType.Hunt)
         {
-            // In challenge mode a 60-second stage timer ends the round, and a 3-second timer
-            // spawns further waves.
+            // In challenge, survive and hunt rounds a 60-second stage timer ends the round (the
+            // only end survive and hunt rounds have), and a 3-second timer spawns further waves.
             _BattleStatsModel.CountDownTimerDict[CountDownType.StageCountDown] = new CountDownTimer(false, 60f,
                 () =>
                 {

@@ -49,6 +49,9 @@ public class BuffView : MonoBehaviour, IController, IPointerEnterHandler, IPoint
                 BuffIcon.fillAmount = e.BuffInstance.CurrentDuration / e.BuffInstance.TotalDuration;
                 // The count is shown only for 2 or more stacks; a single stack shows nothing.
                 BuffLayer.text = e.BuffInstance.Layer > 1 ? e.BuffInstance.Layer.ToString() : "";
+                // The buff's effect object on the unit shows the layers too when it has a BuffDisplay.
+                BuffDisplay effectDisplay = Parent.BuffEffects.TryGetValue(BuffId, out GameObject effect) ? effect.GetComponent<BuffDisplay>() : null;
+                if (effectDisplay != null) effectDisplay.SetBuffLayerText(e.BuffInstance.Layer);
             }
         }).UnRegisterWhenGameObjectDestroyed(gameObject);
     }

@@ -297,7 +297,7 @@ public class CraftItemGuideView : MonoBehaviour, IController
         {
             GameObject guideStats = _ItemGuideStatsPool.Get();
             string statsEntryString = _ItemManageSystem.GetGuideStatsEntryString(statsIds[i], isCloak, statsPositionType, isLegend);
-            guideStats.GetComponentInChildren<TextMeshProUGUI>().text = statsEntryString;
+            guideStats.GetComponentInChildren<TextMeshProUGUI>(true).text = statsEntryString;
             // The false argument keeps the row's local layout when it moves between the three
             // roots.
             guideStats.transform.SetParent(statsTransform, false);

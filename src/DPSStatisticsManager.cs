@@ -1,9 +1,10 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// Damage statistics of the player character for the current battle session, per skill ID:
-/// what it dealt and what it took. Hits are counted only while a session is active, and DPS is
-/// the total over BattleTimer, which DPSController advances while the session runs.
+/// Damage statistics of the player's side for the current battle session, per skill ID: what the
+/// hero, its pets and summons dealt and what the hero took. Hits are counted only while a session
+/// is active, and DPS is the total over BattleTimer, which DPSController advances while the
+/// session runs.
 /// </summary>
 public class DPSStatisticsManager
 {
@@ -38,8 +39,8 @@ public class DPSStatisticsManager
     }
 
     /// <summary>
-    /// A hit by the player character counts as dealt and a hit on it as taken, each under the
-    /// skill that made it.
+    /// A hit by a unit on the player's side counts as dealt and a hit on the player character as
+    /// taken, each under the skill that made it.
     /// </summary>
     public void RecordDamage(BattleUnit caster, BattleUnit target, Damage damage, SkillInstance skill)
     {
@@ -47,7 +48,7 @@ public class DPSStatisticsManager
         {
             return;
         }
-        if (caster != null && caster.UnitType == BattleUnitType.Player)
+        if (caster != null && caster.BattlePosition.DisplayType == BattleUnitDisplayType.Player)
         {
             AddToRecord(_DealtRecords, damage, skill.SkillID);
         }

@@ -438,7 +438,7 @@ public class FilterRuleDetailPanel : MonoBehaviour, IController
     {
         if (category == FilterRuleCategory.All)
             return L("GameInfoTable", "ItemFilterAll", "All");
-        string[] fallbacks = { "Weapon", "Offhand", "Armor", "Accessory", "Gem", "Currency", "Other" };
+        string[] fallbacks = { "Weapon", "Offhand", "Armor", "Accessory", "Other" };
         // The fallback table is read by enum value, so its order must follow FilterRuleCategory;
         // values outside it fall back to the enum name.
         var fallback = (int)category >= 0 && (int)category < fallbacks.Length ? fallbacks[(int)category] : category.ToString();

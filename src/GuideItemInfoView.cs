@@ -42,6 +42,8 @@ public class GuideItemInfoView : MonoBehaviour, IController
 
     public void ShowGuideItemInfoView(EquipmentConfigSO equipmentConfig)
     {
+        // Hidden first, so the last item's rows go back to the pool.
+        gameObject.SetActive(false);
         gameObject.SetActive(true);
         DisplayImage.sprite = equipmentConfig.ItemIcon;
 
@@ -125,8 +127,7 @@ public class GuideItemInfoView : MonoBehaviour, IController
 
     /// <summary>
     /// Only active children are released, because inactive ones are already in the pool. Hiding the
-    /// panel is the only thing that returns rows, so showing a new item without hiding first adds
-    /// rows next to the old ones.
+    /// panel is the only thing that returns rows.
     /// </summary>
     private void OnDisable()
     {

@@ -131,15 +131,15 @@ public class ItemDB
     {
         new[] { IronSword },                     //Weapon_Sword
         new[] { 73 },                            //Weapon_GiantSword
-        new int[0],                              //Weapon_Spear
+        new[] { 109 },                           //Weapon_Spear
         new[] { AzureScepter, VioletScepter },   //Weapon_Wand
         new[] { BaseStaff },                     //Weapon_Staff
         new[] { BaseBow },                       //Weapon_Bow
-        new int[0],                              //Weapon_Crossbow
-        new int[0],                              //Weapon_Hammer
-        new int[0],                              //Weapon_Stick
+        new[] { 110 },                           //Weapon_Crossbow
+        new[] { 111 },                           //Weapon_Hammer
+        new[] { 112 },                           //Weapon_Stick
         new[] { 78 },                            //Weapon_Dagger
-        new int[0],                              //Weapon_GiantCrossbow
+        new[] { 113 },                           //Weapon_GiantCrossbow
         new[] { 79 },                            //Weapon_Flail
         new[] { 80 },                            //Offhand_Shield
         new[] { 81 },                            //Offhand_Magic

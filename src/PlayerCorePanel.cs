@@ -110,6 +110,10 @@ public class PlayerCorePanel : MonoBehaviour, IController
             {
                 TalentBtn.SetOff();
             }
+            if (e.PanelType == UIPanelType.PlayerInfo)
+            {
+                PlayerInfoBtn.SetOff();
+            }
 
 
         }).UnRegisterWhenGameObjectDestroyed(gameObject);

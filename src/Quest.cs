@@ -18,8 +18,8 @@ public class Quest
 
   public bool IsCompleted
   {
-    // Types other than CollectItem, KillBoss and CompleteAdventure complete at one unit of
-    // progress regardless of QuestTargetNumber.
+    // Types other than CollectItem, KillMonster, KillBoss and CompleteAdventure complete at one
+    // unit of progress regardless of QuestTargetNumber.
     get { return QuestCurrentAmount >= QuestTargetThreshold; }
   }
   public Quest(QuestType questType, int questTargetNumber, QualityType qualityType, Difficulty reqWorldDifficulty)
@@ -29,7 +29,7 @@ public class Quest
     this.QualityType = qualityType;
     this.QuestCurrentAmount = 0;
     QuestStatus = QuestStatus.Avaliable;
-    if (questType == QuestType.CollectItem || questType == QuestType.KillBoss || questType == QuestType.CompleteAdventure)
+    if (questType == QuestType.CollectItem || questType == QuestType.KillMonster || questType == QuestType.KillBoss || questType == QuestType.CompleteAdventure)
     {
       QuestTargetThreshold = questTargetNumber;
     }

@@ -41,7 +41,7 @@ public class SkillView : MonoBehaviour, IController
                 // Off-hand visibility is re-evaluated first, since the off-hand skill may have
                 // been added or removed.
                 DealWithOffHandSkill();
-                var slotView = OffHandBaseAttackSkill.GetComponentInChildren<SkillSlotView>();
+                var slotView = OffHandBaseAttackSkill.GetComponentInChildren<SkillSlotView>(true);
                 slotView.RefreshSkillData();
             }
 
@@ -84,7 +84,7 @@ public class SkillView : MonoBehaviour, IController
         {
             OffHandBaseAttackSkill.SetActive(true);
         }
-        var slotView = OffHandBaseAttackSkill.GetComponentInChildren<SkillSlotView>();
+        var slotView = OffHandBaseAttackSkill.GetComponentInChildren<SkillSlotView>(true);
         slotView.RefreshSkillData();
     }
 }

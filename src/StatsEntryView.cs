@@ -16,7 +16,7 @@ public class StatsEntryView : MonoBehaviour, IPointerEnterHandler,IPointerExitHa
 
     private UnitStats _UnitStats;//属性值集
     private StatsConditionType _StatsConditionType;
-    private float _StatsValue;
+    private float _StatsValue = float.NaN;
 
     void OnEnable()
     {

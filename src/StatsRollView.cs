@@ -89,7 +89,7 @@ public class StatsRollView : MonoBehaviour
                 var label = entry.StatsModifiers.Count > 1
                     ? new LocalizedString("AttributeTable", modifier.AttributeType.ToString()).GetLocalizedString() + " · "
                     : "";
-                row.GetComponentInChildren<TMPro.TMP_Text>().text =
+                row.GetComponentInChildren<TMPro.TMP_Text>(true).text =
                     label + InventoryBatchView.Localize("RollRange", FormatValue(start, modifier), FormatValue(end, modifier)) + "  " + marker;
             }
         }

@@ -181,10 +181,10 @@ public class SystemManager : MonoBehaviour, IController
             return;
         }
 
-        if (Input.GetKeyDown(KeyCode.Escape) && !this.GetSystem<UIManageSystem>().HasActiveUIPanel)
+        if (Input.GetKeyDown(KeyCode.Escape) && !this.GetSystem<UIManageSystem>().HasActiveUIPanel && !ExtraWindow.HandlesEscape)
         {
             // Escape closes the settings first, then the encyclopedia, and only then toggles the
-            // system menu.
+            // system menu; an open extra window takes the press first.
             if (SettingsMenu.activeSelf)
             {
                 SettingsMenu.SetActive(false);

@@ -18,7 +18,10 @@ public class TestManager : MonoBehaviour, IController
         num = num == 0 ? 1 : num;
 
         // Items are generated at the selected hero's current level.
-        itemManager.AddItem(itemManager.GenerateItem(inputField.text.ToInt(), 1, this.SendQuery<HeroSaveData>(new HeroSaveQuery()).HeroLevel.CurLevel), num);
+        var item = itemManager.GenerateItem(inputField.text.ToInt(), 1, this.SendQuery<HeroSaveData>(new HeroSaveQuery()).HeroLevel.CurLevel);
+        // A pet is set up as one hatched from a new egg is.
+        if (item is Pet pet) this.GetSystem<PetSystem>().InitPet(pet, itemManager.GenerateItem(ItemDB.Egg) as Egg);
+        itemManager.AddItem(item, num);
     }
     public IArchitecture GetArchitecture()
     {

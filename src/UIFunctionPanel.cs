@@ -53,8 +53,9 @@ public class UIFunctionPanel : MonoBehaviour, IController {
             return;
         }
 
-        // Skipped when an extra window takes Escape, so one press closes only the topmost window.
-        if (Input.GetKeyDown(KeyCode.Escape) && !ExtraWindow.HandlesEscape) {
+        // Skipped when an extra window takes Escape or a modal window is open, so one press closes
+        // only the topmost window.
+        if (Input.GetKeyDown(KeyCode.Escape) && !ExtraWindow.HandlesEscape && !(SystemManager.instance != null && SystemManager.instance.ModalWindow.gameObject.activeInHierarchy)) {
             // CanClose can veto closing. A null CanClose always allows it.
             if (CanClose != null && !CanClose()) {
                 return;

@@ -16,6 +16,7 @@ namespace UnityEngine.EventSystems
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
     public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
@@ -47,6 +48,11 @@ namespace UnityEngine.EventSystems
         public Vector2 scrollDelta { get; set; }
         public int clickCount { get; set; }
         public bool eligibleForClick { get; set; }
+        public bool dragging { get; set; }
+        /// <summary>The object being dragged (set from the begin of a drag to its end).</summary>
+        public GameObject pointerDrag { get; set; }
+        /// <summary>The object the pointer is over.</summary>
+        public GameObject pointerEnter { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
         // No raycast module here, so every press is as on an overlay canvas: no camera.

@@ -1,6 +1,7 @@
 // Stand-in for TextMeshPro (TMPro): TMP_Text and its UI/world forms, TMP_FontAsset, TMP_InputField
-// and TMP_Dropdown. Text is kept, not drawn; the input field's and dropdown's events fire as TMP's
-// do (a change through the property notifies; the ...WithoutNotify forms do not).
+// and TMP_Dropdown (its caption shows the picked option). Text is kept, not drawn; the input
+// field's and dropdown's events fire as TMP's do (a change through the property notifies; the
+// ...WithoutNotify forms do not).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -47,6 +48,8 @@ namespace TMPro
         int m_CharacterLimit;
         int m_Caret;
         bool m_Focused;
+        // Focusing selects the whole text (TMP's onFocusSelectAll); the next character typed replaces it.
+        bool m_AllSelected;
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
@@ -76,7 +79,8 @@ namespace TMPro
         }
 
         /// <summary>
-        /// Types characters at the caret as the keyboard does: each goes through onValidateInput,
+        /// Types characters at the caret (the first over the text, when focusing selected it) as the
+        /// keyboard does: each goes through onValidateInput,
         /// stops at characterLimit, and fires onValueChanged. (TMP's Append is protected; it is
         /// public here so the host's keyboard stand-in types through it.)
         /// </summary>
@@ -87,6 +91,7 @@ namespace TMPro
             {
                 char c = onValidateInput != null ? onValidateInput(m_Text, m_Caret, typed) : typed;
                 if (c == '\0') continue;
+                if (m_AllSelected) { m_Text = ""; m_Caret = 0; m_AllSelected = false; }
                 if (m_CharacterLimit > 0 && m_Text.Length >= m_CharacterLimit) break;
                 m_Text = m_Text.Insert(m_Caret, c.ToString());
                 m_Caret++;
@@ -103,7 +108,7 @@ namespace TMPro
         public int caretPosition
         {
             get => m_Caret;
-            set => m_Caret = Mathf.Clamp(value, 0, m_Text.Length);
+            set { m_Caret = Mathf.Clamp(value, 0, m_Text.Length); m_AllSelected = false; }
         }
 
         public bool isFocused => m_Focused;
@@ -112,6 +117,8 @@ namespace TMPro
         {
             if (!IsActive() || !IsInteractable()) return;
             m_Focused = true;
+            m_Caret = m_Text.Length;
+            m_AllSelected = m_Text.Length > 0;
         }
 
         /// <summary>Ends editing: the field loses focus and onEndEdit gets the text.</summary>
@@ -119,6 +126,7 @@ namespace TMPro
         {
             if (!m_Focused) return;
             m_Focused = false;
+            m_AllSelected = false;
             onEndEdit.Invoke(m_Text);
         }
 
@@ -151,6 +159,9 @@ namespace TMPro
         int m_Value;
 
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
+
+        /// <summary>The text that shows the picked option.</summary>
+        public TMP_Text captionText { get; set; }
 
         public List<OptionData> options
         {
@@ -193,7 +204,12 @@ namespace TMPro
             RefreshShownValue();
         }
 
-        // TMP writes the chosen option into its caption text; no caption is drawn here.
-        public void RefreshShownValue() { }
+        void Start() => RefreshShownValue();
+
+        /// <summary>Writes the picked option's text into the caption text.</summary>
+        public void RefreshShownValue()
+        {
+            if (captionText != null) captionText.text = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)].text ?? "" : "";
+        }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.UI: graphics (Graphic, Image, RawImage), selectables (Button, Toggle,
-// Slider, Scrollbar, legacy InputField), ScrollRect, masks and the layout components. Nothing is
-// drawn or laid out here: the components keep their values, and their events fire as Unity's do
-// (a change through the property notifies; the ...WithoutNotify forms do not).
+// Slider, Scrollbar, legacy InputField), ToggleGroup, ScrollRect, masks and the layout components.
+// Nothing is drawn or laid out here: the components keep their values, and their events fire as
+// Unity's do (a change through the property notifies; the ...WithoutNotify forms do not).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -126,6 +126,7 @@ namespace UnityEngine.UI
         public class ToggleEvent : UnityEvent<bool> { }
 
         bool m_IsOn;
+        ToggleGroup m_Group;
 
         public ToggleEvent onValueChanged = new ToggleEvent();
 
@@ -135,12 +136,38 @@ namespace UnityEngine.UI
             set => Set(value, true);
         }
 
+        /// <summary>The group whose other toggles turn off when this one turns on (registered while active).</summary>
+        public ToggleGroup group
+        {
+            get => m_Group;
+            set => SetToggleGroup(value, true);
+        }
+
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
+        void OnEnable() => SetToggleGroup(m_Group, false);
+        void OnDisable() => SetToggleGroup(null, false);
+
+        void SetToggleGroup(ToggleGroup newGroup, bool setMemberValue)
+        {
+            if (m_Group != null) m_Group.UnregisterToggle(this);
+            if (setMemberValue) m_Group = newGroup;
+            if (newGroup != null && IsActive()) newGroup.RegisterToggle(this);
+            if (newGroup != null && m_IsOn && IsActive()) newGroup.NotifyToggleOn(this);
+        }
+
+        // In an active group, turning on turns the others off, and the last one on stays on
+        // unless the group allows none.
         void Set(bool value, bool sendCallback)
         {
             if (m_IsOn == value) return;
             m_IsOn = value;
+            if (m_Group != null && m_Group.isActiveAndEnabled && IsActive()
+                && (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff)))
+            {
+                m_IsOn = true;
+                m_Group.NotifyToggleOn(this, sendCallback);
+            }
             if (sendCallback) onValueChanged.Invoke(m_IsOn);
         }
 
@@ -149,6 +176,54 @@ namespace UnityEngine.UI
             if (eventData.button != PointerEventData.InputButton.Left) return;
             if (!IsActive() || !IsInteractable()) return;
             isOn = !isOn;
+        }
+    }
+
+    /// <summary>Keeps at most one of its toggles on (exactly one unless allowSwitchOff).</summary>
+    public class ToggleGroup : UIBehaviour
+    {
+        readonly List<Toggle> m_Toggles = new List<Toggle>();
+
+        public bool allowSwitchOff { get; set; }
+
+        void Start() => EnsureValidState();
+        void OnEnable() => EnsureValidState();
+
+        public void RegisterToggle(Toggle toggle) { if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle); }
+        public void UnregisterToggle(Toggle toggle) => m_Toggles.Remove(toggle);
+
+        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+        {
+            if (!m_Toggles.Contains(toggle)) throw new ArgumentException("Toggle " + toggle + " is not part of ToggleGroup " + this);
+            foreach (var other in m_Toggles.ToArray())
+            {
+                if (other == toggle) continue;
+                if (sendCallback) other.isOn = false; else other.SetIsOnWithoutNotify(false);
+            }
+        }
+
+        public bool AnyTogglesOn() => m_Toggles.Exists(t => t.isOn);
+        public IEnumerable<Toggle> ActiveToggles() => m_Toggles.FindAll(t => t.isOn);
+        public Toggle GetFirstActiveToggle() => m_Toggles.Find(t => t.isOn);
+
+        public void SetAllTogglesOff(bool sendCallback = true)
+        {
+            bool allowed = allowSwitchOff;
+            allowSwitchOff = true;
+            foreach (var t in m_Toggles.ToArray()) if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false);
+            allowSwitchOff = allowed;
+        }
+
+        // With none on and none allowed, the first turns on; of several on, the first stays.
+        public void EnsureValidState()
+        {
+            if (!allowSwitchOff && !AnyTogglesOn() && m_Toggles.Count != 0)
+            {
+                m_Toggles[0].isOn = true;
+                NotifyToggleOn(m_Toggles[0]);
+            }
+            var first = GetFirstActiveToggle();
+            foreach (var t in ActiveToggles()) if (t != first) t.isOn = false;
         }
     }
 
@@ -162,6 +237,17 @@ namespace UnityEngine.UI
         float m_Value;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+
+        public float minValue
+        {
+            get => m_MinValue;
+            set
+            {
+                if (m_MinValue == value) return;
+                m_MinValue = value;
+                Set(m_Value, true);
+            }
+        }
 
         public float maxValue
         {

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's legacy input (Input, KeyCode), GUIUtility.systemCopyBuffer and Screen.
-// Keys and mouse buttons are fed by the host through Press; the player loop calls EndFrame after
-// each frame.
+// Keys and mouse buttons are fed by the host through Press (one frame) or Hold and Release; the
+// player loop calls EndFrame after each frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,6 +18,7 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> _down = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> _kept = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; set; }
         public static string compositionString => "";
@@ -29,8 +30,11 @@ namespace UnityEngine
 
         // Stand-in only: the key (or KeyCode.Mouse0..2) reads as pressed and held during the next frame.
         public static void Press(KeyCode key) { _down.Add(key); _held.Add(key); }
+        // Stand-in only: the key reads as pressed during the next frame and held until Release.
+        public static void Hold(KeyCode key) { Press(key); _kept.Add(key); }
+        public static void Release(KeyCode key) { _kept.Remove(key); _held.Remove(key); }
         // Stand-in only: called by the player loop after each frame; releases what Press set.
-        public static void EndFrame() { _down.Clear(); _held.Clear(); }
+        public static void EndFrame() { _down.Clear(); _held.Clear(); _held.UnionWith(_kept); }
     }
 
     public static class GUIUtility

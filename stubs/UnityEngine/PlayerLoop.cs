@@ -1,7 +1,7 @@
 // Stand-in for the Unity player loop. UnityEngine.StandIn.Player is the stand-in's own API, which
 // the host (and tests) drive: Frame(deltaTime) runs one frame (Start, FixedUpdate, Update,
 // coroutines, LateUpdate, then the Destroys due and a pending scene load); SceneBuilder builds a
-// scene's objects when SceneManager.LoadScene asks for it; Quit; Asset; Reset.
+// scene's objects when SceneManager.LoadScene asks for it; RunStarts; Quit; Asset; Reset.
 // UnityEngine.PlayerLoop holds the phase marker types the game imports.
 using System;
 using System.Collections;
@@ -165,7 +165,10 @@ namespace UnityEngine.StandIn
 
         static bool Running(Component c) => c.started && !c.destroyed && c is Behaviour b && b.enabledCalled;
 
-        static void RunStarts()
+        /// <summary>Runs Start on each enabled component that has not run it yet, as each frame
+        /// does first; the host calls it before an input, as Unity runs Start before the Update
+        /// that takes the input.</summary>
+        public static void RunStarts()
         {
             for (int pass = 0; pass < 16; pass++)
             {

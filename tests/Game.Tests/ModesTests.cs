@@ -1,0 +1,85 @@
+using System.Linq;
+using QFramework;
+using Xunit;
+
+/// <summary>
+/// The raid panel's modes: each mode's battle started as BattleManager starts it, on the waves,
+/// units and buffs its data gives, and the secret realm's timed rounds.
+/// </summary>
+public class ModesTests : GameTest
+{
+    readonly IArchitecture _Core;
+    readonly BattleManageSystem _Bms;
+    readonly BattleStatsModel _Battle;
+
+    public ModesTests()
+    {
+        TestGame.NewHero(0);
+        _Core = TestGame.Core;
+        _Bms = _Core.GetSystem<BattleManageSystem>();
+        _Battle = _Core.GetModel<BattleStatsModel>();
+        UnityEngine.Random.InitState(1);
+    }
+
+    BattleUnit[] Enemies => _Battle.EnemyUnits.Where(u => u != null && u.IsAlive).ToArray();
+
+    [Fact]
+    public void EachModesBattleMeetsItsEnemies()
+    {
+        // Story past chapter 1: the stage after 1-5 is chapter 2's first, wave 5.
+        _Battle.ChallengeType = ChallengeType.Story;
+        _Battle.StoryModeInfo.CurrentStoryChapter = 1;
+        _Battle.StoryModeInfo.CurrentStoryStage = 0;
+        TestGame.StartBattle();
+        Assert.Equal(6, Enemies[0].Level);
+
+        // Abyss: its sticky curse on the hero, enemies of floor 1 (level 30 + floor).
+        _Battle.ChallengeType = ChallengeType.Abyss;
+        _Battle.ActiveAbyssEffectTypes.Add(AbyssEffectType.StickyBuff);
+        Assert.True(TestGame.StartBattle().UnitBuffs.HasBuff(BuffDB.StickyBuff));
+        Assert.All(Enemies, e => Assert.True(e.Level >= 31));
+        _Battle.ActiveAbyssEffectTypes.Clear();
+
+        // Demonic abyss: each enemy comes with the demon gas.
+        _Battle.ChallengeType = ChallengeType.DemonicAbyss;
+        TestGame.StartBattle();
+        Assert.All(Enemies, e => Assert.True(e.UnitBuffs.HasBuff(BuffDB.DemonGas)));
+
+        // Massacre: a ticket's monster type picks the wave, its level the enemies'.
+        _Battle.ChallengeType = ChallengeType.LimitTimeKill;
+        var itemSystem = _Core.GetSystem<ItemManageSystem>();
+        _Battle.MassarceTicket = new MassarceTicket((MassarceTicket)itemSystem.GenerateItem(ItemDB.MassarceTicket, 1, 7));
+        TestGame.StartBattle();
+        Assert.Equal(_Battle.EnemyUnits.Length, Enemies.Length);
+
+        // Boss mode: each head's boss has its ticket and comes at level 60 and up.
+        _Battle.ChallengeType = ChallengeType.BossChanllenge;
+        TestGame.StartBattle();
+        foreach (int boss in new[] { UnitDB.GoblinKingZombie, UnitDB.WereWolfBoss, UnitDB.BossMummyKing, UnitDB.BossFireDragon, UnitDB.BossBoneDragon, UnitDB.FinalBoss_Body })
+            Assert.NotEqual(SharedCurrencyType.None, _Bms.GetUnitConfig(boss).TicketItem.CurrencyType);
+        _Battle.BossModeInfo.BossId = UnitDB.GoblinKingZombie;
+        _Bms.SpawnBoss(_Bms.GenerateBossId());
+        Assert.Equal(62, Enemies.Single().Level);
+    }
+
+    [Fact]
+    public void SecretRealmSurviveRoundEndsWhenItsMinuteRunsOut()
+    {
+        _Battle.ChallengeType = ChallengeType.SecretRealm;
+        _Battle.SecretRealmModeInfo.SecretRealmStoneType = SharedCurrencyType.SecretRealmStone_1;
+        TestGame.StartBattle();
+        GameCore.GameState.Value = GameStates.PrepareBattle;
+        int ended = 0;
+        On<SecretRealmRoundEndEvent>(e => ended++);
+        // What the choice's click and BattleManager's SecretRealmSelectedEvent handler do.
+        _Core.SendCommand(new SelectSecretRealmChallengeCommand(SecretRealmChallengeType.Survive, new SecretRealmNegative(false, SkillDB.SecretRealmSuperDefense)));
+        _Bms.InitSecretRealmEffect();
+        Assert.NotEmpty(Enemies);
+
+        for (int i = 0; i < 59; i++) _Bms.UpdateAllBattleCountDownTimers(1f);
+        Assert.Equal(0, ended);
+        _Bms.UpdateAllBattleCountDownTimers(1f);
+        Assert.Equal(1, ended);
+        Assert.Equal(1, _Battle.SecretRealmModeInfo.Round);
+    }
+}
