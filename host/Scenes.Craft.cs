@@ -302,8 +302,8 @@ public static partial class Scenes
     static void TransmogPanel()
     {
         var panel = Panel("TransmogPanel", UIPanelType.Transmog, canvas);
-        var wardrobe = Add<NPCView>("Wardrobe");
-        wardrobe.NPCPanel = panel.gameObject;
+        // No code opens it: a button beside the core panel's other panel openers does.
+        Opener("TransmogBtn", panel);
         var view = Add<AppearanceView>("AppearanceView", panel);
         view.PlayerOutfit = built.OfType<PlayerOutfit>().FirstOrDefault() ?? Add<PlayerOutfit>("PlayerOutfit");
         view.AppearanceRoot = Obj("Appearances", view).transform;

@@ -31,7 +31,8 @@ public static partial class Scenes
 
     static GameObject Obj(string name, Component parent = null, bool active = true)
     {
-        var go = new GameObject(name);
+        // Under the canvas, as every UI object in Unity, it has a RectTransform.
+        var go = parent != null && parent.transform is RectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
         if (parent != null) go.transform.SetParent(parent.transform, false);
         go.SetActive(active);
         return go;
@@ -230,6 +231,7 @@ public static partial class Scenes
     static void ExtraPanels()
     {
         canvas = Add<Canvas>("Canvas");
+        canvas.gameObject.AddComponent<RectTransform>();
         extra = Add<ExtraPanelManager>("ExtraPanelManager");
         extra.CanvasTransform = canvas.transform;
         SystemPrefabs(extra);
