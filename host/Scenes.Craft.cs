@@ -35,7 +35,7 @@ public static partial class Scenes
             foreach (int id in new[] { 13, 16, 19, 23, 24, 50 })
                 Placeholders.Fill(CraftPart<SupportPickEntry>("Gem" + id, view, e => e.SupportId = id));
         });
-        extra.SkillPickViewPrefab = SkillPickPrefab("SkillPickView", 12, new[] { SkillDB.HeavySlash, SkillDB.FireBall, SkillDB.IceArrow });
+        extra.SkillPickViewPrefab = SkillPickPrefab("SkillPickView", 12, new[] { SkillDB.HeavySlash, SkillDB.FireBall, SkillDB.IceArrow, SkillDB.SummonDevilDog });
         extra.SoulSkillPickViewPrefab = SkillPickPrefab("SoulSkillPickView", 6, new[] { SkillDB.PetTraining });
         extra.CloakView = Prefab<CloakView>("CloakView", view =>
         {

@@ -174,7 +174,7 @@ public class InventorySearchView : MonoBehaviour, IController
         }
         if (SortPets != null)
         {
-            SortPets.GetComponentInChildren<TMPro.TMP_Text>().text = InventoryBatchView.Localize("PetSortPage");
+            SortPets.GetComponentInChildren<TMPro.TMP_Text>(true).text = InventoryBatchView.Localize("PetSortPage");
         }
     }
 

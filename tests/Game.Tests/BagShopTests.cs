@@ -7,8 +7,8 @@ using Xunit;
 
 /// <summary>
 /// The bag's and the shop's views as the hub shows them: a page bought through its unlock button,
-/// an item dropped on the shop's sell area, the rule editor's category names and the wares of each
-/// equipment type.
+/// an item dropped on the shop's sell area, the rule editor's category names, the wares of each
+/// equipment type and the bag search's labels.
 /// </summary>
 public class BagShopTests : GameTest
 {
@@ -81,5 +81,22 @@ public class BagShopTests : GameTest
             foreach (int id in ItemDB.WorldDropEquipmentId[(int)type])
                 Assert.Equal(type, ((EquipmentConfigSO)items.GetItemConfig(id)).EquipmentType);
         }
+    }
+
+    [Fact]
+    public void TheBagSearchLabelsItsPetSortButtonWhenReopenedWithItHidden()
+    {
+        var search = Make<InventorySearchView>(v =>
+        {
+            v.PetSort.options = Enumerable.Range(0, 7).Select(i => new TMPro.TMP_Dropdown.OptionData("")).ToList();
+            new GameObject("Text").AddComponent<TMPro.TextMeshProUGUI>().transform.SetParent(v.SortPets.transform, false);
+        });
+        var label = search.SortPets.GetComponentInChildren<TMPro.TMP_Text>(true);
+        // Hidden unless the pet filter is chosen; the bag closed and opened again.
+        search.SortPets.gameObject.SetActive(false);
+        search.gameObject.SetActive(false);
+        label.text = "";
+        search.gameObject.SetActive(true);
+        Assert.Equal("InventoryBatch_PetSortPage", label.text);
     }
 }

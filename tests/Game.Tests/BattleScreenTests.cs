@@ -9,8 +9,9 @@ using UnityEngine.StandIn;
 using Xunit;
 
 /// <summary>
-/// The battle screen: a click on an enemy, a potion and its buff's tooltip, a pet beside the hero
-/// in the DPS meter, and a buff's layers on its effect object.
+/// The battle screen: a click on an enemy, a potion and its buff's tooltip, the idle panel's auto
+/// repeat, a pet and a summon beside the hero (the pet in the DPS meter), and a buff's layers on
+/// its effect object.
 /// </summary>
 public class BattleScreenTests : GameTest
 {
