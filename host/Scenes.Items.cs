@@ -1,6 +1,5 @@
 // The start's scenes: the bag, selling, filters, tooltips and shops (shared/scenes/items.md).
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEditor.Events;
@@ -96,8 +95,8 @@ public static partial class Scenes
         return dropdown;
     }
 
-    // An inventory view of count slots (each named by names, or name + index), shown by the game
-    // with their quality frames.
+    // An inventory view of count slots (slot i named names(i)), each with its quality frames; its
+    // capacity text hidden unless the view shows it.
     static InventoryView ItInventory(string name, InventoryType type, Component parent, int count, Func<int, string> names)
     {
         var view = Add<InventoryView>(name, parent);
@@ -112,7 +111,8 @@ public static partial class Scenes
         return view;
     }
 
-    // Page toggles, labelled by number: a real Toggle on each, which switches the entry (and so the page) when it turns on.
+    // Page toggles, labelled by number: a real Toggle on each, which switches the entry (and so the
+    // page) when it turns on.
     static ToggleEntry[] ItPages(int count, Component parent)
     {
         var pages = Many<ToggleEntry>(count, "Page", parent);

@@ -1,5 +1,4 @@
 // The start's scenes: difficulty and the raid panel's modes, with their parts of the battle (shared/scenes/modes-battle.md 7, 8).
-using System;
 using System.Linq;
 using TMPro;
 using UnityEditor.Events;

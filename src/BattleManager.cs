@@ -356,11 +356,13 @@ public class BattleManager : MonoBehaviour, IController
             }
             DealWithBattleEndOperation();
         }
+        // Read before ConcludeBattle, whose ResetField clears the kill count.
+        bool isKillEnough = _BattleStatsModel.ChallengeType == ChallengeType.LimitTimeKill && _BattleStatsModel.KilledEnemyAmount >= 100;
         _BattleManageSystem.ConcludeBattle();
 
         ReturnHint.SetActive(true);
         BattleEndObject.SetActive(true);
-        if (_BattleStatsModel.ChallengeType == ChallengeType.LimitTimeKill && _BattleStatsModel.KilledEnemyAmount >= 100)
+        if (isKillEnough)
         {
             EndText.text = new LocalizedString("GameInfoTable", "BattleEndSuccess").GetLocalizedString();
         }

@@ -1,5 +1,7 @@
 using System.Linq;
 using QFramework;
+using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
 
 /// <summary>
@@ -81,5 +83,20 @@ public class ModesTests : GameTest
         _Bms.UpdateAllBattleCountDownTimers(1f);
         Assert.Equal(1, ended);
         Assert.Equal(1, _Battle.SecretRealmModeInfo.Round);
+    }
+
+    [Fact]
+    public void AMassacreOfAHundredKillsEndsAsAWinAndShowsItsFirstChestThoughTheHeroFalls()
+    {
+        GameObject Chest() { var chest = new GameObject("Chest"); chest.SetActive(false); return chest; }
+        var battle = Make<BattleManager>(b => b.TreasureChests = new[] { Chest(), Chest(), Chest() });
+        Player.Frame(0f);
+        _Battle.ChallengeType = ChallengeType.LimitTimeKill;
+        _Battle.KilledEnemyAmount = 100;
+
+        battle.BattleFinish(false);
+        Assert.Equal("BattleEndSuccess", battle.EndText.text);
+        Assert.True(battle.TreasureChests[0].activeSelf);
+        Assert.False(battle.TreasureChests[1].activeSelf);
     }
 }
