@@ -58,20 +58,17 @@ public static partial class Scenes
         ModeButton("ConfirmButton", manage, manage.ConfirmPickDifficulty);
     }
 
-    // A toggle on each entry whose change switches the entry; turning one on turns the others off.
+    // A toggle on each entry whose change switches the entry, all in one toggle group.
     static void ToggleGroup(ToggleEntry[] entries, int on)
     {
+        var group = entries[0].transform.parent.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
         foreach (var entry in entries)
         {
             entry.Toggle = entry.gameObject.AddComponent<Toggle>();
             entry.Toggle.SetIsOnWithoutNotify(entry == entries[on]);
+            entry.Toggle.group = group;
             UnityEventTools.AddPersistentListener(entry.Toggle.onValueChanged, entry.SwitchOnToggle);
         }
-        foreach (var entry in entries)
-            UnityEventTools.AddPersistentListener(entry.Toggle.onValueChanged, isOn =>
-            {
-                if (isOn) foreach (var other in entries) if (other != entry) other.Toggle.isOn = false;
-            });
     }
 
     // Story: the chapter list and the buttons beside it, and a button on each stage.
