@@ -21,9 +21,7 @@ public static partial class Scenes
 
     static void ItemsBattle(BattleManager battle)
     {
-        // The hero's bag opens in battle too (the Bag button, key I), where gear stays as it is:
-        // PlayerCorePanel as the hub has it.
-        CorePanel();
+        // The hero's bag in battle, where gear stays as it is.
         ItemsBag(core.BagPanel.transform);
         ItemsSplit();
         ItemsFilter(battle.IdlePanel.transform);
@@ -111,15 +109,17 @@ public static partial class Scenes
         return view;
     }
 
-    // Page toggles, labelled by number: a real Toggle on each, which switches the entry (and so the
-    // page) when it turns on.
+    // Page toggles, labelled by number: a real Toggle on each, in one toggle group, which switches
+    // the entry (and so the page) when it turns on.
     static ToggleEntry[] ItPages(int count, Component parent)
     {
         var pages = Many<ToggleEntry>(count, "Page", parent);
+        var group = Obj("Pages", parent).AddComponent<ToggleGroup>();
         for (int i = 0; i < count; i++)
         {
             pages[i].ToggleIdx = i;
             pages[i].Toggle = pages[i].gameObject.AddComponent<Toggle>();
+            pages[i].Toggle.group = group;
             ItText("Label", pages[i]).text = (i + 1).ToString();
             UnityEventTools.AddPersistentListener(pages[i].Toggle.onValueChanged, pages[i].SwitchOnToggle);
         }

@@ -300,6 +300,8 @@ public static partial class Scenes
         battle.EnemySpawnEffect = Prefab("EnemySpawnEffect", root => Obj("Particles", root.transform).AddComponent<ParticleSystem>());
         battle.LevelUpEffect = Effect("LevelUpEffect");
         ExtraPanels();
+        // The hero's panels open in battle too (the bag: key I, the Bag button).
+        CorePanel();
 
         SystemBattle(battle);
         ShellBattle(battle);
