@@ -34,6 +34,7 @@ public static partial class Scenes
             // The level-1 gems the pick view offers.
             foreach (int id in new[] { 13, 16, 19, 23, 24, 50 })
                 Placeholders.Fill(CraftPart<SupportPickEntry>("Gem" + id, view, e => e.SupportId = id));
+            CraftTagFilter(view);
         });
         extra.SkillPickViewPrefab = SkillPickPrefab("SkillPickView", 12, new[] { SkillDB.HeavySlash, SkillDB.FireBall, SkillDB.IceArrow, SkillDB.SummonDevilDog });
         extra.SoulSkillPickViewPrefab = SkillPickPrefab("SoulSkillPickView", 6, new[] { SkillDB.PetTraining });
@@ -110,7 +111,18 @@ public static partial class Scenes
         view.SkillPickToggles = Placeholders.Array<Toggle>(tabs, "Tab", view);
         foreach (int id in skills)
             Placeholders.Fill(CraftPart<SkillPickEntry>("Skill" + id, view, e => { e.SkillId = id; e.ReqPlayerLevel = 1; }));
+        CraftTagFilter(view);
     });
+
+    // The tag filter over a pick view's entries: its dropdown (with the picked tag in its caption)
+    // and the count of entries shown.
+    static void CraftTagFilter(Component view)
+    {
+        var filter = view.gameObject.AddComponent<PickTagFilter>();
+        filter.Tags = CraftPart<TMP_Dropdown>("Tags", view);
+        filter.Tags.captionText = CraftPart<TextMeshProUGUI>("Caption", filter.Tags);
+        filter.Count = CraftPart<TextMeshProUGUI>("Count", view);
+    }
 
     // A skill slot; IsShowEquipInfo shows the skill's name and level (in SkillEquipInfo).
     static SkillSlotView SkillSlotOf(string name, Component parent, SkillViewType type, int idx, bool info = false, bool scene = true)
