@@ -1069,7 +1069,7 @@ public class BattleManager : MonoBehaviour, IController
     public void ReturnCity()
     {
         _AutoEnterNextStageCountDownTimer?.Pause();
-        if (_BattleStatsModel.ChallengeType == ChallengeType.Abyss)
+        if (_BattleStatsModel.ChallengeType == ChallengeType.Abyss || _BattleStatsModel.ChallengeType == ChallengeType.DemonicAbyss)
         {
             this.GetSystem<ItemManageSystem>().ModifyWorldDifficulty(this.SendQuery(new HeroSaveQuery()).SelectedDifficulty);
         }

@@ -27,7 +27,9 @@ public class GuildEntryUnlockCommand : AbstractCommand
             case GuildEntryUnlockType.StarMap:
                 gameCoreModel.GameSaveData.GameUnlockInfo.UnlockStarMap = true;
                 // The star map also has to be built in the player model and selected as the active
-                // talent tree. Setting the flag alone is not enough.
+                // talent tree. Setting the flag alone is not enough. It is built on the saved tree,
+                // which holds the points abyss wins gave since the hero was loaded.
+                this.GetSystem<TalentTreeSystem>().InitTalentTree(TalentTreeType.StarMap);
                 this.GetModel<PlayerModel>().StarMapTree.UnlockStarMap();
                 this.GetSystem<TalentTreeSystem>().SetTalentTree(TalentTreeType.StarMap);
                 break;

@@ -86,6 +86,20 @@ public class ModesTests : GameTest
     }
 
     [Fact]
+    public void LeavingTheDemonicAbyssPutsBackThePickedDifficulty()
+    {
+        var battle = Make<BattleManager>();
+        Make<ScreenSwitchManager>();
+        Player.Frame(0f);
+        // What MainSceneManager.LoadBattleScene does on entering it.
+        _Battle.ChallengeType = ChallengeType.DemonicAbyss;
+        _Core.GetSystem<ItemManageSystem>().ModifyWorldDifficulty(Difficulty.Torture);
+
+        battle.ReturnCity();
+        Assert.Equal(Difficulty.Easy, _Core.GetModel<PlayerModel>().WorldDifficulty);
+    }
+
+    [Fact]
     public void AMassacreOfAHundredKillsEndsAsAWinAndShowsItsFirstChestThoughTheHeroFalls()
     {
         GameObject Chest() { var chest = new GameObject("Chest"); chest.SetActive(false); return chest; }

@@ -81,10 +81,10 @@ public class TalentPetTests : GameTest
     public void StarMapUnlocksLearnsANodeAndTheHeroLoadsAgain()
     {
         NewHeroInMainScreen();
-        Core.SendCommand(new GuildEntryUnlockCommand(GuildEntryUnlockType.StarMap));
-        // An abyss floor's star-map point (BattleManager).
+        // An abyss floor's star-map point (BattleManager), won before the star map is bought.
         Talents.AddTalentPoints(1, TalentTreeType.StarMap);
-        Talents.InitTalentTree(TalentTreeType.StarMap);
+        Core.SendCommand(new GuildEntryUnlockCommand(GuildEntryUnlockType.StarMap));
+        Assert.Equal(1, Core.GetModel<PlayerModel>().StarMapTree.GetAvailablePoints());
         Talents.LearnTalent(2005, TalentTreeType.StarMap);
         Talents.SetTalentTree(TalentTreeType.StarMap);
         Core.SendCommand(new SaveGameCommand());
