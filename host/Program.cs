@@ -21,7 +21,8 @@
 //                                  the edit ended); a Dropdown's option picked (its index or text); a
 //                                  Slider's value; a Toggle's isOn (clicked if it differs): Slider@MusicSlider=50
 //   drag:PICK,PICK                 a drag from the first object onto the second: pointer down, begin
-//                                  drag and drag on the first, enter the second, pointer up on the first,
+//                                  drag and drag on the first, then on a later frame (once the second is
+//                                  active) enter the second, pointer up on the first,
 //                                  drop on the second, end drag on the first, then exit the second:
 //                                  drag:InventorySlotView@Inventory/Slot0,InventorySlotView@Inventory/Slot5
 //   key:Escape                     a key press for one frame (a UnityEngine.KeyCode name)
@@ -258,27 +259,38 @@ public static class Program
     }
 
     // A drag from one object onto another, with the left button: pressed on the first, moved onto
-    // the second and released there.
+    // the second over the following frames (the input waits until the second is active, as a view
+    // may show it only once the drag has begun) and released there.
+    static PointerEventData dragPointer;
+
     static bool Drag(string ends)
     {
         int comma = ends.IndexOf(',');
-        var from = Pick(ends.Substring(0, comma), out _);
+        if (dragPointer == null)
+        {
+            var from = Pick(ends.Substring(0, comma), out _);
+            if (from == null || from.Length == 0) return false;
+            GameObject source = from[0].gameObject;
+            Log("drag " + ends);
+            dragPointer = Pointer(PointerEventData.InputButton.Left, 1);
+            dragPointer.pointerDrag = source;
+            Send<IPointerDownHandler>(source, h => h.OnPointerDown(dragPointer));
+            dragPointer.dragging = true;
+            Send<IBeginDragHandler>(source, h => h.OnBeginDrag(dragPointer));
+            Send<IDragHandler>(source, h => h.OnDrag(dragPointer));
+            return false;
+        }
         var to = Pick(ends.Substring(comma + 1), out _);
-        if (from == null || to == null || from.Length == 0 || to.Length == 0) return false;
-        GameObject source = from[0].gameObject, target = to[0].gameObject;
-        Log("drag " + ends);
-        var pointer = Pointer(PointerEventData.InputButton.Left, 1);
-        pointer.pointerDrag = source;
-        Send<IPointerDownHandler>(source, h => h.OnPointerDown(pointer));
-        pointer.dragging = true;
-        Send<IBeginDragHandler>(source, h => h.OnBeginDrag(pointer));
-        Send<IDragHandler>(source, h => h.OnDrag(pointer));
+        if (to == null || to.Length == 0) return false;
+        GameObject target = to[0].gameObject, dragged = dragPointer.pointerDrag;
+        var pointer = dragPointer;
+        dragPointer = null;
         pointer.pointerEnter = target;
         pointer.pointerCurrentRaycast = new RaycastResult { gameObject = target };
         Send<IPointerEnterHandler>(target, h => h.OnPointerEnter(pointer));
-        Send<IPointerUpHandler>(source, h => h.OnPointerUp(pointer));
+        Send<IPointerUpHandler>(dragged, h => h.OnPointerUp(pointer));
         Send<IDropHandler>(target, h => h.OnDrop(pointer));
-        Send<IEndDragHandler>(source, h => h.OnEndDrag(pointer));
+        Send<IEndDragHandler>(dragged, h => h.OnEndDrag(pointer));
         pointer.dragging = false;
         pointer.pointerDrag = null;
         Send<IPointerExitHandler>(target, h => h.OnPointerExit(pointer));
