@@ -1,6 +1,6 @@
 // Stand-in for Unity's Localization package (UnityEngine.Localization and its Settings, Tables and
 // Components namespaces). The string tables are not part of the project here, so a localized
-// string reads as its entry's key, with any arguments formatted into the key's {0}-style holes.
+// string reads as its entry's key, followed by any arguments it is given.
 // The locales are a short fixed list with English selected; initialisation is complete at once.
 using System;
 using System.Collections.Generic;
@@ -68,9 +68,9 @@ namespace UnityEngine.Localization.Settings
         internal static string Text(TableEntryReference entry, object[] arguments)
         {
             string key = entry.Key ?? "";
-            if (arguments == null || arguments.Length == 0 || key.IndexOf('{') < 0) return key;
-            try { return string.Format(CultureInfo.CurrentCulture, key, arguments); }
-            catch (FormatException) { return key; }
+            if (arguments == null || arguments.Length == 0) return key;
+            // No table holds the entry's text, so its arguments follow its key.
+            return key + " " + string.Join(" ", arguments);
         }
 
         public AsyncOperationHandle<string> GetLocalizedStringAsync(TableReference tableReference,
