@@ -165,7 +165,10 @@ public static partial class Scenes
         SysAnchor("skill.inventory", Bag(InventoryType.SkillEquip));
         SysAnchor("skill.support", Bag(InventoryType.SupportGem));
         SysAnchor("skill.cast", SysAll<SkillSlotView>().FirstOrDefault(v => v.ViewType == SkillViewType.CastSeq)?.transform.parent);
-        SysAnchor("skill.soul", SysAll<ActiveSoulSkillSlotView>().FirstOrDefault());
+        // The soul lesson's last steps: the skill book's first soul slot (6), where its skill is set
+        // and switched on; in battle, the active soul skill.
+        SysAnchor("skill.soul", (Component)SysAll<SkillView>().FirstOrDefault()?.SkillPanelSlotViews.ElementAtOrDefault(6)
+            ?? SysAll<ActiveSoulSkillSlotView>().FirstOrDefault());
         SysAnchor("pet.deploy", Bag(InventoryType.PetBattle));
         SysAnchor("pet.position", SysAll<DeployPositionView>().FirstOrDefault()?.transform.parent);
         SysAnchor("fusion.first", SysAll<PetMergedSlotView>().FirstOrDefault(v => v.MergeSlotIndex == 0));
