@@ -100,6 +100,25 @@ public class ModesTests : GameTest
     }
 
     [Fact]
+    public void AnAbyssWinWithAutoNextOnEntersTheNextFloorForATicket()
+    {
+        var battle = Make<BattleManager>();
+        Make<ScreenSwitchManager>();
+        Player.Frame(0f);
+        _Battle.ChallengeType = ChallengeType.Abyss;
+        // The idle panel's auto next toggle, and a ticket for the next floor.
+        _Bms.ModifyAutoNextStage(true);
+        _Core.GetSystem<ItemManageSystem>().ModifySharedCurrency(SharedCurrencyType.AbyssTicket, 1);
+        HeroSaveData hero = _Core.SendQuery(new HeroSaveQuery());
+
+        battle.BattleFinish(true);
+        Assert.Equal(1, hero.SelectedAbyssFloor);
+        for (int i = 0; i < 200; i++) Player.Frame(0.05f);
+        Assert.Equal(2, hero.SelectedAbyssFloor);
+        Assert.Equal(0, _Core.SendQuery(new SharedCurrencyAmountQuery(SharedCurrencyType.AbyssTicket)));
+    }
+
+    [Fact]
     public void AMassacreOfAHundredKillsEndsAsAWinAndShowsItsFirstChestThoughTheHeroFalls()
     {
         GameObject Chest() { var chest = new GameObject("Chest"); chest.SetActive(false); return chest; }
