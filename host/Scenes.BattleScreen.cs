@@ -8,8 +8,6 @@ using UnityEngine.UI;
 
 public static partial class Scenes
 {
-    static void BattleScreenMain(MainSceneManager hub) { }
-
     static void BattleScreenBattle(BattleManager battle)
     {
         IdlePanel(battle);

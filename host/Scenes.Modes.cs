@@ -211,8 +211,6 @@ public static partial class Scenes
         treasure.TressureAnimator = chest.AddComponent<Animator>();
     }
 
-    static void ModesPrefabs(ExtraPanelManager extra) { }
-
     static TextMeshProUGUI ModeText(string name, Component parent) => Obj(name, parent).AddComponent<TextMeshProUGUI>();
 
     // A button whose click (a persistent listener, as the inspector binds it) calls click.

@@ -212,8 +212,6 @@ public static partial class Scenes
         return button;
     }
 
-    static void PetsBattle(BattleManager battle) { }
-
     static void PetsPrefabs(ExtraPanelManager extra)
     {
         extra.TalentTooltip = Prefab<TalentTooltip>("TalentTooltip", tip =>

@@ -137,12 +137,6 @@ public static partial class Scenes
         guide.SetActive(true);
     }
 
-    static void SystemMain(MainSceneManager hub) { }
-
-    static void SystemBattle(BattleManager battle) { }
-
-    static void SystemPrefabs(ExtraPanelManager extra) { }
-
     // After every part has built its views (Main and Battle scenes): what guidance points at. The
     // targets it finds by name (the raid panel's enter button, the statue's spot) are UI objects;
     // each panel a lesson opens gets its help (hint, help button, a button per lesson); the anchors

@@ -147,10 +147,8 @@ public static partial class Scenes
 
         // Each part's views, in these files: Scenes.System.cs, Scenes.Shell.cs, Scenes.Modes.cs,
         // Scenes.BattleScreen.cs, Scenes.Items.cs, Scenes.Craft.cs, Scenes.Pets.cs.
-        SystemMain(hub);
         ShellMain(hub);
         ModesMain(hub, raid);
-        BattleScreenMain(hub);
         ItemsMain(hub);
         CraftMain(hub);
         PetsMain(hub);
@@ -234,31 +232,14 @@ public static partial class Scenes
         canvas.gameObject.AddComponent<RectTransform>();
         extra = Add<ExtraPanelManager>("ExtraPanelManager");
         extra.CanvasTransform = canvas.transform;
-        SystemPrefabs(extra);
         ShellPrefabs(extra);
-        ModesPrefabs(extra);
         BattleScreenPrefabs(extra);
         ItemsPrefabs(extra);
         CraftPrefabs(extra);
         PetsPrefabs(extra);
-        // Those no part has built yet: a root with the view's component, its fields placeholders.
-        extra.SupportPickView ??= Prefab("SupportPickView", root => { });
-        extra.ItemToolTip ??= Prefab<ItemTooltip>("ItemTooltip");
-        extra.SkillToolTip ??= Prefab<SkillTooltip>("SkillTooltip");
-        extra.SupportTooltip ??= Prefab<SupportGemTooltip>("SupportGemTooltip");
-        extra.DragDisplay ??= Prefab<DragDisplay>("DragDisplay");
-        extra.SideDisplay ??= Prefab<MouseSideDisplay>("SideDisplay");
-        extra.SlotFunctionView ??= Prefab<SlotFunctionView>("SlotFunctionView");
-        extra.TalentTooltip ??= Prefab<TalentTooltip>("TalentTooltip");
-        extra.HelperTooltip ??= Prefab<HelperTooltip>("HelperTooltip");
-        extra.PetDetailView ??= Prefab("PetDetailView", root => { });
-        extra.ItemConfigToolTip ??= Prefab<ItemConfigToolTip>("ItemConfigToolTip");
-        extra.SpecTreeViewsManager ??= Prefab<SpecTreeViewManager>("SpecTreeViewManager");
-        extra.BuffTooltip ??= Prefab<BuffTooltip>("BuffTooltip");
-        extra.SkillPickViewPrefab ??= Prefab<SkillPickView>("SkillPickView");
-        extra.SoulSkillPickViewPrefab ??= Prefab<SkillPickView>("SoulSkillPickView");
-        extra.TrinketView ??= Prefab<TrinketView>("TrinketView");
-        extra.CloakView ??= Prefab<CloakView>("CloakView");
+        // The skill and gem tooltips: a root with the view's component, its fields placeholders.
+        extra.SkillToolTip = Prefab<SkillTooltip>("SkillTooltip");
+        extra.SupportTooltip = Prefab<SupportGemTooltip>("SupportGemTooltip");
     }
 
     /// <summary>A prefab whose root holds a T, its fields blank placeholders unless build sets them.</summary>
@@ -303,13 +284,11 @@ public static partial class Scenes
         // The hero's panels open in battle too (the bag: key I, the Bag button).
         CorePanel();
 
-        SystemBattle(battle);
         ShellBattle(battle);
         ModesBattle(battle);
         BattleScreenBattle(battle);
         ItemsBattle(battle);
         CraftBattle(battle);
-        PetsBattle(battle);
         SystemLate();
     }
 
