@@ -29,14 +29,6 @@ public static partial class Scenes
         });
     }
 
-    // A Button whose click calls the handler.
-    static Button BoundButton(string name, Component parent, UnityAction handler, bool active = true)
-    {
-        var button = Add<Button>(name, parent, active);
-        UnityEventTools.AddPersistentListener(button.onClick, handler);
-        return button;
-    }
-
     // Under a unit's display, its buffs: an icon slot per buff (hidden until one comes), whose
     // hover shows the buff's tooltip, with its layer count.
     static void Buffs(BattleUnitDisplay display)
@@ -119,12 +111,7 @@ public static partial class Scenes
         var group = Add<ToggleGroup>(name, parent);
         group.allowSwitchOff = true;
         var entries = Many<ToggleEntry>(count, name, group);
-        for (int i = 0; i < count; i++)
-        {
-            entries[i].ToggleIdx = i;
-            entries[i].Toggle = BoundToggle("Toggle", entries[i], entries[i].SwitchOnToggle);
-            entries[i].Toggle.group = group;
-        }
+        for (int i = 0; i < count; i++) Entry(entries[i], i, group);
         return entries;
     }
 

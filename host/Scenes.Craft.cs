@@ -51,10 +51,10 @@ public static partial class Scenes
             view.StatsToSelectTexts = Enumerable.Range(0, 3).Select(i =>
                 CraftPart<TextMeshProUGUI>("Text", Obj("Choice" + i, view.StatsToSelectRoot.transform).transform)).ToArray();
             // The level's new stat offered (three choices, picked by SelectStats), the devour panel and its button.
-            view.SelectNewStatsBtn = CraftButton("SelectNewStats", view, view.InitBaseStatsChoices).gameObject;
+            view.SelectNewStatsBtn = BoundButton("SelectNewStats", view, view.InitBaseStatsChoices).gameObject;
             view.DevourEquipmentRoot = Obj("Devour", view, false);
             Placeholders.Fill(CraftPart<CloakDevourSlotView>("DevourSlot", view.DevourEquipmentRoot.transform));
-            CraftButton("DevourButton", view.DevourEquipmentRoot.transform, view.DevourEquipment);
+            BoundButton("DevourButton", view.DevourEquipmentRoot.transform, view.DevourEquipment);
             view.DevourEquipBtns = Enumerable.Range(0, 2).Select(i =>
                 Obj("Button", Obj("DevourSlot" + i, view, false).transform, false)).ToArray();
         });
@@ -254,13 +254,13 @@ public static partial class Scenes
             entry.Toggle = CraftPart<Toggle>("Toggle", entry);
             UnityEventTools.AddPersistentListener(entry.Toggle.onValueChanged, entry.SwitchOnToggle);
         }
-        view.PolishButton = CraftButton("Polish", view, view.OnClickPolish);
-        view.RefineButton = CraftButton("Refine", view, view.OnClickRefine);
+        view.PolishButton = BoundButton("Polish", view, view.OnClickPolish);
+        view.RefineButton = BoundButton("Refine", view, view.OnClickRefine);
         view.DecomposeView = Obj("Decompose", view, false);
         for (int q = 0; q < 4; q++)
         {
             int quality = q;
-            CraftButton("DecomposeBelow" + q, view.DecomposeView.transform, () => view.DecomposeQualityAndBelow(quality));
+            BoundButton("DecomposeBelow" + q, view.DecomposeView.transform, () => view.DecomposeQualityAndBelow(quality));
         }
         view.CraftSuccessLight = Effect("CraftSuccessLight");
         view.ShowNiceStatsToggle = CraftPart<Toggle>("ShowNiceStats", view);
@@ -290,13 +290,6 @@ public static partial class Scenes
         return slot;
     }
 
-    static Button CraftButton(string name, Component parent, UnityEngine.Events.UnityAction click)
-    {
-        var button = Obj(name, parent).AddComponent<Button>();
-        UnityEventTools.AddPersistentListener(button.onClick, click);
-        return button;
-    }
-
     // ---- the chest's gem page: a count and a withdraw button per gem group (GetGemGroup), shown by a
     // button in the chest and hidden by another ----
     static void GemStoragePage()
@@ -306,8 +299,8 @@ public static partial class Scenes
         var gems = Add<GemStorageView>("GemStorage", chest, false);
         gems.Slots = Enumerable.Range(0, 43).Select(g => CraftPart<Button>("Group" + g, gems)).ToArray();
         gems.Quantities = gems.Slots.Select(b => CraftPart<TextMeshProUGUI>("Quantity", b)).ToArray();
-        CraftButton("GemPage", chest, () => gems.gameObject.SetActive(true));
-        CraftButton("GemPageClose", gems, () => gems.gameObject.SetActive(false));
+        BoundButton("GemPage", chest, () => gems.gameObject.SetActive(true));
+        BoundButton("GemPageClose", gems, () => gems.gameObject.SetActive(false));
     }
 
     // ---- the transmog panel, opened by the wardrobe in the hub, over the hero's figure there ----
@@ -336,13 +329,13 @@ public static partial class Scenes
             entry.Toggle = CraftPart<Toggle>("Toggle", entry);
             UnityEventTools.AddPersistentListener(entry.Toggle.onValueChanged, entry.SwitchOnToggle);
         }
-        CraftButton("HairPrev", view, () => view.SetPlayerHairPart(-1));
-        CraftButton("HairNext", view, () => view.SetPlayerHairPart(1));
-        CraftButton("EyePrev", view, () => view.SetPlayerEyePart(-1));
-        CraftButton("EyeNext", view, () => view.SetPlayerEyePart(1));
-        CraftButton("ColorPrev", view, () => view.SetHairColor(-1));
-        CraftButton("ColorNext", view, () => view.SetHairColor(1));
-        CraftButton("Confirm", view, view.OnClickConfirm);
-        CraftButton("Clear", view, view.ClearTransmog);
+        BoundButton("HairPrev", view, () => view.SetPlayerHairPart(-1));
+        BoundButton("HairNext", view, () => view.SetPlayerHairPart(1));
+        BoundButton("EyePrev", view, () => view.SetPlayerEyePart(-1));
+        BoundButton("EyeNext", view, () => view.SetPlayerEyePart(1));
+        BoundButton("ColorPrev", view, () => view.SetHairColor(-1));
+        BoundButton("ColorNext", view, () => view.SetHairColor(1));
+        BoundButton("Confirm", view, view.OnClickConfirm);
+        BoundButton("Clear", view, view.ClearTransmog);
     }
 }

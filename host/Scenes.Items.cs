@@ -33,13 +33,13 @@ public static partial class Scenes
         extra.SideDisplay = Prefab<MouseSideDisplay>("SideDisplay");
         extra.SlotFunctionView = Prefab<SlotFunctionView>("SlotFunctionView", menu =>
         {
-            GameObject Entry(string name, UnityAction click) => ItButton(name, menu, click).gameObject;
+            GameObject Entry(string name, UnityAction click) => BoundButton(name, menu, click).gameObject;
             menu.EquipButton = Entry("Equip", menu.OnClickEquip);
             menu.DecomposeButton = Entry("Decompose", menu.OnClickDecompose);
             menu.SellButton = Entry("Sell", menu.OnClickSell);
             menu.SplitButton = Entry("Split", menu.OnClickSplit);
             menu.ModifyItemLockStageButton = Entry("Lock", menu.OnClickModifyItemLock);
-            menu.ModifyItemLockStageText = ItText("Text", menu.ModifyItemLockStageButton);
+            menu.ModifyItemLockStageText = Text("Text", menu.ModifyItemLockStageButton);
         });
         extra.ItemToolTip = Prefab<ItemTooltip>("ItemToolTip", tip =>
         {
@@ -48,7 +48,7 @@ public static partial class Scenes
             {
                 // Its stat lines (two of each), and the grouped fields it reads as one (equipment,
                 // requirement and support gem rows, five gem icons).
-                if (f.FieldType == typeof(TextMeshProUGUI[])) f.SetValue(tip, new[] { ItText(f.Name + "0", tip), ItText(f.Name + "1", tip) });
+                if (f.FieldType == typeof(TextMeshProUGUI[])) f.SetValue(tip, new[] { Text(f.Name + "0", tip), Text(f.Name + "1", tip) });
                 else if (f.FieldType.IsValueType && f.FieldType.Assembly == typeof(GameCore).Assembly && !f.FieldType.IsEnum)
                     f.SetValue(tip, ItGroup(f.FieldType, Obj(f.Name, tip).transform));
             }
@@ -75,16 +75,6 @@ public static partial class Scenes
 
     static Sprite[] ItSprites(int count) => Enumerable.Range(0, count).Select(i => new Sprite { name = "Quality" + i }).ToArray();
 
-    static TextMeshProUGUI ItText(string name, Component parent) => Obj(name, parent).AddComponent<TextMeshProUGUI>();
-    static TextMeshProUGUI ItText(string name, GameObject parent) => ItText(name, parent.transform);
-
-    // A button whose click (a persistent listener, as the inspector binds it) calls click.
-    static Button ItButton(string name, Component parent, UnityAction click = null, bool active = true)
-    {
-        var button = Obj(name, parent, active).AddComponent<Button>();
-        if (click != null) UnityEventTools.AddPersistentListener(button.onClick, click);
-        return button;
-    }
 
     static TMP_Dropdown ItDropdown(string name, Component parent, int options)
     {
@@ -115,14 +105,7 @@ public static partial class Scenes
     {
         var pages = Many<ToggleEntry>(count, "Page", parent);
         var group = Obj("Pages", parent).AddComponent<ToggleGroup>();
-        for (int i = 0; i < count; i++)
-        {
-            pages[i].ToggleIdx = i;
-            pages[i].Toggle = pages[i].gameObject.AddComponent<Toggle>();
-            pages[i].Toggle.group = group;
-            ItText("Label", pages[i]).text = (i + 1).ToString();
-            UnityEventTools.AddPersistentListener(pages[i].Toggle.onValueChanged, pages[i].SwitchOnToggle);
-        }
+        for (int i = 0; i < count; i++) Text("Label", Entry(pages[i], i, group)).text = (i + 1).ToString();
         return pages;
     }
 
@@ -141,9 +124,9 @@ public static partial class Scenes
         unlock.InventoryType = InventoryType.Inventory;
         // The extra pages' toggles: the next locked one carries the unlock button.
         unlock.RepositoryToggles = bag.InventoryToggles.Skip(1).ToArray();
-        unlock.UnlockImage = ItButton("Unlock", unlock, unlock.TryUnlockInventory).gameObject;
+        unlock.UnlockImage = BoundButton("Unlock", unlock, unlock.TryUnlockInventory).gameObject;
         ItSearch(bag, panel);
-        ItButton("AutoSort", panel, core.AutoSort);
+        BoundButton("AutoSort", panel, core.AutoSort);
     }
 
     static void ItSearch(InventoryView inventory, Transform parent)
@@ -155,9 +138,9 @@ public static partial class Scenes
         search.QualityFilter = ItDropdown("QualityFilter", search, 5);
         search.LockFilter = ItDropdown("LockFilter", search, 3);
         search.PetSort = ItDropdown("PetSort", search, 7);
-        search.SortPets = ItButton("SortPets", search);
-        ItText("Text", search.SortPets);
-        search.Count = ItText("Count", search);
+        search.SortPets = BoundButton("SortPets", search);
+        Text("Text", search.SortPets);
+        search.Count = Text("Count", search);
     }
 
     // The split dialog: always there, so its Awake sets the instance; the dialog itself hidden.
@@ -166,11 +149,11 @@ public static partial class Scenes
         var split = Add<InventorySplitView>("InventorySplitView", canvas);
         split.Panel = Obj("Panel", split, false);
         split.Amount = Add<TMP_InputField>("Amount", split.Panel.transform);
-        split.ItemName = ItText("ItemName", split.Panel);
-        split.Status = ItText("Status", split.Panel);
-        split.Half = ItButton("Half", split.Panel.transform);
-        split.Confirm = ItButton("Confirm", split.Panel.transform);
-        split.Cancel = ItButton("Cancel", split.Panel.transform);
+        split.ItemName = Text("ItemName", split.Panel);
+        split.Status = Text("Status", split.Panel);
+        split.Half = BoundButton("Half", split.Panel.transform);
+        split.Confirm = BoundButton("Confirm", split.Panel.transform);
+        split.Cancel = BoundButton("Cancel", split.Panel.transform);
     }
 
     // ---- The repository chest: shown in the hub, a click opens and closes its panel ----
@@ -190,17 +173,17 @@ public static partial class Scenes
         var unlock = Add<UnlockInventoryView>("UnlockRepository", panel);
         unlock.InventoryType = InventoryType.Repository;
         unlock.RepositoryToggles = repository.InventoryToggles.Skip(1).ToArray();
-        unlock.UnlockImage = ItButton("Unlock", unlock, unlock.TryUnlockRepository).gameObject;
+        unlock.UnlockImage = BoundButton("Unlock", unlock, unlock.TryUnlockRepository).gameObject;
         ItSearch(repository, panel.transform);
         var batch = Add<InventoryBatchView>("Batch", panel);
         batch.IsShop = false;
-        batch.ScopeButton = ItButton("Scope", batch);
-        batch.LockButton = ItButton("Lock", batch);
-        batch.DepositButton = ItButton("Deposit", batch);
-        batch.WithdrawButton = ItButton("Withdraw", batch);
-        batch.MaterialsButton = ItButton("Materials", batch);
-        ItButton("SortCurrent", panel, () => core.TrySortRepository(true));
-        ItButton("SortAll", panel, () => core.TrySortRepository(false));
+        batch.ScopeButton = BoundButton("Scope", batch);
+        batch.LockButton = BoundButton("Lock", batch);
+        batch.DepositButton = BoundButton("Deposit", batch);
+        batch.WithdrawButton = BoundButton("Withdraw", batch);
+        batch.MaterialsButton = BoundButton("Materials", batch);
+        BoundButton("SortCurrent", panel, () => core.TrySortRepository(true));
+        BoundButton("SortAll", panel, () => core.TrySortRepository(false));
     }
 
     // ---- The shop: its wares, the sell area and the sale panel (batch sale, decompose, buyback, presets) ----
@@ -209,30 +192,30 @@ public static partial class Scenes
         var shop = Add<ShopViewController>("ShopViewController", panel);
         shop.SoldArea = Add<SoldArea>("SoldArea", shop, false).gameObject;
         ItWares("Shop", InventoryType.Shop, 21, panel);
-        ItButton("Refresh", shop, shop.RefreshItems);
-        ItButton("SellAll", shop, shop.SoldAllItemInBag);
+        BoundButton("Refresh", shop, shop.RefreshItems);
+        BoundButton("SellAll", shop, shop.SoldAllItemInBag);
 
         var sale = shop.SalePanel = Add<InventorySalePanel>("SalePanel", panel);
         sale.Panel = Obj("Panel", sale, false);
-        sale.CloseButton = ItButton("Close", sale.Panel.transform);
+        sale.CloseButton = BoundButton("Close", sale.Panel.transform);
         sale.Tabs = new Button[4];
-        for (int i = 0; i < sale.Tabs.Length; i++) sale.Tabs[i] = ItButton("Tab" + i, sale.Panel.transform);
+        for (int i = 0; i < sale.Tabs.Length; i++) sale.Tabs[i] = BoundButton("Tab" + i, sale.Panel.transform);
         var sell = ItBatch("Sell", sale.Panel.transform, false);
         var decompose = ItBatch("Decompose", sale.Panel.transform, true);
 
         var buyback = Add<InventoryBuybackView>("Buyback", sale.Panel.transform, false);
         buyback.Owner = sale;
         buyback.Content = Obj("Content", buyback).transform;
-        buyback.Count = ItText("Count", buyback);
-        buyback.Status = ItText("Status", buyback);
-        buyback.Details = ItButton("Details", buyback, buyback.ShowDetails);
-        buyback.Close = ItButton("Close", buyback);
+        buyback.Count = Text("Count", buyback);
+        buyback.Status = Text("Status", buyback);
+        buyback.Details = BoundButton("Details", buyback, buyback.ShowDetails);
+        buyback.Close = BoundButton("Close", buyback);
         buyback.RowPrefab = Prefab("BuybackRow", root =>
         {
             var row = root.AddComponent<InventoryBuybackRow>();
             row.Button = root.AddComponent<Button>();
-            row.Name = ItText("Name", row);
-            row.Price = ItText("Price", row);
+            row.Name = Text("Name", row);
+            row.Price = Text("Price", row);
             row.Icon = Obj("Icon", row).AddComponent<Image>();
             row.QualityBackground = root.AddComponent<Image>();
             row.QualitySprites = ItSprites(4);
@@ -242,10 +225,10 @@ public static partial class Scenes
         presets.Batch = sell;
         presets.Owner = sale;
         presets.Presets = ItDropdown("Preset", presets, 5);
-        presets.Status = ItText("Status", presets);
-        presets.Save = ItButton("Save", presets);
-        presets.Load = ItButton("Load", presets);
-        presets.Close = ItButton("Close", presets);
+        presets.Status = Text("Status", presets);
+        presets.Save = BoundButton("Save", presets);
+        presets.Load = BoundButton("Load", presets);
+        presets.Close = BoundButton("Close", presets);
         sale.Pages = new[] { sell.gameObject, decompose.gameObject, buyback.gameObject, presets.gameObject };
     }
 
@@ -259,11 +242,11 @@ public static partial class Scenes
         batch.Quality = ItDropdown("Quality", batch, 5);
         batch.TierFrom = ItDropdown("TierFrom", batch, 8);
         batch.TierTo = ItDropdown("TierTo", batch, 8);
-        batch.ScopeButton = ItButton("Scope", batch);
-        batch.SellButton = ItButton("SellButton", batch, batch.RequestSale);
+        batch.ScopeButton = BoundButton("Scope", batch);
+        batch.SellButton = BoundButton("SellButton", batch, batch.RequestSale);
         batch.SelectionOnly = Obj("SelectionOnly", batch).AddComponent<Toggle>();
         foreach (var f in new[] { "ScopeText", "SellText", "Summary", "Hint", "CategoryLabel", "QualityLabel", "TierLabel" })
-            typeof(InventoryBatchView).GetField(f).SetValue(batch, ItText(f, batch));
+            typeof(InventoryBatchView).GetField(f).SetValue(batch, Text(f, batch));
         return batch;
     }
 
@@ -277,7 +260,7 @@ public static partial class Scenes
         for (int i = 0; i < count; i++)
         {
             var ware = Add<ShopSlot>("ShopSlot" + i, wares);
-            ware.PriceText = ItText("Price", ware);
+            ware.PriceText = Text("Price", ware);
             // Only special wares show a title; these keep it hidden.
             ware.SpecialItemNameText = Obj("SpecialItemName", ware, false).AddComponent<TextMeshProUGUI>();
             ware.InventorySlot = wares.InventorySlotViews[i] = Add<InventorySlotView>("Slot", ware);
@@ -292,7 +275,7 @@ public static partial class Scenes
         panel.gameObject.AddComponent<PetShopView>();
         built.Add(panel.GetComponent<PetShopView>());
         ItWares("PetShop", InventoryType.PetShop, 3, panel);
-        ItButton("RefreshEggs", panel, panel.GetComponent<PetShopView>().RefreshEggs);
+        BoundButton("RefreshEggs", panel, panel.GetComponent<PetShopView>().RefreshEggs);
     }
 
     // ---- The black market: one mystery ware per equipment type that drops in the world ----
@@ -303,8 +286,8 @@ public static partial class Scenes
             var entry = Add<BlackMarketEntryView>("Mystic" + type, panel);
             entry.EquipmentType = type;
             entry.Price = 1000;
-            entry.ItemNameText = ItText("ItemName", entry);
-            entry.PriceText = ItText("Price", entry);
+            entry.ItemNameText = Text("ItemName", entry);
+            entry.PriceText = Text("Price", entry);
         }
     }
 

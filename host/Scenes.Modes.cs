@@ -12,7 +12,7 @@ public static partial class Scenes
     {
         DifficultyPanel(hub.StatueView);
         var world = Add<WorldDifficulty>("WorldDifficulty", canvas);
-        world.DifficultyText = ModeText("DifficultyText", world);
+        world.DifficultyText = Text("DifficultyText", world);
         world.DifficultyColors = new Color[5];
 
         // The raid panel: one toggle per mode, each showing its own panel (a ToggleGroup: turning
@@ -35,7 +35,7 @@ public static partial class Scenes
         }
         ToggleGroup(raid.ModeToggles, 0);
         Story(story);
-        ModeButton("EnterButton", panel, hub.LoadBattleScene);
+        BoundButton("EnterButton", panel, hub.LoadBattleScene);
     }
 
     // The statue's panel: five entries, each picking its level, and the confirm button.
@@ -51,24 +51,18 @@ public static partial class Scenes
             var entry = manage.DifficultEntries[i];
             int level = i;
             UnityEventTools.AddPersistentListener(entry.gameObject.AddComponent<Button>().onClick, () => manage.PickDifficulty(level));
-            ModeText("Name", entry).text = (Difficulty)i + "_Name";
+            Text("Name", entry).text = (Difficulty)i + "_Name";
             entry.PickedImage = Obj("Picked", entry, false);
             entry.LockImg = Obj("Lock", entry, false);
         }
-        ModeButton("ConfirmButton", manage, manage.ConfirmPickDifficulty);
+        BoundButton("ConfirmButton", manage, manage.ConfirmPickDifficulty);
     }
 
     // A toggle on each entry whose change switches the entry, all in one toggle group.
     static void ToggleGroup(ToggleEntry[] entries, int on)
     {
         var group = entries[0].transform.parent.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
-        foreach (var entry in entries)
-        {
-            entry.Toggle = entry.gameObject.AddComponent<Toggle>();
-            entry.Toggle.SetIsOnWithoutNotify(entry == entries[on]);
-            entry.Toggle.group = group;
-            UnityEventTools.AddPersistentListener(entry.Toggle.onValueChanged, entry.SwitchOnToggle);
-        }
+        for (int i = 0; i < entries.Length; i++) Entry(entries[i], i, group, i == on);
     }
 
     // Story: the chapter list and the buttons beside it, and a button on each stage.
@@ -76,8 +70,8 @@ public static partial class Scenes
     {
         story.ChapterDropDown = Add<TMP_Dropdown>("ChapterDropDown", story);
         UnityEventTools.AddPersistentListener(story.ChapterDropDown.onValueChanged, story.SetChapter);
-        story.PreiousChapterButton = ModeButton("PreviousChapter", story, () => story.ModifyChapter(-1));
-        story.NextChapterButton = ModeButton("NextChapter", story, () => story.ModifyChapter(1));
+        story.PreiousChapterButton = BoundButton("PreviousChapter", story, () => story.ModifyChapter(-1));
+        story.NextChapterButton = BoundButton("NextChapter", story, () => story.ModifyChapter(1));
         foreach (var stage in story.StageOptionViews)
             UnityEventTools.AddPersistentListener(stage.gameObject.AddComponent<Button>().onClick, stage.SetStage);
     }
@@ -96,7 +90,7 @@ public static partial class Scenes
         raid.AdventureMonsterAmountSlider = Slide("MonsterAmount", (int)AdventureMonsterAmountType.Many, raid.OnAdventureMonsterAmountSliderChanged);
         raid.AdventureWaveIntervalSlider = Slide("WaveInterval", 30, raid.OnAdventureWaveIntervalSliderChanged);
         raid.AdventureMonsterLevelSlider = Slide("MonsterLevel", (int)AdventureMonsterLevelType.Lowest, raid.OnAdventurMonsterLevelSliderChanged);
-        raid.AdventureWaveIntervalText = ModeText("WaveIntervalText", root.transform);
+        raid.AdventureWaveIntervalText = Text("WaveIntervalText", root.transform);
         raid.SpawnEnemyImmediateToggle = Obj("SpawnImmediate", root.transform).AddComponent<Toggle>();
         UnityEventTools.AddPersistentListener(raid.SpawnEnemyImmediateToggle.onValueChanged, raid.SpawnEnemyImmediate);
         return root;
@@ -116,13 +110,13 @@ public static partial class Scenes
             var stone = slot.SecretRealmStonesPickSlotViews[i];
             stone.SecretRealmStoneType = SharedCurrencyType.SecretRealmStone_1 + i;
             stone.StoneSprite = new Sprite { name = "Stone" + (i + 1) };
-            stone.SecretRealmStoneCountText = ModeText("Count", stone);
+            stone.SecretRealmStoneCountText = Text("Count", stone);
             stone.MaskImage = Obj("Mask", stone, false);
         }
         var rewards = Add<RogueModeView>("RogueModeView", root.transform);
         rewards.Rewards = Enumerable.Range(0, 6).Select(i => Obj("Reward" + i, rewards, false)).ToArray();
         rewards.RewardDisplays = rewards.Rewards.Select(r => r.AddComponent<Image>()).ToArray();
-        rewards.RewardCountTexts = rewards.Rewards.Select(r => ModeText("Count", r.transform)).ToArray();
+        rewards.RewardCountTexts = rewards.Rewards.Select(r => Text("Count", r.transform)).ToArray();
         rewards.RewardConfigHelpers = rewards.Rewards.Skip(2).Select(r => r.AddComponent<ItemConfigHelper>()).ToArray();
         return root;
     }
@@ -133,8 +127,8 @@ public static partial class Scenes
         var root = Obj("TicketPanel", panel);
         var slot = Add<TicketSlotView>("TicketSlotView", root.transform);
         slot.TicketDisplayImage = Obj("Ticket", slot, false).AddComponent<Image>();
-        slot.MonsterTypeText = ModeText("MonsterTypeText", slot);
-        slot.MonsterLevelText = ModeText("MonsterLevelText", slot);
+        slot.MonsterTypeText = Text("MonsterTypeText", slot);
+        slot.MonsterLevelText = Text("MonsterLevelText", slot);
         slot.DifficultyHint = Obj("DifficultyHint", slot, false);
         return root;
     }
@@ -145,12 +139,11 @@ public static partial class Scenes
         var root = Obj("BossPanel", panel);
         var boss = Add<BossModeView>("BossModeView", root.transform);
         boss.BossHeads = Many<ToggleEntry>(6, "Head", boss);
-        for (int i = 0; i < boss.BossHeads.Length; i++) boss.BossHeads[i].ToggleIdx = i;
         ToggleGroup(boss.BossHeads, 0);
         boss.BossDropRewardImages = Enumerable.Range(0, 4).Select(i => Obj("Drop" + i, boss).AddComponent<Image>()).ToArray();
         boss.BossDropRewardConfigHelpers = boss.BossDropRewardImages.Select(d => d.gameObject.AddComponent<ItemConfigHelper>()).ToArray();
-        ModeButton("PreviousDifficulty", boss, boss.SwitchPreviousDifficulty);
-        ModeButton("NextDifficulty", boss, boss.SwitchNextDifficulty);
+        BoundButton("PreviousDifficulty", boss, boss.SwitchPreviousDifficulty);
+        BoundButton("NextDifficulty", boss, boss.SwitchNextDifficulty);
         return root;
     }
 
@@ -161,10 +154,10 @@ public static partial class Scenes
         var abyss = Add<AbyssModeView>(name, root.transform);
         abyss.IsDemonAbyss = demonic;
         abyss.AbyssLayerInputField = Add<TMP_InputField>("AbyssLayerInputField", abyss);
-        abyss.PreFloorBtn = ModeButton("PreFloor", abyss, () => abyss.ModifyAbyssFloor(-1));
-        abyss.NextFloorBtn = ModeButton("NextFloor", abyss, () => abyss.ModifyAbyssFloor(1));
-        abyss.CurrentMaxFloorButton = ModeButton("MaxFloor", abyss, () => abyss.ModifyAbyssFloor(0));
-        abyss.AbyssTicketAmountText = ModeText("AbyssTicketAmountText", abyss);
+        abyss.PreFloorBtn = BoundButton("PreFloor", abyss, () => abyss.ModifyAbyssFloor(-1));
+        abyss.NextFloorBtn = BoundButton("NextFloor", abyss, () => abyss.ModifyAbyssFloor(1));
+        abyss.CurrentMaxFloorButton = BoundButton("MaxFloor", abyss, () => abyss.ModifyAbyssFloor(0));
+        abyss.AbyssTicketAmountText = Text("AbyssTicketAmountText", abyss);
         return root;
     }
 
@@ -172,7 +165,7 @@ public static partial class Scenes
     {
         var world = Add<WorldDifficulty>("WorldDifficulty", battle);
         world.IsBattle = true;
-        world.DifficultyText = ModeText("DifficultyText", world);
+        world.DifficultyText = Text("DifficultyText", world);
         world.DifficultyColors = new Color[5];
 
         var map = Add<MapView>("Map", battle);
@@ -196,8 +189,8 @@ public static partial class Scenes
 
         foreach (var selection in battle.SecretRealmSelectionViews)
         {
-            selection.SecretRealmChallengeTypeText = ModeText("SecretRealmChallengeTypeText", selection);
-            selection.NegativeEffectText = ModeText("NegativeEffectText", selection);
+            selection.SecretRealmChallengeTypeText = Text("SecretRealmChallengeTypeText", selection);
+            selection.NegativeEffectText = Text("NegativeEffectText", selection);
             UnityEventTools.AddPersistentListener(selection.gameObject.AddComponent<Button>().onClick, selection.OnSelectSecretRealm);
         }
     }
@@ -211,13 +204,4 @@ public static partial class Scenes
         treasure.TressureAnimator = chest.AddComponent<Animator>();
     }
 
-    static TextMeshProUGUI ModeText(string name, Component parent) => Obj(name, parent).AddComponent<TextMeshProUGUI>();
-
-    // A button whose click (a persistent listener, as the inspector binds it) calls click.
-    static Button ModeButton(string name, Component parent, UnityAction click)
-    {
-        var button = Obj(name, parent).AddComponent<Button>();
-        UnityEventTools.AddPersistentListener(button.onClick, click);
-        return button;
-    }
 }

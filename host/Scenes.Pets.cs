@@ -25,27 +25,27 @@ public static partial class Scenes
         spec.SelectableIcons = Placeholders.Array<GameObject>(7, "Selectable", spec);
         spec.SpecInfoName = Add<TextMeshProUGUI>("SpecName", spec);
         spec.SpecInfoDesc = Add<TextMeshProUGUI>("SpecDesc", spec);
-        spec.PreviewTalentsButton = PetsButton("PreviewTalents", spec, () => spec.ShowLevelOneSpecTalentView(true));
-        spec.ConfirmSwitchButton = PetsButton("ConfirmSwitch", spec, spec.OnConfirmSwitchPlayerSpec);
+        spec.PreviewTalentsButton = BoundButton("PreviewTalents", spec, () => spec.ShowLevelOneSpecTalentView(true));
+        spec.ConfirmSwitchButton = BoundButton("ConfirmSwitch", spec, spec.OnConfirmSwitchPlayerSpec);
 
         var tree = PetsTree("TalentTree", talent, TalentTreeType.common, 0, 21);
         tree.SpecImage = Add<Image>("SpecImage", tree);
-        tree.SwitchSpecButton = PetsButton("SwitchSpec", tree, () => spec.gameObject.SetActive(true));
+        tree.SwitchSpecButton = BoundButton("SwitchSpec", tree, () => spec.gameObject.SetActive(true));
         tree.SwitchSpecIntro = Obj("SwitchSpecIntro", tree, false);
-        tree.LevelOneSpecTalentTreeButton = PetsButton("LevelOneSpec", tree, () => spec.ShowLevelOneSpecTalentView(false));
-        tree.LevelTwoSpecTalentTreeButton = PetsButton("LevelTwoSpec", tree, () => spec.ShowLevelTwoSpecTalentView(false));
+        tree.LevelOneSpecTalentTreeButton = BoundButton("LevelOneSpec", tree, () => spec.ShowLevelOneSpecTalentView(false));
+        tree.LevelTwoSpecTalentTreeButton = BoundButton("LevelTwoSpec", tree, () => spec.ShowLevelTwoSpecTalentView(false));
         // The attribute node asks which attribute it gives.
         var attribute = tree.TalentNodeViews[18];
         var pick = Add<AttributePick>("AttributePick", attribute, false);
         pick.Parent = attribute;
         attribute.AttributePickObj = pick.gameObject;
         foreach (AttributeType type in new[] { AttributeType.Strength, AttributeType.Dexterity, AttributeType.Intelligence })
-            PetsButton(type.ToString(), pick, () => pick.PickAttribute((int)type));
+            BoundButton(type.ToString(), pick, () => pick.PickAttribute((int)type));
 
         var filter = tree.TalentFilterView = Add<TalentFilterView>("TalentFilterView", tree);
         filter.TalentInput = Add<TMP_InputField>("TalentInput", filter);
         filter.talentDropdown = Add<TMP_Dropdown>("TalentDropdown", filter);
-        PetsButton("Search", filter, tree.FilterAllTalents);
+        BoundButton("Search", filter, tree.FilterAllTalents);
 
         var presets = Add<PresetTalentView>("PresetTalentView", tree);
         tree.PresetTalentTreeView = presets.gameObject;
@@ -55,12 +55,12 @@ public static partial class Scenes
         presets.RenameInput = Add<TMP_InputField>("RenameInput", presets.RenamePanel.transform);
         presets.NamePresetTreePanel = Obj("NamePanel", presets, false);
         presets.NameTalentInput = Add<TMP_InputField>("NameInput", presets.NamePresetTreePanel.transform);
-        PetsButton("Confirm", presets.RenamePanel.transform, presets.ConfirmRename);
-        PetsButton("Cancel", presets.RenamePanel.transform, presets.CancelRename);
-        PetsButton("Confirm", presets.NamePresetTreePanel.transform, presets.CreatePresetTree);
-        PetsButton("Rename", presets, presets.ClickRename);
-        presets.CreateBtn = PetsButton("Create", presets, presets.TryCreatePresetTree).gameObject;
-        presets.DeleteBtn = PetsButton("Delete", presets, presets.DeletePresetTree).gameObject;
+        BoundButton("Confirm", presets.RenamePanel.transform, presets.ConfirmRename);
+        BoundButton("Cancel", presets.RenamePanel.transform, presets.CancelRename);
+        BoundButton("Confirm", presets.NamePresetTreePanel.transform, presets.CreatePresetTree);
+        BoundButton("Rename", presets, presets.ClickRename);
+        presets.CreateBtn = BoundButton("Create", presets, presets.TryCreatePresetTree).gameObject;
+        presets.DeleteBtn = BoundButton("Delete", presets, presets.DeletePresetTree).gameObject;
 
         var share = Add<TalentShareView>("TalentShareView", tree);
         tree.TalentShareView = share.gameObject;
@@ -69,10 +69,10 @@ public static partial class Scenes
         share.CopyButtonLabel = Add<TextMeshProUGUI>("CopyLabel", share.ExportTreePanel.transform);
         share.ImportTreePanel = Obj("ImportPanel", share, false);
         share.ImportTreeInput = Add<TMP_InputField>("Code", share.ImportTreePanel.transform);
-        PetsButton("Copy", share.ExportTreePanel.transform, share.OnCopyExportCode);
-        PetsButton("Export", share, share.OnExportTreeClicked);
-        PetsButton("ImportCode", share.ImportTreePanel.transform, share.OnImportTreeClicked);
-        PetsButton("Import", share, () => share.ImportTreePanel.SetActive(true));
+        BoundButton("Copy", share.ExportTreePanel.transform, share.OnCopyExportCode);
+        BoundButton("Export", share, share.OnExportTreeClicked);
+        BoundButton("ImportCode", share.ImportTreePanel.transform, share.OnImportTreeClicked);
+        BoundButton("Import", share, () => share.ImportTreePanel.SetActive(true));
 
         // The star map, opened by StarMapBtn once the guild unlocks it.
         PetsTree("StarMapTree", starMapPanel, TalentTreeType.StarMap, 2004, 3);
@@ -114,11 +114,11 @@ public static partial class Scenes
         expedition.RewardInfoPanel = Obj("RewardInfo", expedition, false);
         expedition.PossibleRewardsText = Add<TextMeshProUGUI>("PossibleRewards", expedition.RewardInfoPanel.transform);
         expedition.RewardLimitText = Add<TextMeshProUGUI>("RewardLimit", expedition.RewardInfoPanel.transform);
-        expedition.StartExpeditionButton = PetsButton("Start", expedition, expedition.StartPetExpedition);
-        expedition.EndExpeditionButton = PetsButton("End", expedition, expedition.EndPetExpedition);
-        PetsButton("GetRewards", expedition, expedition.GetRewards);
-        PetsButton("RewardInfoBtn", expedition, expedition.ToggleRewardInfo);
-        PetsButton("UnlockSlot", expedition, expedition.UnlockPetExpeditionSlot);
+        expedition.StartExpeditionButton = BoundButton("Start", expedition, expedition.StartPetExpedition);
+        expedition.EndExpeditionButton = BoundButton("End", expedition, expedition.EndPetExpedition);
+        BoundButton("GetRewards", expedition, expedition.GetRewards);
+        BoundButton("RewardInfoBtn", expedition, expedition.ToggleRewardInfo);
+        BoundButton("UnlockSlot", expedition, expedition.UnlockPetExpeditionSlot);
 
         // The pet shop's fusion panel: two parents, two material slots with their picker, and
         // the fused egg's slot.
@@ -153,7 +153,7 @@ public static partial class Scenes
             button.PickRoot = pickRoot;
             button.AmountText = Add<TextMeshProUGUI>("Amount", button);
         }
-        PetsButton("Merge", fusion, shop.MergePets);
+        BoundButton("Merge", fusion, shop.MergePets);
     }
 
     // An inventory view of that type with count slots of T, each told its index and view (a
@@ -198,18 +198,10 @@ public static partial class Scenes
         tree.TalentTreeInfo.TalentPointsLeftText = Add<TextMeshProUGUI>("Left", tree.TalentTreeInfo);
         tree.ConfirmPanel = Obj("ConfirmPanel", tree, false);
         tree.GoldNeed = Add<TextMeshProUGUI>("GoldNeed", tree.ConfirmPanel.transform);
-        PetsButton("Confirm", tree.ConfirmPanel.transform, tree.OnConfirm);
-        PetsButton("Cancel", tree.ConfirmPanel.transform, tree.OnCancel);
-        tree.ResetSpecBtn = PetsButton("ResetSpec", tree, tree.ResetSpec).gameObject;
+        BoundButton("Confirm", tree.ConfirmPanel.transform, tree.OnConfirm);
+        BoundButton("Cancel", tree.ConfirmPanel.transform, tree.OnCancel);
+        tree.ResetSpecBtn = BoundButton("ResetSpec", tree, tree.ResetSpec).gameObject;
         return tree;
-    }
-
-    // A button whose click calls the handler, as the inspector binds it.
-    static Button PetsButton(string name, Component parent, UnityAction handler)
-    {
-        var button = Add<Button>(name, parent);
-        UnityEventTools.AddPersistentListener(button.onClick, handler);
-        return button;
     }
 
     static void PetsPrefabs(ExtraPanelManager extra)
@@ -255,9 +247,9 @@ public static partial class Scenes
             view.SkillSlotViewRoots[i] = view.SkillSlotViews[i].gameObject;
         }
         view.PetMoreInfoBtn = Add<SwitchBtn>("MoreInfoBtn", at);
-        view.PetMoreInfoBtn.Button = PetsButton("Button", view.PetMoreInfoBtn, view.PetMoreInfoBtn.Switch);
+        view.PetMoreInfoBtn.Button = BoundButton("Button", view.PetMoreInfoBtn, view.PetMoreInfoBtn.Switch);
         view.PetTrainingBtn = Add<SwitchBtn>("TrainingBtn", at);
-        view.PetTrainingBtn.Button = PetsButton("Button", view.PetTrainingBtn, view.PetTrainingBtn.Switch);
+        view.PetTrainingBtn.Button = BoundButton("Button", view.PetTrainingBtn, view.PetTrainingBtn.Switch);
 
         view.PetMoreInformationView = Obj("MoreInfo", at, false);
         var more = view.PetMoreInformationView.transform;

@@ -19,10 +19,10 @@ public static partial class Scenes
         // Each NPC's name over it, and the intro arrow's hint, shown with the NPC.
         foreach (var npc in new[] { hub.Shop, hub.PetShop, hub.BlackMarket, hub.BlackSmith, hub.Bar, hub.QuestBoard })
         {
-            ShellLabel("Label", npc, npc.FunctionType + "_Name");
-            ShellLabel("Label", npc.IntroArrow, "IntroArrow");
+            Label("Label", npc, npc.FunctionType + "_Name");
+            Label("Label", npc.IntroArrow, "IntroArrow");
         }
-        foreach (var btn in new[] { core.SkillBtn, core.TalentBtn, core.PetBtn }) ShellLabel("Label", btn.Hint, "NewHint");
+        foreach (var btn in new[] { core.SkillBtn, core.TalentBtn, core.PetBtn }) Label("Label", btn.Hint, "NewHint");
         ShellBar(hub.Bar.NPCPanel);
         ShellQuestBoard(hub.QuestBoard.NPCPanel);
         ShellQuestTrack();
@@ -52,7 +52,7 @@ public static partial class Scenes
 
     static void ShellPrefabs(ExtraPanelManager extra)
     {
-        extra.HelperTooltip = Prefab<HelperTooltip>("HelperTooltip", t => t.DisplayText = ShellText("DisplayText", t));
+        extra.HelperTooltip = Prefab<HelperTooltip>("HelperTooltip", t => t.DisplayText = Text("DisplayText", t));
     }
 
     // The bar: one guild entry per GuildEntryUnlockType, bought with gold after a confirm.
@@ -65,11 +65,11 @@ public static partial class Scenes
             var entry = Add<GuildEntry>("Guild" + type, panel.transform);
             entry.UnlockType = type;
             entry.UnlockPrice = GuildPrices[(int)type];
-            ShellLabel("Label", entry, type + "_Guild");
+            Label("Label", entry, type + "_Guild");
             entry.UnlockInfo = Obj("UnlockInfo", entry);
-            ShellLabel("Label", entry.UnlockInfo, "GuildUnlocked");
+            Label("Label", entry.UnlockInfo, "GuildUnlocked");
             entry.LockInfo = Obj("LockInfo", entry);
-            entry.PriceText = ShellText("PriceText", entry.LockInfo);
+            entry.PriceText = Text("PriceText", entry.LockInfo);
             ShellButton("UnlockButton", entry.LockInfo, entry.TryUnlockGuildEntry, "GuildUnlock");
         }
     }
@@ -84,15 +84,15 @@ public static partial class Scenes
             var entry = board.QuestEntryViews[i] = Add<QuestEntryView>("Quest" + i, board);
             entry.QuestIndex = i;
             entry.QuestImage = Add<Image>("QuestImage", entry);
-            entry.QuestTitleText = ShellText("QuestTitleText", entry);
-            entry.QuestContentText = ShellText("QuestContentText", entry);
-            entry.QualityTypeText = ShellText("QualityTypeText", entry);
+            entry.QuestTitleText = Text("QuestTitleText", entry);
+            entry.QuestContentText = Text("QuestContentText", entry);
+            entry.QualityTypeText = Text("QualityTypeText", entry);
             entry.BorderQualityColors = new Color32[3];
             entry.TextQualityColors = new Color32[3];
             entry.QuestRewardItemViews = ShellRewards<QuestRewardItemView>(6, entry);
             entry.QuestAcceptButton = ShellButton("QuestAcceptButton", entry, entry.TrackQuest, "QuestAccept");
             entry.AcceptHintObject = Obj("AcceptHintObject", entry);
-            ShellLabel("Label", entry.AcceptHintObject, "QuestAccepted");
+            Label("Label", entry.AcceptHintObject, "QuestAccepted");
         }
         ShellButton("RefreshButton", board, board.TryRefreshQuests, "RefreshQuest");
         board.SuperRefreshBtn = ShellButton("SuperRefreshBtn", board, board.SuperRefreshQuests, "SuperRefreshQuest").gameObject;
@@ -110,7 +110,7 @@ public static partial class Scenes
         var root = track.QuestTrackExpandViewRoot.transform;
 
         var mission = Add<MissionEntryView>("Mission", root);
-        mission.EntryTextMeshProUGUI = ShellText("EntryText", mission);
+        mission.EntryTextMeshProUGUI = Text("EntryText", mission);
         mission.QuestRewardItemViews = ShellRewards<MissionRewardItemView>(3, mission);
         mission.CompleteButton = ShellButton("CompleteButton", mission, mission.CompleteQuest, "QuestComplete");
         mission.CompleteButton.gameObject.AddComponent<RectTransform>();
@@ -122,7 +122,7 @@ public static partial class Scenes
         {
             var entry = track.QuestTrackEntryViews[i] = Add<QuestTrackEntryView>("Track" + i, root);
             entry.QuestIndex = i;
-            entry.EntryTextMeshProUGUI = ShellText("EntryText", entry);
+            entry.EntryTextMeshProUGUI = Text("EntryText", entry);
             entry.QuestRewardItemViews = ShellRewards<QuestRewardItemView>(6, entry);
             entry.CompleteButton = ShellButton("CompleteButton", entry, entry.CompleteQuest, "QuestComplete");
             entry.AbandonButton = ShellButton("AbandonButton", entry, entry.TryAbandonQuest, "QuestAbandon");
@@ -137,8 +137,8 @@ public static partial class Scenes
         {
             rewards[i].RewardItemIndex = i;
             rewards[i].RewardItemDisplay = Add<Image>("Icon", rewards[i]);
-            rewards[i].RewardAmountText = ShellText("Amount", rewards[i]);
-            rewards[i].GemLevelText = ShellText("GemLevel", rewards[i]);
+            rewards[i].RewardAmountText = Text("Amount", rewards[i]);
+            rewards[i].GemLevelText = Text("GemLevel", rewards[i]);
         }
         return rewards;
     }
@@ -152,24 +152,24 @@ public static partial class Scenes
     static void ShellPlayerInfo()
     {
         var info = Add<PlayerDetailInfoView>("PlayerDetailInfoView", core.PlayerInfoPanel.transform);
-        info.LevelText = ShellText("LevelText", info);
-        info.SpecText = ShellText("SpecText", info);
-        info.NameText = ShellText("NameText", info);
+        info.LevelText = Text("LevelText", info);
+        info.SpecText = Text("SpecText", info);
+        info.NameText = Text("NameText", info);
         info.SpecIcon = Add<Image>("SpecIcon", info);
         info.PlayerDetailInfoEntries = new StatsEntryView[MainStats.Length];
         for (int i = 0; i < MainStats.Length; i++)
         {
             var row = info.PlayerDetailInfoEntries[i] = Add<StatsEntryView>("Stat" + i, info);
             row.StatsType = MainStats[i];
-            row.AttributeNameText = ShellText("AttributeNameText", row);
-            row.AttributeValueText = ShellText("AttributeValueText", row);
+            row.AttributeNameText = Text("AttributeNameText", row);
+            row.AttributeValueText = Text("AttributeValueText", row);
         }
         foreach (ResourceType type in new[] { ResourceType.HP, ResourceType.MP, ResourceType.Shield, ResourceType.EXP, ResourceType.SoulPoint })
         {
             var bar = Add<PlayerResourceView>(type.ToString(), info);
             bar.ResourceType = type;
             bar.ResourceImage = Add<Image>("Fill", bar);
-            if (type <= ResourceType.Shield) bar.ResourceText = ShellText("ResourceText", bar);
+            if (type <= ResourceType.Shield) bar.ResourceText = Text("ResourceText", bar);
         }
         info.AttributeDetailToggles = new ToggleEntry[5];
         var tabs = Add<ToggleGroup>("Tabs", info);
@@ -181,14 +181,14 @@ public static partial class Scenes
             tab.Toggle.SetIsOnWithoutNotify(i == 0);
             tab.Toggle.group = tabs;
             UnityEventTools.AddPersistentListener(tab.Toggle.onValueChanged, tab.SwitchOnToggle);
-            ShellLabel("Label", tab, "AttributeTab" + i);
+            Label("Label", tab, "AttributeTab" + i);
         }
         info.ScrollRect = Add<ScrollRect>("Attributes", info);
         info.AttributeRoot = info.ScrollRect.content = (RectTransform)Obj("Content", info.ScrollRect).AddComponent<RectTransform>();
         info.AttributeInfoEntryPrefab = Prefab<StatsEntryView>("AttributeInfoEntry", row =>
         {
-            row.AttributeNameText = ShellText("AttributeNameText", row);
-            row.AttributeValueText = ShellText("AttributeValueText", row);
+            row.AttributeNameText = Text("AttributeNameText", row);
+            row.AttributeValueText = Text("AttributeValueText", row);
         });
     }
 
@@ -203,8 +203,8 @@ public static partial class Scenes
             if (type == SharedCurrencyType.None) continue;
             var row = Add<SharedCurrencyEntryView>(type.ToString(), view.SharedCurrencyScroll.content);
             row.SharedCurrencyType = type;
-            ShellLabel("Label", row, type.ToString());
-            row.CurrencyAmountText = ShellText("CurrencyAmountText", row);
+            Label("Label", row, type.ToString());
+            row.CurrencyAmountText = Text("CurrencyAmountText", row);
         }
     }
 
@@ -244,20 +244,20 @@ public static partial class Scenes
         var info = Add<GuideItemInfoView>("GuideItemInfoView", guide);
         guide.GuideItem = info.gameObject;
         info.DisplayImage = Add<Image>("DisplayImage", info);
-        info.NameText = ShellText("NameText", info);
-        info.BaseAttributeText = ShellText("BaseAttributeText", info);
+        info.NameText = Text("NameText", info);
+        info.BaseAttributeText = Text("BaseAttributeText", info);
         info.BaseEquipmentItemEntry = Obj("BaseEquipmentItemEntry", info);
-        info.BaseEquipmentItemText = ShellText("BaseEquipmentItemText", info.BaseEquipmentItemEntry);
+        info.BaseEquipmentItemText = Text("BaseEquipmentItemText", info.BaseEquipmentItemEntry);
         // The sections' headers, which the code hides and shows; the rows' lists beside them, since
         // a row is read (GetComponentInChildren) before it moves to its list.
         info.PrefixContentRoot = Obj("PrefixContentRoot", info);
-        ShellLabel("Label", info.PrefixContentRoot, "GuideAffixes");
+        Label("Label", info.PrefixContentRoot, "GuideAffixes");
         info.FixedfixContentRoot = Obj("FixedfixContentRoot", info);
-        ShellLabel("Label", info.FixedfixContentRoot, "GuideFixedAffixes");
+        Label("Label", info.FixedfixContentRoot, "GuideFixedAffixes");
         info.PrefixContent = ShellScroll("PrefixContent", info);
         info.SuffixContent = ShellScroll("SuffixContent", info);
         info.FixedfixContent = ShellScroll("FixedfixContent", info);
-        info.StatsEntryPrefab = Prefab("GuideStatsEntry", root => ShellText("Text", root));
+        info.StatsEntryPrefab = Prefab("GuideStatsEntry", root => Text("Text", root));
 
         var display = guide.GuideItemDisplayView = Add<GuideItemDisplayView>("GuideItemDisplayView", guide);
         display.GuideScrollRect = Add<ScrollRect>("Scroll", display);
@@ -276,7 +276,7 @@ public static partial class Scenes
                     var slot = Add<GuideItemSlotView>(e.ItemName, list.transform);
                     slot.GuideItemId = e.ItemID;
                     slot.DisplayImage = Add<Image>("DisplayImage", slot);
-                    slot.GuideItemNameText = ShellText("GuideItemNameText", slot);
+                    slot.GuideItemNameText = Text("GuideItemNameText", slot);
                     slot.GuideItemInfoView = info;
                 }
         }
@@ -301,26 +301,11 @@ public static partial class Scenes
 
     // ---- small builders of this part's views ----
 
-    static TextMeshProUGUI ShellText(string name, object parent) =>
-        Obj(name, ShellParent(parent)).AddComponent<TextMeshProUGUI>();
-
-    // A text that shows its localized key.
-    static void ShellLabel(string name, object parent, string key)
-    {
-        var go = Obj(name, ShellParent(parent), false);
-        go.AddComponent<TextMeshProUGUI>();
-        go.AddComponent<LocalizedTmpText>().EntryKey = key;
-        go.SetActive(true);
-    }
-
     // A button whose click calls the handler, with its label under it.
     static Button ShellButton(string name, object parent, UnityAction click, string label)
     {
-        var button = Add<Button>(name, ShellParent(parent));
-        UnityEventTools.AddPersistentListener(button.onClick, click);
-        if (label != null) ShellLabel("Label", button, label);
+        var button = BoundButton(name, parent, click);
+        if (label != null) Label("Label", button, label);
         return button;
     }
-
-    static Component ShellParent(object parent) => parent is GameObject go ? go.transform : (Component)parent;
 }

@@ -18,7 +18,7 @@ public static partial class Scenes
 
         // The system menu (Escape): resume, settings, encyclopedia, back to start, quit.
         system.SystemMenu = Obj("SystemMenu", ui, false);
-        SysLabel("Label", system.SystemMenu, "Menu");
+        Label("Label", system.SystemMenu, "Menu");
         SysButton("ResumeButton", system.SystemMenu, system.ShowMenu, "Resume");
         SysButton("SettingsButton", system.SystemMenu, system.ShowSettingPanel, "Settings");
         SysButton("EncyclopediaButton", system.SystemMenu, system.ShowEncyclopedia, "Encyclopedia");
@@ -29,7 +29,7 @@ public static partial class Scenes
         // damage-number toggles, VFX and tier hide are bound in the inspector.
         var settings = Add<Settings>("SettingsMenu", ui, false);
         system.SettingsMenu = settings.gameObject;
-        SysLabel("Label", settings, "Settings");
+        Label("Label", settings, "Settings");
         settings.LanguageDropdown = Add<TMP_Dropdown>("LanguageDropdown", settings);
         settings.ResolutionDropdown = Add<TMP_Dropdown>("ResolutionDropdown", settings);
         settings.DamageNumTypeDropdown = Add<TMP_Dropdown>("DamageNumTypeDropdown", settings);
@@ -38,9 +38,9 @@ public static partial class Scenes
         settings.musicSlider = Add<Slider>("MusicSlider", settings);
         settings.sfxSlider = Add<Slider>("SfxSlider", settings);
         settings.musicSlider.maxValue = settings.sfxSlider.maxValue = 100;
-        settings.CameraShakeToggle = SysToggleEntry("CameraShakeToggle", settings, 0);
-        settings.FullScreenToggle = SysToggleEntry("FullScreenToggle", settings, 0);
-        settings.VFXToggle = SysToggleEntry("VFXToggle", settings, 0);
+        settings.CameraShakeToggle = Entry(Add<ToggleEntry>("CameraShakeToggle", settings), 0);
+        settings.FullScreenToggle = Entry(Add<ToggleEntry>("FullScreenToggle", settings), 0);
+        settings.VFXToggle = Entry(Add<ToggleEntry>("VFXToggle", settings), 0);
         UnityEventTools.AddPersistentListener(settings.VFXToggle.Toggle.onValueChanged, settings.SetVFXBlock);
         settings.HideTierToggle = Add<Toggle>("HideTierToggle", settings);
         UnityEventTools.AddPersistentListener(settings.HideTierToggle.onValueChanged, settings.SetTierHide);
@@ -54,7 +54,7 @@ public static partial class Scenes
         // first topic start on; one toggle of each group is on at a time.
         var wiki = Add<WikiManager>("EncyclopediaPanel", ui, false);
         system.EncyclopediaPanel = wiki.gameObject;
-        SysLabel("Label", wiki, "Encyclopedia");
+        Label("Label", wiki, "Encyclopedia");
         wiki.TitleToggles = new ToggleEntry[4];
         var groups = new[] { "Dmg", "Def", "Status", "Other" };
         var counts = new[] { 21, 10, 9, 14 };
@@ -62,11 +62,11 @@ public static partial class Scenes
         var titles = wiki.gameObject.AddComponent<ToggleGroup>();
         for (int i = 0; i < 4; i++)
         {
-            wiki.TitleToggles[i] = SysToggleEntry("Title" + groups[i], wiki, i, titles, i == 0);
+            wiki.TitleToggles[i] = Entry(Add<ToggleEntry>("Title" + groups[i], wiki), i, titles, i == 0);
             wiki.TitleToggles[i].ToggleContent = Obj(groups[i] + "Topics", wiki, i == 0);
             var topics = wiki.TitleToggles[i].ToggleContent.AddComponent<ToggleGroup>();
             entries[i] = new ToggleEntry[counts[i]];
-            for (int j = 0; j < counts[i]; j++) entries[i][j] = SysToggleEntry(groups[i] + j, topics, j, topics, j == 0);
+            for (int j = 0; j < counts[i]; j++) entries[i][j] = Entry(Add<ToggleEntry>(groups[i] + j, topics), j, topics, j == 0);
         }
         wiki.ContentTogglesDmg = entries[0];
         wiki.ContentTogglesDef = entries[1];
@@ -213,38 +213,14 @@ public static partial class Scenes
         return rect;
     }
 
-    static TextMeshProUGUI SysLabel(string name, object parent, string key)
-    {
-        var text = Add<TextMeshProUGUI>(name, SysParent(parent));
-        var localized = text.gameObject.AddComponent<LocalizedTmpText>();
-        localized.EntryKey = key;
-        built.Add(localized);
-        return text;
-    }
-
     // A button whose click calls the handler, with its label (a localized key) under it.
     static Button SysButton(string name, object parent, UnityAction click, string label = "")
     {
-        var button = Add<Button>(name, SysParent(parent));
+        var button = BoundButton(name, parent, click);
         button.gameObject.AddComponent<RectTransform>();
-        if (click != null) UnityEventTools.AddPersistentListener(button.onClick, click);
-        if (label != null) SysLabel("Label", button, label == "" ? name : label);
+        if (label != null) Label("Label", button, label == "" ? name : label);
         return button;
     }
-
-    // A ToggleEntry with its toggle, whose change calls SwitchOnToggle as the inspector binds it.
-    static ToggleEntry SysToggleEntry(string name, object parent, int idx, ToggleGroup group = null, bool on = false)
-    {
-        var entry = Add<ToggleEntry>(name, SysParent(parent));
-        entry.ToggleIdx = idx;
-        entry.Toggle = entry.gameObject.AddComponent<Toggle>();
-        entry.Toggle.SetIsOnWithoutNotify(on);
-        entry.Toggle.group = group;
-        UnityEventTools.AddPersistentListener(entry.Toggle.onValueChanged, entry.SwitchOnToggle);
-        return entry;
-    }
-
-    static Component SysParent(object parent) => parent is GameObject go ? go.transform : (Component)parent;
 
     static void SysSet(object target, string field, object value) =>
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);

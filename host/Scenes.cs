@@ -3,6 +3,7 @@
 // other inspector reference gets a blank placeholder (Placeholders.Fill).
 using System;
 using System.Collections.Generic;
+using TMPro;
 using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
@@ -50,6 +51,42 @@ public static partial class Scenes
         var all = new T[count];
         for (int i = 0; i < count; i++) all[i] = Add<T>(name + i, parent, active);
         return all;
+    }
+
+    // ---- the widgets every part's views use ----
+
+    /// <summary>parent as a component: a GameObject's transform, or the component itself.</summary>
+    static Component Parent(object parent) => parent is GameObject go ? go.transform : (Component)parent;
+
+    static TextMeshProUGUI Text(string name, object parent) => Add<TextMeshProUGUI>(name, Parent(parent));
+
+    /// <summary>A text that shows its localized key.</summary>
+    static TextMeshProUGUI Label(string name, object parent, string key)
+    {
+        var text = Add<TextMeshProUGUI>(name, Parent(parent), false);
+        text.gameObject.AddComponent<LocalizedTmpText>().EntryKey = key;
+        text.gameObject.SetActive(true);
+        return text;
+    }
+
+    /// <summary>A Button whose click calls click (a persistent listener, as the inspector binds it).</summary>
+    static UnityEngine.UI.Button BoundButton(string name, object parent, UnityAction click = null, bool active = true)
+    {
+        var button = Add<UnityEngine.UI.Button>(name, Parent(parent), active);
+        if (click != null) UnityEventTools.AddPersistentListener(button.onClick, click);
+        return button;
+    }
+
+    /// <summary>A toggle entry with its Toggle, whose change switches the entry as the inspector binds
+    /// it: its index, in group, on or off.</summary>
+    static ToggleEntry Entry(ToggleEntry entry, int idx, UnityEngine.UI.ToggleGroup group = null, bool on = false)
+    {
+        entry.ToggleIdx = idx;
+        entry.Toggle = entry.gameObject.AddComponent<UnityEngine.UI.Toggle>();
+        entry.Toggle.SetIsOnWithoutNotify(on);
+        entry.Toggle.group = group;
+        UnityEventTools.AddPersistentListener(entry.Toggle.onValueChanged, entry.SwitchOnToggle);
+        return entry;
     }
 
     // The fades: each timeline's finish calls its signal, which ScreenSwitchManager's handlers
