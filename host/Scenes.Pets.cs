@@ -11,7 +11,6 @@ public static partial class Scenes
     {
         // The talent panel: the common tree with its search, presets and share codes, and the
         // career picker (SpecInfo) that its spec buttons open.
-        core.TalentPanel.AddComponent<RectTransform>();
         var talent = core.TalentPanel.transform;
         var spec = Add<SpecInfo>("SpecInfo", talent, false);
         // One icon per spec of the hero's career, each clicked to show that spec.

@@ -113,7 +113,6 @@ public static partial class Scenes
         mission.EntryTextMeshProUGUI = Text("EntryText", mission);
         mission.QuestRewardItemViews = ShellRewards<MissionRewardItemView>(3, mission);
         mission.CompleteButton = ShellButton("CompleteButton", mission, mission.CompleteQuest, "QuestComplete");
-        mission.CompleteButton.gameObject.AddComponent<RectTransform>();
         mission.CompletedIcon = Obj("CompletedIcon", mission);
         mission.SkipButton = ShellButton("SkipButton", mission, mission.SkipMission, "SkipMission");
 

@@ -266,7 +266,6 @@ public static partial class Scenes
     static void ExtraPanels()
     {
         canvas = Add<Canvas>("Canvas");
-        canvas.gameObject.AddComponent<RectTransform>();
         extra = Add<ExtraPanelManager>("ExtraPanelManager");
         extra.CanvasTransform = canvas.transform;
         ShellPrefabs(extra);

@@ -11,6 +11,7 @@ namespace UnityEngine
         WorldSpace = 2,
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
