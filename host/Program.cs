@@ -191,15 +191,7 @@ public static class Program
     }
 
     // Whether t or an object above it has that name, or a path of names ending so.
-    static bool Under(Transform t, string path)
-    {
-        for (; t != null; t = t.parent)
-        {
-            string full = Path(t);
-            if (full == path || full.EndsWith("/" + path)) return true;
-        }
-        return false;
-    }
+    static bool Under(Transform t, string path) => ("/" + Path(t) + "/").Contains("/" + path + "/");
 
     // The widget (or object) in c's field or property, or in an element of it: Field or Field[2].
     static Component Held(Component c, string member)

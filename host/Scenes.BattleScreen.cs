@@ -51,11 +51,7 @@ public static partial class Scenes
         potions.InventoryType = InventoryType.Potion;
         potions.CapacityText = Add<TMPro.TextMeshProUGUI>("Capacity", potions, false);
         potions.InventorySlotViews = Many<PotionSlotView>(2, "Potion", potions);
-        foreach (var slot in potions.InventorySlotViews)
-        {
-            slot.ItemDisplay = Obj("ItemDisplay", slot).AddComponent<Image>();
-            slot.QualitySprites = Placeholders.Array<Sprite>(Enum.GetValues(typeof(QualityType)).Length, "Quality", slot);
-        }
+        foreach (var slot in potions.InventorySlotViews) slot.ItemDisplay = Obj("ItemDisplay", slot).AddComponent<Image>();
     }
 
     // The DPS meter: a button opens its panel (a row per skill under the total, the battle time,

@@ -40,7 +40,7 @@ public static partial class Scenes
         extra.SoulSkillPickViewPrefab = SkillPickPrefab("SoulSkillPickView", 6, new[] { SkillDB.PetTraining });
         extra.CloakView = Prefab<CloakView>("CloakView", view =>
         {
-            CraftItemInfo(view, out view.CloakName, out view.CloakIcon, out view.QualityIamge, out view.Quality, out view.CloakInfo);
+            CraftItemInfo(view, out view.CloakName, out view.CloakIcon, out view.QualityIamge, out view.CloakInfo);
             view.PrefixRoot = Obj("Prefix", view);
             view.PrefixStats = CraftRollLines("Prefix", 2, view.PrefixRoot);
             view.SuffixRoot = Obj("Suffix", view);
@@ -60,7 +60,7 @@ public static partial class Scenes
         });
         extra.TrinketView = Prefab<TrinketView>("TrinketView", view =>
         {
-            CraftItemInfo(view, out view.TrinketName, out view.TrinketIcon, out view.QualityIamge, out view.Quality, out view.TrinketInfo);
+            CraftItemInfo(view, out view.TrinketName, out view.TrinketIcon, out view.QualityIamge, out view.TrinketInfo);
             view.PrefixRoot = Obj("Prefix", view);
             view.PrefixStats = CraftRollLines("Prefix", 2, view.PrefixRoot);
             view.SuffixRoot = Obj("Suffix", view);
@@ -78,13 +78,12 @@ public static partial class Scenes
         return c;
     }
 
-    // The item panels' common part: name, icon, quality (one sprite per QualityType) and the base info.
-    static void CraftItemInfo(Component view, out TextMeshProUGUI name, out Image icon, out Image quality, out Sprite[] qualities, out EquipmentInformation info)
+    // The item panels' common part: name, icon, quality and the base info.
+    static void CraftItemInfo(Component view, out TextMeshProUGUI name, out Image icon, out Image quality, out EquipmentInformation info)
     {
         name = CraftPart<TextMeshProUGUI>("Name", view);
         icon = CraftPart<Image>("Icon", view);
         quality = CraftPart<Image>("Quality", view);
-        qualities = Placeholders.Array<Sprite>(4, "Quality", view);
         info = new EquipmentInformation
         {
             PotionFill = CraftPart<Image>("PotionFill", view),
@@ -151,11 +150,7 @@ public static partial class Scenes
         view.CurrentInventoryIdx = idx;
         view.InventoryToggles = new ToggleEntry[0];
         view.InventorySlotViews = slots;
-        foreach (var slot in slots)
-        {
-            slot.Parent = view;
-            slot.QualitySprites = Placeholders.Array<Sprite>(4, "Quality", slot);
-        }
+        foreach (var slot in slots) slot.Parent = view;
         return view;
     }
 
@@ -222,7 +217,6 @@ public static partial class Scenes
             var slot = Add<T>(name, view);
             slot.CraftItemType = type;
             slot.Parent = view;
-            slot.QualitySprites = Placeholders.Array<Sprite>(4, "Quality", slot);
             return slot;
         }
         view.CraftSlotView = Slot<CraftSlotView>("CraftSlot", CraftItemType.Item);

@@ -43,7 +43,6 @@ public static partial class Scenes
         });
         extra.ItemToolTip = Prefab<ItemTooltip>("ItemToolTip", tip =>
         {
-            tip.QualitySprites = ItSprites(4);
             foreach (var f in typeof(ItemTooltip).GetFields())
             {
                 // Its stat lines (two of each), and the grouped fields it reads as one (equipment,
@@ -73,9 +72,6 @@ public static partial class Scenes
         return group;
     }
 
-    static Sprite[] ItSprites(int count) => Enumerable.Range(0, count).Select(i => new Sprite { name = "Quality" + i }).ToArray();
-
-
     static TMP_Dropdown ItDropdown(string name, Component parent, int options)
     {
         var dropdown = Obj(name, parent).AddComponent<TMP_Dropdown>();
@@ -91,11 +87,7 @@ public static partial class Scenes
         view.InventoryType = type;
         view.CapacityText = Obj("Capacity", view, false).AddComponent<TextMeshProUGUI>();
         view.InventorySlotViews = new InventorySlotView[count];
-        for (int i = 0; i < count; i++)
-        {
-            var slot = view.InventorySlotViews[i] = Add<InventorySlotView>(names(i), view);
-            slot.QualitySprites = ItSprites(4);
-        }
+        for (int i = 0; i < count; i++) view.InventorySlotViews[i] = Add<InventorySlotView>(names(i), view);
         return view;
     }
 
@@ -210,15 +202,13 @@ public static partial class Scenes
         buyback.Status = Text("Status", buyback);
         buyback.Details = BoundButton("Details", buyback, buyback.ShowDetails);
         buyback.Close = BoundButton("Close", buyback);
-        buyback.RowPrefab = Prefab("BuybackRow", root =>
+        buyback.RowPrefab = Prefab<InventoryBuybackRow>("BuybackRow", row =>
         {
-            var row = root.AddComponent<InventoryBuybackRow>();
-            row.Button = root.AddComponent<Button>();
+            row.Button = row.gameObject.AddComponent<Button>();
             row.Name = Text("Name", row);
             row.Price = Text("Price", row);
             row.Icon = Obj("Icon", row).AddComponent<Image>();
-            row.QualityBackground = root.AddComponent<Image>();
-            row.QualitySprites = ItSprites(4);
+            row.QualityBackground = row.gameObject.AddComponent<Image>();
         }).GetComponent<InventoryBuybackRow>();
 
         var presets = Add<InventoryPresetView>("Presets", sale.Panel.transform, false);
@@ -264,7 +254,6 @@ public static partial class Scenes
             // Only special wares show a title; these keep it hidden.
             ware.SpecialItemNameText = Obj("SpecialItemName", ware, false).AddComponent<TextMeshProUGUI>();
             ware.InventorySlot = wares.InventorySlotViews[i] = Add<InventorySlotView>("Slot", ware);
-            ware.InventorySlot.QualitySprites = ItSprites(4);
         }
         return wares;
     }

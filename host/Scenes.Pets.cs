@@ -168,7 +168,6 @@ public static partial class Scenes
             slot.SlotIdx = i;
             slot.Parent = view;
             slot.ItemDisplay = Add<Image>("ItemDisplay", slot);
-            slot.QualitySprites = Placeholders.Array<Sprite>(4, "Quality", slot);
         }
         return view.InventorySlotViews;
     }

@@ -87,8 +87,6 @@ public static partial class Scenes
             entry.QuestTitleText = Text("QuestTitleText", entry);
             entry.QuestContentText = Text("QuestContentText", entry);
             entry.QualityTypeText = Text("QualityTypeText", entry);
-            entry.BorderQualityColors = new Color32[3];
-            entry.TextQualityColors = new Color32[3];
             entry.QuestRewardItemViews = ShellRewards<QuestRewardItemView>(6, entry);
             entry.QuestAcceptButton = ShellButton("QuestAcceptButton", entry, entry.TrackQuest, "QuestAccept");
             entry.AcceptHintObject = Obj("AcceptHintObject", entry);
