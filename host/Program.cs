@@ -20,6 +20,8 @@
 //   PICK.Field=text  PICK=text     into a widget: an input field's text replaced (all selected, typed,
 //                                  the edit ended); a Dropdown's option picked (its index or text); a
 //                                  Slider's value; a Toggle's isOn (clicked if it differs): Slider@MusicSlider=50
+//   type:PICK=text                 an input field's text replaced as above, the edit left open (the
+//                                  field keeps the focus): type:TMP_InputField@AffixInput=life
 //   drag:PICK,PICK                 a drag from the first object onto the second: pointer down, begin
 //                                  drag and drag on the first, then on a later frame (once the second is
 //                                  active) enter the second, pointer up on the first,
@@ -29,8 +31,9 @@
 //   hold:LeftControl ... release:LeftControl   a key held through the inputs between
 //   --seconds N                    N seconds of game time
 // A widget acts only while active and interactable, as a real click. At the end it prints the texts
-// on screen and each achievement Steam was given in the run. Options: --save DIR (the save folder),
-// --seed N (UnityEngine.Random's seed).
+// on screen (input fields' included), whether each toggle there is interactable, and each
+// achievement Steam was given in the run. Options: --save DIR (the save folder), --seed N
+// (UnityEngine.Random's seed).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -107,6 +110,10 @@ public static class Program
         Log("screen:");
         foreach (var text in UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None))
             if (!string.IsNullOrEmpty(text.text)) Console.WriteLine("  " + Path(text.transform) + ": " + text.text);
+        foreach (var field in UnityEngine.Object.FindObjectsByType<TMP_InputField>(FindObjectsSortMode.None))
+            if (!string.IsNullOrEmpty(field.text)) Console.WriteLine("  " + Path(field.transform) + ": " + field.text);
+        foreach (var toggle in UnityEngine.Object.FindObjectsByType<Toggle>(FindObjectsSortMode.None))
+            Console.WriteLine("  " + Path(toggle.transform) + ": " + (toggle.interactable ? "interactable" : "not interactable"));
         foreach (var name in SteamUserStats.Achieved) Console.WriteLine("  achievement: " + name);
         if (quit) Player.Quit();
         return result;
@@ -129,6 +136,15 @@ public static class Program
             return true;
         }
         if (verb == "drag") return Drag(rest);
+        if (verb == "type")
+        {
+            int equals = rest.IndexOf('=');
+            var fields = Pick(rest.Substring(0, equals), out _);
+            if (fields == null || fields.Length == 0) return false;
+            Log("type " + rest);
+            Type((TMP_InputField)fields[0], rest.Substring(equals + 1), false);
+            return true;
+        }
 
         int eq = input.IndexOf('=');
         string value = eq >= 0 ? input.Substring(eq + 1) : null;
@@ -295,12 +311,7 @@ public static class Program
         switch (widget)
         {
             case TMP_InputField field:
-                // As the keyboard does: select the field (which selects its text), type each
-                // character over it, then end the edit.
-                var events = EventSystem.current;
-                if (events != null) events.SetSelectedGameObject(field.gameObject); else field.ActivateInputField();
-                if (field.isFocused) field.Append(value);
-                if (events != null) events.SetSelectedGameObject(null); else field.DeactivateInputField();
+                Type(field, value, true);
                 break;
             case TMP_Dropdown dropdown:
                 int option = int.TryParse(value, out int i) ? i : dropdown.options.FindIndex(o => o.text == value);
@@ -316,6 +327,17 @@ public static class Program
             default:
                 throw new ArgumentException("no value to give " + widget.GetType().Name + " " + widget.name);
         }
+    }
+
+    // As the keyboard does: select the field (which selects its text) and type each character over
+    // it; then end the edit, unless it is left open (the field keeps the focus).
+    static void Type(TMP_InputField field, string value, bool endEdit)
+    {
+        var events = EventSystem.current;
+        if (events != null) events.SetSelectedGameObject(field.gameObject); else field.ActivateInputField();
+        if (field.isFocused) field.Append(value);
+        if (!endEdit) return;
+        if (events != null) events.SetSelectedGameObject(null); else field.DeactivateInputField();
     }
 
     static object Convert(string arg, Type type) =>

@@ -218,8 +218,9 @@ public static partial class Scenes
     }
 
     // A pet's detail (PetInformationView): name, level, experience, properties, the radar chart
-    // of its growths, its skills, the more-info page with its stats, and the training page (its
-    // progress, the three fruits, the choices and the results list, laid out by RectTransforms).
+    // of its growths, its skills, a passive and an active skill branch, the more-info page with its
+    // stats, and the training page (its progress, the three fruits, the choices and the results
+    // list, laid out by RectTransforms).
     static void PetsDetail(GameObject root)
     {
         root.AddComponent<UIFunctionPanel>().PanelType = UIPanelType.PetDetail;
@@ -244,6 +245,14 @@ public static partial class Scenes
             view.SkillSlotViews[i].SkillIcon = Add<Image>("Icon", view.SkillSlotViews[i]);
             view.SkillSlotViewRoots[i] = view.SkillSlotViews[i].gameObject;
         }
+        view.PetSkillBranchViews = Many<PetSkillBranchView>(2, "Branch", at);
+        foreach (var branch in view.PetSkillBranchViews)
+        {
+            branch.SkillDisplayImage = Add<Image>("Image", branch);
+            branch.SelectedToggle = Add<Toggle>("Toggle", branch);
+        }
+        view.PetSkillBranchViews[0].PetSkillType = PetSkillType.PassiveSkill;
+        view.PetSkillBranchViews[1].PetSkillType = PetSkillType.ActiveSkill;
         view.PetMoreInfoBtn = Add<SwitchBtn>("MoreInfoBtn", at);
         view.PetMoreInfoBtn.Button = BoundButton("Button", view.PetMoreInfoBtn, view.PetMoreInfoBtn.Switch);
         view.PetTrainingBtn = Add<SwitchBtn>("TrainingBtn", at);

@@ -356,8 +356,16 @@ public static partial class Scenes
         return displays;
     }
 
-    static GameObject Prefab(string name, Action<GameObject> build) =>
-        Player.Asset(() => { var root = new GameObject(name); build(root); return root; });
+    // A prefab: an asset, its parts' placeholders made with it (as assets, not scene objects).
+    static GameObject Prefab(string name, Action<GameObject> build) => Player.Asset(() =>
+    {
+        int from = built.Count;
+        var root = new GameObject(name);
+        build(root);
+        foreach (var c in built.GetRange(from, built.Count - from)) Placeholders.Fill(c);
+        built.RemoveRange(from, built.Count - from);
+        return root;
+    });
 
     // An effect prefab: a particle system that destroys its object once played.
     static GameObject Effect(string name) => Prefab(name, root =>

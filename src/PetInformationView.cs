@@ -37,6 +37,7 @@ public class PetInformationView : MonoBehaviour, IController
     //宠物技能图标
     public SkillSlotView[] SkillSlotViews;
     public GameObject[] SkillSlotViewRoots;
+    public PetSkillBranchView[] PetSkillBranchViews;
     public StatsEntryView[] PetStatsEntryViews;
     public Image PetExpImage;
     public Image PetPassiveDisplay;
@@ -304,6 +305,11 @@ public class PetInformationView : MonoBehaviour, IController
             SkillSlotViews[i].RefreshSkillData();
             // Each skill root is visible only while RefreshSkillData leaves its icon active.
             SkillSlotViewRoots[i].SetActive(SkillSlotViews[i].SkillIcon.gameObject.activeSelf);
+        }
+
+        for (int i = 0; i < PetSkillBranchViews.Length; i++)
+        {
+            PetSkillBranchViews[i].ShowPetSkillView(pet, i);
         }
 
         instance.InitPetMoreInformation(pet);

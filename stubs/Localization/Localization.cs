@@ -1,10 +1,16 @@
 // Stand-in for Unity's Localization package (UnityEngine.Localization and its Settings, Tables and
-// Components namespaces). The string tables are not part of the project here, so a localized
-// string reads as its entry's key, followed by any arguments it is given.
+// Components namespaces). A string table is the JSON object Data/Localization/<table>.json next to
+// the running program (entry key to text), read when first asked for. A localized string reads as
+// its entry's text, or as its key where the table or the entry is missing, followed by any
+// arguments it is given (a dictionary of named values as its name=value pairs).
 // The locales are a short fixed list with English selected; initialisation is complete at once.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
 using UnityEngine.Localization.Settings;
 using UnityEngine.Localization.Tables;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -13,11 +19,12 @@ namespace UnityEngine.Localization
 {
     public class LocalizedString
     {
+        readonly TableReference _table;
         readonly TableEntryReference _entry;
 
-        public LocalizedString(TableReference tableReference, TableEntryReference entryReference) { _entry = entryReference; }
+        public LocalizedString(TableReference tableReference, TableEntryReference entryReference) { _table = tableReference; _entry = entryReference; }
 
-        public string GetLocalizedString(params object[] arguments) => LocalizedStringDatabase.Text(_entry, arguments);
+        public string GetLocalizedString(params object[] arguments) => LocalizedStringDatabase.Text(_table, _entry, arguments);
     }
 
     public struct LocaleIdentifier
@@ -38,10 +45,10 @@ namespace UnityEngine.Localization
 
 namespace UnityEngine.Localization.Tables
 {
-    // The table is named but never read: there are no string tables here.
     public struct TableReference
     {
-        public TableReference(string tableCollectionName) { }
+        public TableReference(string tableCollectionName) { TableCollectionName = tableCollectionName; }
+        public string TableCollectionName { get; }
         public static implicit operator TableReference(string tableCollectionName) => new TableReference(tableCollectionName);
     }
 
@@ -64,19 +71,36 @@ namespace UnityEngine.Localization.Settings
 
     public class LocalizedStringDatabase
     {
-        // No string tables here: the entry's key stands for its text.
-        internal static string Text(TableEntryReference entry, object[] arguments)
+        static readonly Dictionary<string, Dictionary<string, string>> Tables = new Dictionary<string, Dictionary<string, string>>();
+
+        static Dictionary<string, string> Table(string name)
+        {
+            if (string.IsNullOrEmpty(name)) return null;
+            if (!Tables.TryGetValue(name, out var table))
+            {
+                string path = Path.Combine(AppContext.BaseDirectory, "Data", "Localization", name + ".json");
+                Tables[name] = table = File.Exists(path)
+                    ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path)) : null;
+            }
+            return table;
+        }
+
+        static string Argument(object argument) => argument is IDictionary named
+            ? string.Join(" ", named.Keys.Cast<object>().Select(name => name + "=" + named[name]))
+            : argument?.ToString();
+
+        internal static string Text(TableReference table, TableEntryReference entry, object[] arguments)
         {
             string key = entry.Key ?? "";
-            if (arguments == null || arguments.Length == 0) return key;
-            // No table holds the entry's text, so its arguments follow its key.
-            return key + " " + string.Join(" ", arguments);
+            string text = Table(table.TableCollectionName) is { } entries && entries.TryGetValue(key, out var found) ? found : key;
+            if (arguments == null || arguments.Length == 0) return text;
+            return text + " " + string.Join(" ", arguments.Select(Argument));
         }
 
         public AsyncOperationHandle<string> GetLocalizedStringAsync(TableReference tableReference,
             TableEntryReference tableEntryReference, Locale localeOverride = null,
             FallbackBehavior fallbackBehavior = FallbackBehavior.UseProjectSettings, params object[] arguments) =>
-            AsyncOperationHandle<string>.Done(Text(tableEntryReference, arguments));
+            AsyncOperationHandle<string>.Done(Text(tableReference, tableEntryReference, arguments));
     }
 
     public class LocalizationSettings : ScriptableObject

@@ -7,38 +7,20 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using Xunit;
+using static TestGame;
 
 /// <summary>
 /// The battle screen: a click on an enemy, a potion and its buff's tooltip, the idle panel's auto
-/// repeat, a pet and a summon beside the hero (the pet in the DPS meter), and a buff's layers on
+/// repeat and its rule editor's affix search, a pet and a summon beside the hero (the pet in the DPS meter), and a buff's layers on
 /// its effect object.
 /// </summary>
 public class BattleScreenTests : GameTest
 {
     readonly IArchitecture _Core = TestGame.Core;
 
-    /// <summary>A new hero in the hub, then the inputs, on host/'s scenes.</summary>
-    static void PlayNewHero(params string[] inputs)
-    {
-        string save = Path.Combine(Path.GetTempPath(), "battle-screen-test-" + Guid.NewGuid().ToString("N"));
-        Program.Run(new[]
-        {
-            "--save", save, "--seed", "1",
-            "SelectSaveController.OnClickCreateCareer", "SelectSaveController.PickCareer:0",
-            "SelectSaveController.PlayerNameInput=Tester", "SelectSaveController.ConfirmCreate", "key:Escape", "--seconds", "2",
-        }.Concat(inputs).ToArray(), quit: false);
-    }
-
     /// <summary>A new hero in the first story stage, then the inputs.</summary>
     static void PlayFirstStage(params string[] inputs) =>
         PlayNewHero(new[] { "PortalView.OnPointerClick", "StageOptionView#0.SetStage", "MainSceneManager.LoadBattleScene" }.Concat(inputs).ToArray());
-
-    static void QuitPlayer()
-    {
-        // Quits as the player does, then leaves a fresh player loop to the other tests.
-        Player.Quit();
-        Player.Reset();
-    }
 
     [Fact]
     public void AClickHitsTheEnemyAndQDrinksAPotionWhoseBuffShowsItsNameOnHover()
@@ -76,6 +58,32 @@ public class BattleScreenTests : GameTest
             Assert.Equal(BattleEndOperation.AutoRepeat, _Core.SendQuery(new HeroSaveQuery()).IdleOptionInfo.BattleEndOperation);
             Assert.NotEmpty(ends);
             Assert.True(restarts > 0);
+        }
+        finally { QuitPlayer(); }
+    }
+
+    [Fact]
+    public void AFragmentTypedIntoTheRuleEditorOffersTheMatchingAffixesAndThePickedOneIsTheRules()
+    {
+        const int LifeRegen = 34;
+        try
+        {
+            // The filter licence bought with the debug panel's gold, then in battle a helmet rule.
+            PlayNewHero("TestManager.inputField=0", "TestManager.CountInputField=1000", "Button@GenerateItem",
+                "Button@UnlockAllFunction", "--seconds", "1", "NPCView@Bar.OnPointerClick", "Button@GuildItemFilter",
+                "ModalWindowPanel.Confirm", "key:Escape", "PortalView.OnPointerClick", "StageOptionView#0.SetStage",
+                "MainSceneManager.LoadBattleScene", "--seconds", "2", "Button@IdleBtn", "Button@AdvancedFilterButton",
+                "Button@AddRule", "Button@CategoryField/Value", "Button@ChoicePopup/Option#3", "Button@SubTypeField/Value",
+                "Button@ChoicePopup/Option#1", "Button@AddAffixFilterButton", "type:TMP_InputField@AffixFilter0/AffixInput=LIFE",
+                "--seconds", "0.1");
+
+            var offered = UnityEngine.Object.FindObjectsByType<UnityEngine.UI.Button>(FindObjectsSortMode.None)
+                .Where(b => b.name == "SuggestionOption").ToArray();
+            Assert.Equal(new[] { "Added Life", "Life Regeneration" }, offered.Select(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>().text));
+            offered[1].onClick.Invoke();
+
+            var rule = _Core.SendQuery(new HeroSaveQuery()).IdleOptionInfo.FilterRules.Single();
+            Assert.Equal(new[] { LifeRegen, -1 }, rule.AffixFilterIds);
         }
         finally { QuitPlayer(); }
     }

@@ -10,7 +10,7 @@ using Xunit;
 /// Talents, career trees, the star map and pets through the game's own systems and views as
 /// GameCore joins them: a share code imported, every career's tree opened from its spec and a node
 /// learned in one, the star map unlocked and learned with the hero loading again, a pet from the
-/// debug panel, a pet trained, two pets fused into an egg, and an expedition's rewards claimed.
+/// debug panel, a pet's skill branches in its detail, a pet trained, two pets fused into an egg, and an expedition's rewards claimed.
 /// </summary>
 public class TalentPetTests : GameTest
 {
@@ -35,6 +35,28 @@ public class TalentPetTests : GameTest
         var before = hero.Inventory.Slots.Select(s => s.Item).ToArray();
         Core.SendCommand(new HatchEggCommand(Array.FindIndex(hero.Inventory.Slots, s => s.Item == egg)));
         return Array.FindIndex(hero.Inventory.Slots, s => s.Item is Pet && !before.Contains(s.Item));
+    }
+
+    [Fact]
+    public void APetAtLevelFifteenShowsOnlyItsPassiveBranchUnlockedInItsDetail()
+    {
+        try
+        {
+            TestGame.PlayNewHero("TestManager.inputField=67", "Button@TestManager/GenerateItem", "key:I", "--seconds", "0.5");
+            var bag = Core.SendQuery(new HeroSaveQuery()).Inventory.Slots;
+            int slot = Array.FindIndex(bag, s => s.Item is Pet);
+            var pet = (Pet)bag[slot].Item;
+            // 50 * level^2 for each of levels 1 to 14.
+            Pets.AddPetExp(pet, 50 * Enumerable.Range(1, 14).Sum(l => l * l));
+            Assert.Equal(15, pet.Level.CurLevel);
+
+            PetInformationView.ShowPetInformation(slot, InventoryType.Inventory);
+
+            var branches = PetInformationView.instance.PetSkillBranchViews;
+            Assert.Equal(new[] { PetSkillType.PassiveSkill, PetSkillType.ActiveSkill }, branches.Select(b => b.PetSkillType));
+            Assert.Equal(new[] { true, false }, branches.Select(b => b.SelectedToggle.interactable));
+        }
+        finally { TestGame.QuitPlayer(); }
     }
 
     [Fact]

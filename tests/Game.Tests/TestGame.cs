@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using QFramework;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -72,6 +73,28 @@ public static class TestGame
         core.SendCommand(new InitCharacterCommand());
         core.GetSystem<QuestSystem>().RefreshQuests(QuestRefreshType.Normal);
         return core.SendQuery(new HeroSaveQuery());
+    }
+
+    /// <summary>A new hero in the hub, then the inputs, on host/'s scenes; the player is left running.</summary>
+    public static void PlayNewHero(params string[] inputs)
+    {
+        string save = Path.Combine(Path.GetTempPath(), "scene-test-" + Guid.NewGuid().ToString("N"));
+        // A new game's save, as a new process in an empty save folder has: the tests share one
+        // GameCore, whose save other tests have changed (guild entries bought, gold).
+        Core.GetModel<GameCoreModel>().GameSaveData = new GameSaveData();
+        Program.Run(new[]
+        {
+            "--save", save, "--seed", "1",
+            "SelectSaveController.OnClickCreateCareer", "SelectSaveController.PickCareer:0",
+            "SelectSaveController.PlayerNameInput=Tester", "SelectSaveController.ConfirmCreate", "key:Escape", "--seconds", "2",
+        }.Concat(inputs).ToArray(), quit: false);
+    }
+
+    /// <summary>Quits as the player does, then leaves a fresh player loop to the other tests.</summary>
+    public static void QuitPlayer()
+    {
+        Player.Quit();
+        Player.Reset();
     }
 
     /// <summary>What BattleManager.Start and its InitBattle do for the loaded hero; returns the hero's unit.</summary>
