@@ -142,7 +142,7 @@ public static class Program
             var fields = Pick(rest.Substring(0, equals), out _);
             if (fields == null || fields.Length == 0) return false;
             Log("type " + rest);
-            Type((TMP_InputField)fields[0], rest.Substring(equals + 1), false);
+            TypeInto((TMP_InputField)fields[0], rest.Substring(equals + 1), false);
             return true;
         }
 
@@ -311,7 +311,7 @@ public static class Program
         switch (widget)
         {
             case TMP_InputField field:
-                Type(field, value, true);
+                TypeInto(field, value, true);
                 break;
             case TMP_Dropdown dropdown:
                 int option = int.TryParse(value, out int i) ? i : dropdown.options.FindIndex(o => o.text == value);
@@ -331,7 +331,7 @@ public static class Program
 
     // As the keyboard does: select the field (which selects its text) and type each character over
     // it; then end the edit, unless it is left open (the field keeps the focus).
-    static void Type(TMP_InputField field, string value, bool endEdit)
+    static void TypeInto(TMP_InputField field, string value, bool endEdit)
     {
         var events = EventSystem.current;
         if (events != null) events.SetSelectedGameObject(field.gameObject); else field.ActivateInputField();
