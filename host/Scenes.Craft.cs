@@ -33,7 +33,7 @@ public static partial class Scenes
             view.SupportGemToggles = Placeholders.Array<Toggle>(3, "GemLevel", view);
             // The level-1 gems the pick view offers.
             foreach (int id in new[] { 13, 16, 19, 23, 24, 50 })
-                Placeholders.Fill(CraftPart<SupportPickEntry>("Gem" + id, view, e => e.SupportId = id));
+                Add<SupportPickEntry>("Gem" + id, view).SupportId = id;
             CraftTagFilter(view);
         });
         extra.SkillPickViewPrefab = SkillPickPrefab("SkillPickView", 12, new[] { SkillDB.HeavySlash, SkillDB.FireBall, SkillDB.IceArrow, SkillDB.SummonDevilDog });
@@ -53,7 +53,7 @@ public static partial class Scenes
             // The level's new stat offered (three choices, picked by SelectStats), the devour panel and its button.
             view.SelectNewStatsBtn = BoundButton("SelectNewStats", view, view.InitBaseStatsChoices).gameObject;
             view.DevourEquipmentRoot = Obj("Devour", view, false);
-            Placeholders.Fill(CraftPart<CloakDevourSlotView>("DevourSlot", view.DevourEquipmentRoot.transform));
+            Add<CloakDevourSlotView>("DevourSlot", view.DevourEquipmentRoot.transform);
             BoundButton("DevourButton", view.DevourEquipmentRoot.transform, view.DevourEquipment);
             view.DevourEquipBtns = Enumerable.Range(0, 2).Select(i =>
                 Obj("Button", Obj("DevourSlot" + i, view, false).transform, false)).ToArray();
@@ -65,18 +65,14 @@ public static partial class Scenes
             view.PrefixStats = CraftRollLines("Prefix", 2, view.PrefixRoot);
             view.SuffixRoot = Obj("Suffix", view);
             view.SuffixStats = CraftRollLines("Suffix", 4, view.SuffixRoot);
-            view.TrinketSkill = SkillSlotOf("TrinketSkill", view, SkillViewType.TrinketSkill, 0, true, false);
-            SkillGems(view, 18, false);
+            view.TrinketSkill = SkillSlotOf("TrinketSkill", view, SkillViewType.TrinketSkill, 0, true);
+            SkillGems(view, 18);
         });
     }
 
-    // A part of a prefab (or of a view the scene fills later): a child holding a T.
-    static T CraftPart<T>(string name, Component parent, Action<T> build = null) where T : Component
-    {
-        var c = Obj(name, parent).AddComponent<T>();
-        build?.Invoke(c);
-        return c;
-    }
+    // A part of a view: a child holding a T, given no placeholders (Add's parts get them).
+    static T CraftPart<T>(string name, Component parent) where T : Component =>
+        Obj(name, parent).AddComponent<T>();
 
     // The item panels' common part: name, icon, quality and the base info.
     static void CraftItemInfo(Component view, out TextMeshProUGUI name, out Image icon, out Image quality, out EquipmentInformation info)
@@ -109,7 +105,11 @@ public static partial class Scenes
     {
         view.SkillPickToggles = Placeholders.Array<Toggle>(tabs, "Tab", view);
         foreach (int id in skills)
-            Placeholders.Fill(CraftPart<SkillPickEntry>("Skill" + id, view, e => { e.SkillId = id; e.ReqPlayerLevel = 1; }));
+        {
+            var entry = Add<SkillPickEntry>("Skill" + id, view);
+            entry.SkillId = id;
+            entry.ReqPlayerLevel = 1;
+        }
         CraftTagFilter(view);
     });
 
@@ -124,9 +124,9 @@ public static partial class Scenes
     }
 
     // A skill slot; IsShowEquipInfo shows the skill's name and level (in SkillEquipInfo).
-    static SkillSlotView SkillSlotOf(string name, Component parent, SkillViewType type, int idx, bool info = false, bool scene = true)
+    static SkillSlotView SkillSlotOf(string name, Component parent, SkillViewType type, int idx, bool info = false)
     {
-        var slot = Obj(name, parent).AddComponent<SkillSlotView>();
+        var slot = Add<SkillSlotView>(name, parent);
         slot.ViewType = type;
         slot.SlotIdx = idx;
         slot.IsShowEquipInfo = info;
@@ -138,7 +138,6 @@ public static partial class Scenes
         slot.SoulActiveToggle.gameObject.SetActive(false);
         UnityEventTools.AddPersistentListener(slot.SoulActiveToggle.onValueChanged, slot.ActiveSoulSkill);
         slot.AutoCastSkillSlot = Obj("AutoCast", slot, false);
-        if (scene) built.Add(slot); else Placeholders.Fill(slot);
         return slot;
     }
 
@@ -155,14 +154,11 @@ public static partial class Scenes
     }
 
     // The support gems of skill idx (0-9 the skill book's slots, 10-12 click, main and off hand, 18 the trinket).
-    static InventoryView SkillGems(Component parent, int idx, bool scene = true)
+    static InventoryView SkillGems(Component parent, int idx)
     {
         var gems = Obj("Gems", parent);
-        var slots = Enumerable.Range(0, 5).Select(i => scene ? Add<InventorySlotView>("Gem" + i, gems.transform)
-            : CraftPart<InventorySlotView>("Gem" + i, gems.transform)).ToArray();
-        var view = SkillInventory("GemView", gems.transform, InventoryType.SupportGem, idx, slots);
-        if (!scene) foreach (var slot in slots) Placeholders.Fill(slot);
-        return view;
+        var slots = Enumerable.Range(0, 5).Select(i => Add<InventorySlotView>("Gem" + i, gems.transform)).ToArray();
+        return SkillInventory("GemView", gems.transform, InventoryType.SupportGem, idx, slots);
     }
 
     // ---- the skill book: the stones (0-5 active, 6-9 soul), their skills and gems, the hands' skills ----
