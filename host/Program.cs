@@ -136,15 +136,9 @@ public static class Program
             return true;
         }
         if (verb == "drag") return Drag(rest);
-        if (verb == "type")
-        {
-            int equals = rest.IndexOf('=');
-            var fields = Pick(rest.Substring(0, equals), out _);
-            if (fields == null || fields.Length == 0) return false;
-            Log("type " + rest);
-            TypeInto((TMP_InputField)fields[0], rest.Substring(equals + 1), false);
-            return true;
-        }
+        // type: is = into an input field with the edit left open.
+        bool endEdit = verb != "type";
+        if (!endEdit) input = rest;
 
         int eq = input.IndexOf('=');
         string value = eq >= 0 ? input.Substring(eq + 1) : null;
@@ -181,11 +175,11 @@ public static class Program
         // A widget: the picked object itself, or one its field holds.
         var widgets = picked.Select(c => member == null ? c : Held(c, member)).ToArray();
         if (widgets.Any(w => !w.gameObject.activeInHierarchy)) return false;
-        Log((value == null ? "click " : "set ") + input);
+        Log((value == null ? "click " : endEdit ? "set " : "type ") + input);
         foreach (var w in widgets)
         {
             if (value == null) { var (button, clicks) = Button(arg); Click(w.gameObject, button, clicks); }
-            else Set(w, value);
+            else Set(w, value, endEdit);
         }
         return true;
     }
@@ -305,13 +299,13 @@ public static class Program
         return true;
     }
 
-    // A value given to a widget as the player gives it.
-    static void Set(Component widget, string value)
+    // A value given to a widget as the player gives it (an input field's edit ended unless endEdit is false).
+    static void Set(Component widget, string value, bool endEdit)
     {
         switch (widget)
         {
             case TMP_InputField field:
-                TypeInto(field, value, true);
+                TypeInto(field, value, endEdit);
                 break;
             case TMP_Dropdown dropdown:
                 int option = int.TryParse(value, out int i) ? i : dropdown.options.FindIndex(o => o.text == value);
