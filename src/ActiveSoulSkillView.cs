@@ -56,7 +56,7 @@ public class ActiveSoulSkillView : MonoBehaviour, IController
 
                 ActiveSoulSkillDict.Add(e.ActiveSoulSkillID, slotView);
             }
-            else
+            else if (e.IsActive == false)
             {
                 // Deactivation only releases a slot that is present and active; releasing an
                 // inactive one twice would trip the pool's collection check.
