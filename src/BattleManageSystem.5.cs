@@ -26,7 +26,7 @@ public partial class BattleManageSystem : AbstractSystem
             // When no stats are passed, the caster's live stats are used. Callers pass a snapshot
             // or another unit's stats, as in the pet share and Thunder Judgment counter, so
             // effects use those stats instead.
-            casterStats = caster.UnitStats;
+            casterStats = caster?.UnitStats;
         }
 
         BuffSystem _BuffSystem = this.GetSystem<BuffSystem>();
@@ -253,7 +253,7 @@ public partial class BattleManageSystem : AbstractSystem
         // aside here and skips the shield step entirely. It is added back after the shield math,
         // so with 100 damage and 30% penetration, 70 goes against the shield and 30 always goes to
         // HP.
-        var supportChargedDamage = damageToProcess * caster.UnitStats.GetStatsValue(StatsType.ShieldPenetrate_Percent) * 0.01;
+        var supportChargedDamage = damageToProcess * (caster != null ? caster.UnitStats.GetStatsValue(StatsType.ShieldPenetrate_Percent) : 0) * 0.01;
             
         damageToProcess -= supportChargedDamage;
         
