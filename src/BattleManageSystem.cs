@@ -386,7 +386,7 @@ public partial class BattleManageSystem : AbstractSystem
             _BattleStatsModel.ClickSkill.CurrentCooldown -= deltaTime * (1f + GetPlayerUnit().UnitStats.GetStatsValue(StatsType.ClickFreq_Percent) * 0.01f);
             this.SendEvent(new SkillCooldownModifyEvent(
                 -1,
-                _BattleStatsModel.ClickSkill.CurrentCooldown / this.GetSystem<SkillSystem>().GetActualSkillCD(_BattleStatsModel.ClickSkill)));
+                _BattleStatsModel.ClickSkill.CurrentCooldown / this.GetSystem<SkillSystem>().GetSkillConfig(_BattleStatsModel.ClickSkill.SkillID).Cooldown));
         }
         if (_BattleStatsModel.ClickSkill.ContainsSupportGem(SupportGemDB.AutoClickSup)
             || _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.AutoCastClickAtk))
