@@ -14,11 +14,11 @@ public class BattleUtils : IUtility
         for (int i = 1; i < sweepCnt + 1; ++i)
         {
             // When stepping right leaves the row, wrap left instead. Example for an enemy at
-            // position 6 with a sweep of 3: positions 7, then 6-0=6, then 6-1=5. Results are not
-            // guaranteed to be distinct.
+            // position 6 with a sweep of 3: positions 7, then 6-0-1=5, then 6-1-1=4. Results are
+            // distinct and never include the target.
             if (targetPosition / colCnt != (targetPosition + i) / colCnt)
             {
-                targets[i - 1] = targetPosition - (targetPosition + i) % colCnt;
+                targets[i - 1] = targetPosition - (targetPosition + i) % colCnt - 1;
             }
             else
             {
