@@ -128,7 +128,7 @@ public class DmgChargeBuffInstance : BuffInstance
     {
         // Pool size is the base plus a per-level extra times the skill level. For example, 1000 +
         // 50 × 4 = 1200.
-        _MaxDamgePool = buffSO.MaxDamagePool + buffSO.ExtraDamagePoolPerLevel * addBuffSkill.RealLevel;
+        _MaxDamgePool = buffSO.MaxDamagePool + buffSO.ExtraDamagePoolPerLevel * BuffLevel;
         _CurDamage = 0;
         BuffType = BuffType.DmgChargeBuff;
     }
