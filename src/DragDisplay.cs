@@ -85,7 +85,10 @@ public class DragDisplay : MonoBehaviour , IController
     }
     private void OnDestroy()
     {
-        instance = null;
+        if (instance == this)
+        {
+            instance = null;
+        }
     }
     
     /// <summary>
