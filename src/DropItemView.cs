@@ -206,7 +206,7 @@ public class DropItemView : MonoBehaviour, IController
                 // these types.
                 int filterIdx = ItemInstance.ItemID == ItemDB.SkillStone ? 0 : 
                     ItemInstance.ItemID == ItemDB.SupportGem ? 1 : 2;
-                int itemLevel = ItemInstance.ItemID == ItemDB.SupportGem ? (ItemInstance as SupportGem).GemLevel : 
+                int itemLevel = itemConfigSO.Type == ItemType.SupportGem ? (ItemInstance as SupportGem).GemLevel : 
                     (ItemInstance as SkillStone).skill.Level;
                 // Passes when the type is enabled and the level reaches the minimum, e.g. minimum
                 // 5 with level 5 passes.
