@@ -127,7 +127,7 @@ public static class GuidanceFirstSteps
                     // tree that opens a career tree with unspent points, level one first.
                     if (!common && trees.Length == 0)
                     { var tab = Views<TalentTreeView>().FirstOrDefault(t => !t.IsPreview && t.currentTalentTreeType == TalentTreeType.common); if (tab != null)
-                        { if (hero.LevelOneCareerTalentTree.HasAvailablePoints() && Clickable(tab.LevelOneSpecTalentTreeButton)) target = Rect(tab.LevelOneSpecTalentTreeButton); else if (hero.LevelTwoCareerTalentTree.HasAvailablePoints() && Clickable(tab.LevelTwoSpecTalentTreeButton)) target = Rect(tab.LevelTwoSpecTalentTreeButton); } }
+                        { if ((hero.LevelOneCareerTalentTree?.HasAvailablePoints() ?? false) && Clickable(tab.LevelOneSpecTalentTreeButton)) target = Rect(tab.LevelOneSpecTalentTreeButton); else if ((hero.LevelTwoCareerTalentTree?.HasAvailablePoints() ?? false) && Clickable(tab.LevelTwoSpecTalentTreeButton)) target = Rect(tab.LevelTwoSpecTalentTreeButton); } }
                     else
                     {
                         // The nearest pending action wins: an open attribute pick (step 3), then a
