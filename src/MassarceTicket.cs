@@ -16,11 +16,13 @@ public class MassarceTicket : Item, IHasQuality, IHasPrefix
     }
 
     /// <summary>
-    /// The copy gets its own prefix list, but the StatsEntry values in it are shared. ItemID,
-    /// ItemName and the other base fields are not copied, so ItemID stays at -1.
+    /// The copy gets its own prefix list, but the StatsEntry values in it are shared. ItemID
+    /// and ItemName are copied; the other base fields are not.
     /// </summary>
     public MassarceTicket(MassarceTicket other)
     {
+        ItemID = other.ItemID;
+        ItemName = other.ItemName;
         MonsterType = other.MonsterType;
         EnemyLevel = other.EnemyLevel;
         PrefixStats = new List<StatsEntry>();          // 새 리스트로 초기화
