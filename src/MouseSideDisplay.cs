@@ -113,7 +113,10 @@ public class MouseSideDisplay : MonoBehaviour, IController
 
     private void OnDestroy()
     {
-        instance = null;
+        if (instance == this)
+        {
+            instance = null;
+        }
     }
 
     /// <summary>
