@@ -47,7 +47,7 @@ public class RegenEffect : SkillEffect
                 case AdditionalCondition.TargetInjured:
                     // Uses hitUnit even when the caster is the healed unit, so the injury check
                     // follows the target.
-                    if (hitUnit.IsInjured()) regenAmount += GetAddiRegenAmount(skillInstance, unitResource);
+                    if (hitUnit != null && hitUnit.IsInjured()) regenAmount += GetAddiRegenAmount(skillInstance, unitResource);
                     break;
                 case AdditionalCondition.CasterInjured:
                     if (caster.IsInjured()) regenAmount += GetAddiRegenAmount(skillInstance, unitResource);
