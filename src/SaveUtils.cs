@@ -37,8 +37,9 @@ public class SaveUtils : IUtility
             
             ManageBackups();
         }
-        catch (Exception )
+        catch (Exception e)
         {
+            Debug.LogException(e);
         }
     }
     /// <summary>
