@@ -55,20 +55,24 @@ public class Potion : Equipment
     public void ApplyEffect()
     {
         for (int i = 0; i < PrimaryStats.StatsModifiers.Count; i++)
-            StatsDict[PrimaryStats.StatsModifiers[i].AttributeType]?.AddModifier(PrimaryStats.StatsModifiers[i]);
+            if (StatsDict.TryGetValue(PrimaryStats.StatsModifiers[i].AttributeType, out ModifiableInt primaryStat))
+                primaryStat?.AddModifier(PrimaryStats.StatsModifiers[i]);
         for (int i = 0; i < PrefixStats.Count; i++)
             for (int j = 0; j < PrefixStats[i].StatsModifiers.Count; j++)
-                StatsDict[PrefixStats[i].StatsModifiers[j].AttributeType]?.AddModifier(PrefixStats[i].StatsModifiers[j]);
+                if (StatsDict.TryGetValue(PrefixStats[i].StatsModifiers[j].AttributeType, out ModifiableInt prefixStat))
+                    prefixStat?.AddModifier(PrefixStats[i].StatsModifiers[j]);
 
     }
 
     public void RemoveEffect()
     {
         for (int i = 0; i < PrimaryStats.StatsModifiers.Count; i++)
-            (StatsDict[PrimaryStats.StatsModifiers[i].AttributeType])?.RemoveModifier(PrimaryStats.StatsModifiers[i]);
+            if (StatsDict.TryGetValue(PrimaryStats.StatsModifiers[i].AttributeType, out ModifiableInt primaryStat))
+                primaryStat?.RemoveModifier(PrimaryStats.StatsModifiers[i]);
         for (int i = 0; i < PrefixStats.Count; i++)
             for (int j = 0; j < PrefixStats[i].StatsModifiers.Count; j++)
-                (StatsDict[PrefixStats[i].StatsModifiers[j].AttributeType])?.RemoveModifier(PrefixStats[i].StatsModifiers[j]);
+                if (StatsDict.TryGetValue(PrefixStats[i].StatsModifiers[j].AttributeType, out ModifiableInt prefixStat))
+                    prefixStat?.RemoveModifier(PrefixStats[i].StatsModifiers[j]);
     }
 
     /// <summary>
