@@ -684,7 +684,8 @@ public struct SuperNumber : IComparable<SuperNumber>, IEquatable<SuperNumber>
         string selectedSuffix = "K";
         
         // The scan runs from the largest suffix downward, so the biggest suffix not above exp
-        // wins. Exponents past 90 stay on "NV", with the surplus digits kept in the number.
+        // wins. Exponents past 90 stay on "NV", with the surplus digits kept in the number while
+        // it fits a double; beyond that the value prints in scientific notation.
         for (int i = englishSuffixes.Length - 1; i >= 0; i--)
         {
             if (exp >= englishSuffixes[i].maxExponent)
@@ -698,6 +699,8 @@ public struct SuperNumber : IComparable<SuperNumber>, IEquatable<SuperNumber>
         // mantissa * 10^exp = mantissa * 10^selectedExponent * 10^(exp - selectedExponent)
         // 所以显示值 = mantissa * 10^(exp - selectedExponent)
         double displayValue = absNum.mantissa * Pow10(exp - selectedExponent);
+        if (double.IsInfinity(displayValue))
+            return sign + absNum.ToScientificNotation(digits);
         // For example, 4.56e7 gives exp 7 and picks "M" (6). The display value is 4.56 * 10 =
         // 45.6, which prints as "45.60M".
         string numberPart = displayValue.ToString($"F{digits}");
@@ -748,8 +751,10 @@ public struct SuperNumber : IComparable<SuperNumber>, IEquatable<SuperNumber>
         // mantissa * 10^exp = mantissa * 10^selectedExponent * 10^(exp - selectedExponent)
         // 所以显示值 = mantissa * 10^(exp - selectedExponent)
         double displayValue = absNum.mantissa * Pow10(exp - selectedExponent);
+        if (double.IsInfinity(displayValue))
+            return sign + absNum.ToScientificNotation(digits);
         // Suffixes step by four digits. For example, 1.5e9 picks 亿 (8), shows 15 and prints
-        // "15.00亿". Exponents past 44 stay on 载.
+        // "15.00亿". Exponents past 44 stay on 载 while the value fits a double.
         string numberPart = displayValue.ToString($"F{digits}");
         
         return sign + numberPart + selectedSuffix;

@@ -12,4 +12,12 @@ public class SuperNumberTests
         Assert.True(a > b);
         Assert.Equal(SuperNumber.Zero, a - a);
     }
+
+    [Fact]
+    public void NumbersPastADoublesRangePrintInScientificNotation()
+    {
+        SuperNumber huge = new SuperNumber(1.5, 500);
+        Assert.Equal("1.50e+500", huge.ToEnglishString());
+        Assert.Equal("1.50e+500", huge.ToChineseString());
+    }
 }
