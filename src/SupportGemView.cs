@@ -49,6 +49,7 @@ public class SupportGemView : MonoBehaviour
 
     public void OnDestroy()
     {
-        Instance = null;
+        if (Instance == this)
+            Instance = null;
     }
 }
