@@ -35,7 +35,7 @@ public class TempleSkillEffect : SkillEffect
 
         BattleManageSystem battle = this.GetSystem<BattleManageSystem>();
         BuffSystem buffs = this.GetSystem<BuffSystem>();
-        // Target may be null; cases using target.BattlePosition assume a unit is present.
+        // Target may be null; cases using target.BattlePosition skip that part without a unit.
         BattleUnit target = targetDisplay.GetUnitInstance();
 
         switch (EffectType)
@@ -83,9 +83,12 @@ public class TempleSkillEffect : SkillEffect
             case TempleSkillEffectType.HolyExecution:
                 if (caster.UnitBuffs.HasBuff(BuffDB.MagicSurge))
                 {
-                    foreach (BattleUnit sweep in battle.GetExtraAttackTargets(target.BattlePosition, ExtraAttackType.Sweep, 1))
+                    if (target != null)
                     {
-                        CastHelper(caster, sweep, skillInstance, SkillDB.TempleHolyExecutionSweep, default(SuperNumber));
+                        foreach (BattleUnit sweep in battle.GetExtraAttackTargets(target.BattlePosition, ExtraAttackType.Sweep, 1))
+                        {
+                            CastHelper(caster, sweep, skillInstance, SkillDB.TempleHolyExecutionSweep, default(SuperNumber));
+                        }
                     }
                     CastHelper(caster, battle.GetRandomAliveEnemy(), skillInstance, SkillDB.TempleHolyExecutionRepeat, default(SuperNumber));
                 }
@@ -105,6 +108,10 @@ public class TempleSkillEffect : SkillEffect
                 }
                 break;
             case TempleSkillEffectType.CreateBarrier:
+                if (target == null)
+                {
+                    break;
+                }
                 SkillConfigSO barrier = this.GetSystem<SkillSystem>().GetSkillConfig(SkillDB.TempleHolyBarrierTerrain);
                 battle.GenerateTerrainEffect(caster, target.BattlePosition, barrier, skillInstance);
                 foreach (BattleUnit adjacent in battle.GetExtraAttackTargets(target.BattlePosition, ExtraAttackType.Splash, 1).Where((unit) => { return unit != null && unit.IsAlive; }))
