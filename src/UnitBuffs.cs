@@ -272,11 +272,11 @@ public class UnitBuffs
     //事件通知，符合要求的都去触发
     public void TriggerEvent(EventBuffTriggerType eventType, BattleUnit target)
     {
-        // Iterates the live list; an effect that adds or removes an event buff of the same type
-        // during this loop would change the list while it is enumerated.
+        // Iterates a copy of the list; an effect that adds or removes an event buff of the same
+        // type during this loop changes only the live list, not the one being enumerated.
         if (_EventTriggerBuffs.TryGetValue(eventType, out var buffs))
         {
-            foreach (var buff in buffs)//根据不同的条件，进行不同的结算，例如当击杀单位时，释放技能，触发补足数量等
+            foreach (var buff in buffs.ToList())//根据不同的条件，进行不同的结算，例如当击杀单位时，释放技能，触发补足数量等
             {
                 // IsDealToSelf sends the effect to the owner instead of the event target.
                 if (((EventTriggerBuffSO)buff.BuffSO).IsDealToSelf)
