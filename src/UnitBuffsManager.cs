@@ -56,12 +56,16 @@ public class UnitBuffsManager : MonoBehaviour,IController
 
             if (this.GetSystem<BuffSystem>().GetBuffEffect(e.BuffId) != null)
             {
+                if (BuffEffects.TryGetValue(e.BuffId, out GameObject oldEffectObj))
+                {
+                    SkillEffectPoolManager.Instance.RecycleBuffEffect(e.BuffId, oldEffectObj);
+                }
                 var buffEffectObj= SkillEffectPoolManager.Instance.GetBuffEffect(e.BuffId);
                 buffEffectObj.transform.SetParent(Parent.UnitTransform);
                 buffEffectObj.transform.position = Parent.UnitTransform.position;
                 buffEffectObj.SetActive(true);
-                // Keyed by buff id, so adding the same buff again overwrites the entry and only
-                // the newest effect object gets recycled.
+                // Keyed by buff id; an earlier effect object for the same buff is recycled before
+                // the entry is replaced.
                 BuffEffects[e.BuffId] = buffEffectObj;//用于销毁
             }
 
