@@ -234,11 +234,14 @@ public class UnitStats
         if(ResourceDict == null)
         {
             ResourceDict = new Dictionary<StatsType, ModifiableSuperNum>();
-            // Rebuilds the dictionary, copying only the requested type from StatsDict; other
-            // resource types then start at 0.
-            if (StatsDict.ContainsKey(type))
+            // Rebuilds the dictionary, copying every resource type and the requested type found in
+            // StatsDict.
+            foreach (var resourceType in new[] { StatsType.MaxHP, StatsType.MaxMP, StatsType.MaxShield, type })
             {
-                ResourceDict.Add(type, new ModifiableSuperNum(StatsDict[type]));
+                if (StatsDict.ContainsKey(resourceType) && !ResourceDict.ContainsKey(resourceType))
+                {
+                    ResourceDict.Add(resourceType, new ModifiableSuperNum(StatsDict[resourceType]));
+                }
             }
         }
 
