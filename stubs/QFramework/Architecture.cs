@@ -158,7 +158,7 @@ namespace QFramework
         void ISystem.Init() => OnInit();
         protected abstract void OnInit();
 
-        // src/BattleManageSystem.6.cs calls GetUtility<T>() without `this.` from a system.
+        // src/BattleManageSystem.WavesAndProgress.cs calls GetUtility<T>() without `this.` from a system.
         protected T GetUtility<T>() where T : class, IUtility => _architecture.GetUtility<T>();
     }
 
