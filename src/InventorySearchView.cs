@@ -73,10 +73,10 @@ public class InventorySearchView : MonoBehaviour, IController
             TypeFilter.value = (QualityFilter.value = (LockFilter.value = 0));
             _dirty = true;
         });
-        TMPro.TMP_Dropdown[] array = new TMPro.TMP_Dropdown[3] { TypeFilter, QualityFilter, LockFilter };
-        foreach (TMPro.TMP_Dropdown tMP_Dropdown in array)
+        TMPro.TMP_Dropdown[] filterDropdowns = new TMPro.TMP_Dropdown[3] { TypeFilter, QualityFilter, LockFilter };
+        foreach (TMPro.TMP_Dropdown dropdown in filterDropdowns)
         {
-            tMP_Dropdown.onValueChanged.AddListener(delegate
+            dropdown.onValueChanged.AddListener(delegate
             {
                 _dirty = true;
             });
@@ -205,7 +205,7 @@ public class InventorySearchView : MonoBehaviour, IController
         }
         // Quality option 0 means any, so option n matches quality value n - 1; items without
         // quality fail any quality filter.
-        if (quality > 0 && (!(item is IHasQuality item2) || (int)item2.GetQuality() != quality - 1))
+        if (quality > 0 && (!(item is IHasQuality qualityItem) || (int)qualityItem.GetQuality() != quality - 1))
         {
             return false;
         }
@@ -245,28 +245,28 @@ public class InventorySearchView : MonoBehaviour, IController
         _unlockedSlots = unlockedSlotCount;
         if (PetSort != null && SortPets != null)
         {
-            bool flag = TypeFilter.value == 5;
-            PetSort.gameObject.SetActive(flag);
-            SortPets.gameObject.SetActive(flag);
-            QualityFilter.gameObject.SetActive(!flag);
-            LockFilter.gameObject.SetActive(!flag);
+            bool petFilter = TypeFilter.value == 5;
+            PetSort.gameObject.SetActive(petFilter);
+            SortPets.gameObject.SetActive(petFilter);
+            QualityFilter.gameObject.SetActive(!petFilter);
+            LockFilter.gameObject.SetActive(!petFilter);
         }
         InventorySlot[] slots = _items.GetInventory(Inventory.InventoryType, 0).Slots;
-        int num = 0;
-        int num2 = 0;
+        int totalMatches = 0;
+        int pageMatches = 0;
         // With no search text and all filters at 0 there is no active search, so nothing is
         // counted or dimmed.
-        bool flag2 = !string.IsNullOrWhiteSpace(Search.text) || TypeFilter.value > 0 || QualityFilter.value > 0 || LockFilter.value > 0;
+        bool searchActive = !string.IsNullOrWhiteSpace(Search.text) || TypeFilter.value > 0 || QualityFilter.value > 0 || LockFilter.value > 0;
         for (int i = 0; i < unlockedSlotCount; i++)
         {
-            if (flag2 && Matches(slots[i].Item))
+            if (searchActive && Matches(slots[i].Item))
             {
-                num++;
-                // num counts matches in all unlocked slots; num2 counts only those on the current
-                // page.
+                totalMatches++;
+                // totalMatches counts matches in all unlocked slots; pageMatches counts only those
+                // on the current page.
                 if (i / PageSize == _page)
                 {
-                    num2++;
+                    pageMatches++;
                 }
             }
         }
@@ -277,14 +277,14 @@ public class InventorySearchView : MonoBehaviour, IController
             if (inventorySlotView.SearchDim != null)
             {
                 // Empty slots are never dimmed.
-                inventorySlotView.SearchDim.SetActive(flag2 && item != null && !Matches(item));
+                inventorySlotView.SearchDim.SetActive(searchActive && item != null && !Matches(item));
             }
         }
-        Count.text = InventoryBatchView.Localize("SearchCount", num2, num);
+        Count.text = InventoryBatchView.Localize("SearchCount", pageMatches, totalMatches);
         // Stays enabled while the text is whitespace only, so that text can still be cleared.
-        Clear.interactable = flag2 || Search.text.Length > 0;
+        Clear.interactable = searchActive || Search.text.Length > 0;
         // Only enabled when some matches lie on other pages.
-        NextPage.interactable = num > num2;
+        NextPage.interactable = totalMatches > pageMatches;
     }
 
     private void FindNextPage()
@@ -292,18 +292,18 @@ public class InventorySearchView : MonoBehaviour, IController
         InventorySlot[] slots = _items.GetInventory(Inventory.InventoryType, 0).Slots;
         int unlockedSlotCount = _items.GetUnlockedSlotCount(Inventory.InventoryType);
         // Ceiling division, e.g. 120 unlocked bag slots at 50 per page gives 3 pages.
-        int num = (unlockedSlotCount + PageSize - 1) / PageSize;
+        int pageCount = (unlockedSlotCount + PageSize - 1) / PageSize;
         // Starts at 1 so the current page is skipped, and wraps around to check the earlier pages.
-        for (int i = 1; i < num; i++)
+        for (int i = 1; i < pageCount; i++)
         {
-            int num2 = (CurrentPage + i) % num;
-            for (int j = num2 * PageSize; j < Math.Min(unlockedSlotCount, (num2 + 1) * PageSize); j++)
+            int page = (CurrentPage + i) % pageCount;
+            for (int j = page * PageSize; j < Math.Min(unlockedSlotCount, (page + 1) * PageSize); j++)
             {
                 if (Matches(slots[j].Item))
                 {
                     // Turning on that page's toggle switches the view; pages without a match are
                     // never selected.
-                    Inventory.InventoryToggles[num2].Toggle.isOn = true;
+                    Inventory.InventoryToggles[page].Toggle.isOn = true;
                     _dirty = true;
                     return;
                 }
