@@ -125,31 +125,31 @@ public class InventoryBuybackView : MonoBehaviour, IController
         }
         for (int i = 0; i < _rows.Count; i++)
         {
-            InventoryBuybackRow row2 = _rows[i];
-            row2.gameObject.SetActive(i < _entries.Count);
+            InventoryBuybackRow row = _rows[i];
+            row.gameObject.SetActive(i < _entries.Count);
             // Hidden rows get a null entry, so a stale entry is never shown.
-            row2.Entry = ((i < _entries.Count) ? _entries[i] : null);
-            if (row2.Entry != null)
+            row.Entry = ((i < _entries.Count) ? _entries[i] : null);
+            if (row.Entry != null)
             {
-                row2.Name.text = ItemName(row2.Entry);
-                row2.Icon.sprite = _items.GetItemSlotSprite(row2.Entry.Item);
-                Image qualityBackground = row2.QualityBackground;
-                Sprite[] qualitySprites = row2.QualitySprites;
-                int num;
+                row.Name.text = ItemName(row.Entry);
+                row.Icon.sprite = _items.GetItemSlotSprite(row.Entry.Item);
+                Image qualityBackground = row.QualityBackground;
+                Sprite[] qualitySprites = row.QualitySprites;
+                int qualityIndex;
                 // Items without quality use the first quality sprite; the sprite array must cover
                 // every quality value.
-                if (!(row2.Entry.Item is IHasQuality item))
+                if (!(row.Entry.Item is IHasQuality item))
                 {
-                    num = 0;
+                    qualityIndex = 0;
                 }
                 else
                 {
                     QualityType quality = item.GetQuality();
-                    num = (int)quality;
+                    qualityIndex = (int)quality;
                 }
-                qualityBackground.sprite = qualitySprites[num];
-                row2.Price.text = InventoryBatchView.Localize("BuybackPrice", row2.Entry.Gold);
-                row2.Button.interactable = true;
+                qualityBackground.sprite = qualitySprites[qualityIndex];
+                row.Price.text = InventoryBatchView.Localize("BuybackPrice", row.Entry.Gold);
+                row.Button.interactable = true;
             }
         }
         Details.interactable = _selected != null;
@@ -179,9 +179,9 @@ public class InventoryBuybackView : MonoBehaviour, IController
 
     private void Buyback(BuybackEntry entry)
     {
-        string text;
-        // On failure the out text is used as the localization key for the message.
-        Status.text = InventoryBatchView.Localize(_items.TryBuyback(entry, out text) ? "BuybackSuccess" : text);
+        string failureKey;
+        // On failure the out failureKey is used as the localization key for the message.
+        Status.text = InventoryBatchView.Localize(_items.TryBuyback(entry, out failureKey) ? "BuybackSuccess" : failureKey);
         HideDetails();
     }
 
