@@ -668,10 +668,10 @@ public class CraftSystem : AbstractSystem, ICanSendCommand
 
             // Half the time the multiplier falls in 0.7 to 0.9, otherwise in 1.05 to 1.18, so a
             // chaos roll is equally likely to weaken or strengthen the entry.
-            var num = UnityEngine.Random.Range(0.7f, 0.9f);
+            var multiplier = UnityEngine.Random.Range(0.7f, 0.9f);
             if (UnityEngine.Random.Range(0, 100) < 50)
             {
-                num = UnityEngine.Random.Range(1.05f, 1.18f);
+                multiplier = UnityEngine.Random.Range(1.05f, 1.18f);
             }
 
             for (var i = 0; i < statsEntry.StatsModifiers.Count; i++)
@@ -679,7 +679,7 @@ public class CraftSystem : AbstractSystem, ICanSendCommand
                 // The whole-number value before scaling is kept so a roll that rounds back to the
                 // same integer can still be forced to change.
                 var x = (int)statsEntry.StatsModifiers[i].Value;
-                statsEntry.StatsModifiers[i].Value *= num;
+                statsEntry.StatsModifiers[i].Value *= multiplier;
                 if (statsEntry.StatsModifiers[i].ModifierType == ModifierType.Increase)
                 {
                     // Additive modifiers are rounded up to whole numbers; if that leaves the value
@@ -728,11 +728,11 @@ public class CraftSystem : AbstractSystem, ICanSendCommand
 
             // Raising the limit only scales up, by 5 to 20 percent; additive values are rounded
             // up, so small values rise by at least one.
-            var num = UnityEngine.Random.Range(1.05f, 1.2f);
+            var multiplier = UnityEngine.Random.Range(1.05f, 1.2f);
 
             for (var i = 0; i < statsEntry.StatsModifiers.Count; i++)
             {
-                statsEntry.StatsModifiers[i].Value *= num;
+                statsEntry.StatsModifiers[i].Value *= multiplier;
                 if (statsEntry.StatsModifiers[i].ModifierType == ModifierType.Increase)
                 {
                     statsEntry.StatsModifiers[i].Value = Mathf.CeilToInt(statsEntry.StatsModifiers[i].Value);
