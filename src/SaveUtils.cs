@@ -534,12 +534,12 @@ public class SaveUtils : IUtility
         
         for (int i = 0; i < Mathf.Min(v1.Length, v2.Length); i++)
         {
-            int num1 = int.Parse(v1[i]);
-            int num2 = int.Parse(v2[i]);
+            int part1 = int.Parse(v1[i]);
+            int part2 = int.Parse(v2[i]);
             
-            if (num1 != num2)
+            if (part1 != part2)
             {
-                return num1.CompareTo(num2);
+                return part1.CompareTo(part2);
             }
         }
         
