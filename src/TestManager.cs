@@ -14,14 +14,14 @@ public class TestManager : MonoBehaviour, IController
     {
         var itemManager = this.GetSystem<ItemManageSystem>();
         // An empty or zero count means one item.
-        int num = CountInputField.text.ToInt();
-        num = num == 0 ? 1 : num;
+        int count = CountInputField.text.ToInt();
+        count = count == 0 ? 1 : count;
 
         // Items are generated at the selected hero's current level.
         var item = itemManager.GenerateItem(inputField.text.ToInt(), 1, this.SendQuery<HeroSaveData>(new HeroSaveQuery()).HeroLevel.CurLevel);
         // A pet is set up as one hatched from a new egg is.
         if (item is Pet pet) this.GetSystem<PetSystem>().InitPet(pet, itemManager.GenerateItem(ItemDB.Egg) as Egg);
-        itemManager.AddItem(item, num);
+        itemManager.AddItem(item, count);
     }
     public IArchitecture GetArchitecture()
     {
