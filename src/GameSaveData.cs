@@ -105,7 +105,7 @@ public class GameSaveData {
 		// Every equipment type from 0 to 24 gets an empty list up front, so lookups by type never
 		// miss a key.
 		UnlockedLegengGuideItemTypeIdsDict   = new();
-		for (int i = 0; i <= 24; i++)
+		for (int i = 0; i <= (int)EquipmentType.Ring; i++)
 		{
 			UnlockedLegengGuideItemTypeIdsDict[(EquipmentType)i] = new List<int>();
 		}
@@ -124,13 +124,13 @@ public class GameSaveData {
 		UnlockedTransmogDict      = new Dictionary<EquipmentType, HashSet<EquipTransmogInfo>>();
 		// The range starts at -1 so that one extra key below the regular types also gets a
 		// transmog set.
-		for (int i = -1; i <= 24; i++)
+		for (int i = (int)EquipmentType.Weapon_None; i <= (int)EquipmentType.Ring; i++)
 		{
 			// ItemID -1 acts as a default appearance that every type starts with; because the set
 			// compares by value, adding it again is a no-op.
 			UnlockedTransmogDict[(EquipmentType)i] = new HashSet<EquipTransmogInfo>(){new EquipTransmogInfo(){ItemID = -1, IsEnhance = false}};
 			// Only types above 14 also get a second built-in appearance with ItemID -2.
-			if (i > 14)
+			if (i > (int)EquipmentType.Offhand_Quiver)
 			{
 				UnlockedTransmogDict[(EquipmentType)i].Add(new EquipTransmogInfo(){ItemID = -2, IsEnhance = false});
 			}
@@ -339,7 +339,7 @@ public class HeroSaveData {
 		this.SelectedDemonAbyssFloor = 1;
 		this.EquipTransmogDict = new Dictionary<EquipmentSlotType, EquipTransmogInfo>();
 		// Twelve slot types, from 0 to 11, each start with the default -1 appearance.
-		for (int i = 0; i < 12; i++)
+		for (int i = 0; i < (int)EquipmentSlotType.EquipmentSlotTypeMax; i++)
 		{
 			this.EquipTransmogDict[(EquipmentSlotType)i] = new EquipTransmogInfo { ItemID = -1, IsEnhance = false };
 		}

@@ -312,7 +312,7 @@ public class SaveUtils : IUtility
         data.PetExpeditionInventory ??= new Inventory(5, InventoryType.PetExpedition);
         data.PetExpeditionRewards ??= new List<PetExpeditionReward>();
         data.UnlockedLegengGuideItemTypeIdsDict ??= new Dictionary<EquipmentType, List<int>>();
-        for (int typeValue = 0; typeValue <= 24; typeValue++)
+        for (int typeValue = 0; typeValue <= (int)EquipmentType.Ring; typeValue++)
         {
             EquipmentType equipmentType = (EquipmentType)typeValue;
             if (!data.UnlockedLegengGuideItemTypeIdsDict.TryGetValue(equipmentType, out var unlockedLegendIds) || unlockedLegendIds == null)
@@ -321,7 +321,7 @@ public class SaveUtils : IUtility
             }
         }
         data.UnlockedTransmogDict ??= new Dictionary<EquipmentType, HashSet<EquipTransmogInfo>>();
-        for (int typeValue = -1; typeValue <= 24; typeValue++)
+        for (int typeValue = (int)EquipmentType.Weapon_None; typeValue <= (int)EquipmentType.Ring; typeValue++)
         {
             EquipmentType equipmentType = (EquipmentType)typeValue;
             if (!data.UnlockedTransmogDict.TryGetValue(equipmentType, out var unlockedItemIds) || unlockedItemIds == null)
@@ -330,7 +330,7 @@ public class SaveUtils : IUtility
                 {
                     new EquipTransmogInfo { ItemID = -1, IsEnhance = false }
                 };
-                if (typeValue > 14)
+                if (typeValue > (int)EquipmentType.Offhand_Quiver)
                 {
                     transmogSet.Add(new EquipTransmogInfo { ItemID = -2, IsEnhance = false });
                 }
@@ -371,7 +371,7 @@ public class SaveUtils : IUtility
             }
 
             heroSaveData.EquipTransmogDict ??= new Dictionary<EquipmentSlotType, EquipTransmogInfo>();
-            for (int slotValue = 0; slotValue < 12; slotValue++)
+            for (int slotValue = 0; slotValue < (int)EquipmentSlotType.EquipmentSlotTypeMax; slotValue++)
             {
                 EquipmentSlotType slotType = (EquipmentSlotType)slotValue;
                 if (!heroSaveData.EquipTransmogDict.ContainsKey(slotType))
