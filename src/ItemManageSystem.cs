@@ -56,13 +56,13 @@ public class ItemManageSystem : AbstractSystem
 		CraftMaterialConfigSO craftMaterialConfigSO = (CraftMaterialConfigSO)GetItemConfig(inventorySlot.Item.ItemID);
 		int composedItemId = craftMaterialConfigSO.ComposedItemId;
 		int allItemAmountByItemID = GetAllItemAmountByItemID(inventorySlot);
-		int num = allItemAmountByItemID / craftMaterialConfigSO.ComposeRequiredAmount;
-		if (num == 0)
+		int composedAmount = allItemAmountByItemID / craftMaterialConfigSO.ComposeRequiredAmount;
+		if (composedAmount == 0)
 		{
 			return false;
 		}
 		// Checked before consuming anything, so a full inventory leaves the fragments untouched.
-		if (!CheckItemCanAddToInventory(composedItemId, num, inventoryType))
+		if (!CheckItemCanAddToInventory(composedItemId, composedAmount, inventoryType))
 		{
 			return false;
 		}
@@ -70,7 +70,7 @@ public class ItemManageSystem : AbstractSystem
 		// ConsumeItem drains the given slot first and then other slots holding the same ID.
 		ConsumeItem(inventorySlot.SlotIdx, inventoryType, allItemAmountByItemID - amount);
 		Item item = GenerateItem(composedItemId);
-		AddItem(item, num, inventoryType);
+		AddItem(item, composedAmount, inventoryType);
 		return true;
 	}
 	/// <summary>
@@ -96,9 +96,9 @@ public class ItemManageSystem : AbstractSystem
 			return;
 		}
 		Inventory inventory = GetInventory(inventoryType, 0);
-		int num = amount;
-		int num2 = 0;
-		int num3 = inventory.Slots.Length;
+		int remainingAmount = amount;
+		int startIndex = 0;
+		int endIndex = inventory.Slots.Length;
 		// The stone repository has a fixed slot per item ID (ReqItemId). The amount is added to
 		// that slot, and the incoming item object becomes the slot's item only if the slot was
 		// empty.
@@ -153,40 +153,40 @@ public class ItemManageSystem : AbstractSystem
 		HeroSaveData heroSaveData = _GameCoreModel.GameSaveData.HeroSaveDatas[_PlayerModel.SelectSaveIdx];
 		if (inventoryType == InventoryType.Repository)
 		{
-			num2 = _PlayerModel.CurRepositoryIdx * 80;
-			num3 = num2 + 80;
+			startIndex = _PlayerModel.CurRepositoryIdx * 80;
+			endIndex = startIndex + 80;
 		}
 		if (inventoryType == InventoryType.Inventory)
 		{
-			num3 = (heroSaveData.UnlockedExtraInventoryCount + 1) * 50;
+			endIndex = (heroSaveData.UnlockedExtraInventoryCount + 1) * 50;
 		}
 		if (itemConfig.MaxStackSize > 1)
 		{
-			for (int j = num2; j < num3; j++)
+			for (int j = startIndex; j < endIndex; j++)
 			{
 				if (inventory.Slots[j].Item != null && inventory.Slots[j].Item.ItemID == item.ItemID)
 				{
 					// Fill the stack up to MaxStackSize. For example, with a stack size of 99 and
 					// 90 in the slot, 20 incoming sets the slot to 99 and carries 11 forward.
-					if (num <= itemConfig.MaxStackSize - inventory.Slots[j].Amount)
+					if (remainingAmount <= itemConfig.MaxStackSize - inventory.Slots[j].Amount)
 					{
-						inventory.Slots[j].Amount += num;
-						num = 0;
+						inventory.Slots[j].Amount += remainingAmount;
+						remainingAmount = 0;
 					}
 					else
 					{
-						num -= itemConfig.MaxStackSize - inventory.Slots[j].Amount;
+						remainingAmount -= itemConfig.MaxStackSize - inventory.Slots[j].Amount;
 						inventory.Slots[j].Amount = itemConfig.MaxStackSize;
 					}
 					this.SendEvent(new InventorySlotModifyEvent(inventory.Type, j, 0, true));
-					if (num == 0)
+					if (remainingAmount == 0)
 					{
 						return;
 					}
 				}
 			}
 		}
-		for (int k = num2; k < num3; k++)
+		for (int k = startIndex; k < endIndex; k++)
 		{
 			if (inventory.Slots[k].Item == null)
 			{
@@ -194,20 +194,20 @@ public class ItemManageSystem : AbstractSystem
 				// add over several stacks therefore shares a single instance.
 				inventory.Slots[k].Item = item;
 				// Non-stackable items (MaxStackSize 0 or 1) take one unit per slot.
-				int num4 = (itemConfig.MaxStackSize > 1) ? itemConfig.MaxStackSize : 1;
-				if (num <= num4 - inventory.Slots[k].Amount)
+				int stackLimit = (itemConfig.MaxStackSize > 1) ? itemConfig.MaxStackSize : 1;
+				if (remainingAmount <= stackLimit - inventory.Slots[k].Amount)
 				{
-					inventory.Slots[k].Amount += num;
-					num = 0;
+					inventory.Slots[k].Amount += remainingAmount;
+					remainingAmount = 0;
 				}
 				else
 				{
-					inventory.Slots[k].Amount += num4;
-					num -= num4;
+					inventory.Slots[k].Amount += stackLimit;
+					remainingAmount -= stackLimit;
 				}
 				ModifyInventoryItemCount(inventoryType, 1, inventory.Slots[k].InventoryIdx);
 				this.SendEvent(new InventorySlotModifyEvent(inventory.Type, k, 0, true));
-				if (num == 0)
+				if (remainingAmount == 0)
 				{
 					break;
 				}
@@ -419,18 +419,18 @@ public class ItemManageSystem : AbstractSystem
 		slot2.Amount = amount;
 		this.SendEvent(new InventorySlotModifyEvent(slot1.InventoryType, slot1.SlotIdx, slot1.InventoryIdx, true));
 		this.SendEvent(new InventorySlotModifyEvent(slot2.InventoryType, slot2.SlotIdx, slot2.InventoryIdx, true));
-		QuestSystem system = this.GetSystem<QuestSystem>();
+		QuestSystem questSystem = this.GetSystem<QuestSystem>();
 		if (slot1.InventoryType == InventoryType.Inventory && slot2.InventoryType == InventoryType.Equipment)
 		{
-			system.TryCompleteMission(QuestType.EquipEquipment);
+			questSystem.TryCompleteMission(QuestType.EquipEquipment);
 		}
 		else if (slot1.InventoryType == InventoryType.Inventory && slot2.InventoryType == InventoryType.SkillEquip)
 		{
-			system.TryCompleteMission(QuestType.EquipSkillStone);
+			questSystem.TryCompleteMission(QuestType.EquipSkillStone);
 		}
 		else if (slot1.InventoryType == InventoryType.Inventory && slot2.InventoryType == InventoryType.SupportGem)
 		{
-			system.TryCompleteMission(QuestType.EquipSupportGem);
+			questSystem.TryCompleteMission(QuestType.EquipSupportGem);
 		}
 		if (slot1.InventoryType == InventoryType.Inventory)
 		{
@@ -519,8 +519,8 @@ public class ItemManageSystem : AbstractSystem
 		}
 		if (equipmentSlot.EquipmentSlotType == EquipmentSlotType.Offhand)
 		{
-			EquipmentSlot equipmentSlot2 = (EquipmentSlot)GetInventory(InventoryType.Equipment).Slots[0];
-			if (equipmentSlot2.Item == null || !equipmentSlot2.IsAvaliable)
+			EquipmentSlot mainHandSlot = (EquipmentSlot)GetInventory(InventoryType.Equipment).Slots[0];
+			if (mainHandSlot.Item == null || !mainHandSlot.IsAvaliable)
 			{
 				return false;
 			}
@@ -534,34 +534,34 @@ public class ItemManageSystem : AbstractSystem
 			{
 				return false;
 			}
-			Equipment equipment2 = equipmentSlot2.Item as Equipment;
-			if (equipment2.EquipmentType == EquipmentType.Weapon_GiantCrossbow)
+			Equipment mainHandEquipment = mainHandSlot.Item as Equipment;
+			if (mainHandEquipment.EquipmentType == EquipmentType.Weapon_GiantCrossbow)
 			{
 				return false;
 			}
-			if (equipment2.EquipmentType == EquipmentType.Weapon_Staff)
+			if (mainHandEquipment.EquipmentType == EquipmentType.Weapon_Staff)
 			{
 				return _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.StaffGem) && equipment.EquipmentType == EquipmentType.Offhand_Magic;
 			}
 			else
 			{
-				if (equipment2.EquipmentType == EquipmentType.Weapon_Bow)
+				if (mainHandEquipment.EquipmentType == EquipmentType.Weapon_Bow)
 				{
 					return equipment.EquipmentType == EquipmentType.Offhand_Quiver;
 				}
-				if (equipment2.EquipmentType == EquipmentType.Weapon_Wand)
+				if (mainHandEquipment.EquipmentType == EquipmentType.Weapon_Wand)
 				{
 					return equipment.EquipmentType == EquipmentType.Offhand_Magic;
 				}
-				if (equipment2.EquipmentType == EquipmentType.Weapon_Flail)
+				if (mainHandEquipment.EquipmentType == EquipmentType.Weapon_Flail)
 				{
 					return equipment.EquipmentType == EquipmentType.Offhand_Shield;
 				}
-				if (equipment2.EquipmentType == EquipmentType.Weapon_Crossbow)
+				if (mainHandEquipment.EquipmentType == EquipmentType.Weapon_Crossbow)
 				{
 					return equipment.EquipmentType == EquipmentType.Weapon_Crossbow;
 				}
-				if (IsTwoHandWeapon(equipment2.EquipmentType) && !_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.WearTwoHandWithOneHand))
+				if (IsTwoHandWeapon(mainHandEquipment.EquipmentType) && !_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.WearTwoHandWithOneHand))
 				{
 					return false;
 				}
@@ -609,9 +609,9 @@ public class ItemManageSystem : AbstractSystem
 				// Potion tier comes from drop level: cap = level / 13 + 1, at most 7, and the tier
 				// is random in [cap - 3, cap), floored at 0. Level 40 gives cap 4 and tiers 1 to
 				// 3.
-				int num5 = dropLv / 13 + 1;
-				num5 = ((num5 > 7) ? 7 : num5);
-				int tier = UnityEngine.Random.Range((num5 - 3 > 0) ? (num5 - 3) : 0, num5);
+				int tierCap = dropLv / 13 + 1;
+				tierCap = ((tierCap > 7) ? 7 : tierCap);
+				int tier = UnityEngine.Random.Range((tierCap - 3 > 0) ? (tierCap - 3) : 0, tierCap);
 				equipment = new Potion(equipmentConfigSO as PotionConfigSO, tier);
 			}
 			equipment.Price = ((equipmentConfigSO.FixedSellPrice >= 0) ? equipmentConfigSO.FixedSellPrice : GenEquipmentPrice(equipment));
@@ -627,15 +627,15 @@ public class ItemManageSystem : AbstractSystem
 			// cap), floored at 1. The bonus chance is level * (100 + rarity%) / 10 out of 100000.
 			// For example, level 50 with no rarity gives a cap of 12, a base of 10 or 11, and a
 			// 500 in 100000 (0.5%) chance of +1.
-			int value10 = dropLv / 5 + 2;
-			int num6 = (value10 > 20) ? 20 : value10;
-			int num7 = UnityEngine.Random.Range((num6 - 2 > 1) ? (num6 - 2) : 1, num6);
-			int num8 = dropLv * (100 + _PlayerModel.PlayerStats.GetStatsValue(StatsType.ItemDropRarity_Percent)) / 10;
-			if (UnityEngine.Random.Range(0, 100000) < num8)
+			int rawLevelCap = dropLv / 5 + 2;
+			int levelCap = (rawLevelCap > 20) ? 20 : rawLevelCap;
+			int skillLevel = UnityEngine.Random.Range((levelCap - 2 > 1) ? (levelCap - 2) : 1, levelCap);
+			int bonusChance = dropLv * (100 + _PlayerModel.PlayerStats.GetStatsValue(StatsType.ItemDropRarity_Percent)) / 10;
+			if (UnityEngine.Random.Range(0, 100000) < bonusChance)
 			{
-				num7++;
+				skillLevel++;
 			}
-			return new SkillStone(itemConfig, num7);
+			return new SkillStone(itemConfig, skillLevel);
 		}
 		case ItemType.SupportGem:
 		{
@@ -700,12 +700,12 @@ public class ItemManageSystem : AbstractSystem
 		equipment.ItemID = equipmentConfig.ItemID;
 		equipment.ItemName = equipmentConfig.ItemName;
 		equipment.EquipmentType = equipmentConfig.EquipmentType;
-		CraftSystem system = this.GetSystem<CraftSystem>();
+		CraftSystem craftSystem = this.GetSystem<CraftSystem>();
 		if (equipmentConfig.IsLegendary)
 		{
 			equipment.SetTier(0);
 			equipment.SetQuality(QualityType.Legend);
-			system.GenerateLegendarySuffix(equipment, equipmentConfig);
+			craftSystem.GenerateLegendarySuffix(equipment, equipmentConfig);
 			if (equipmentConfig.ExtraSkillId != -1)
 			{
 				equipment.EquipmentSkill = new SkillInstance(equipmentConfig.ExtraSkillId, 10);
@@ -719,9 +719,9 @@ public class ItemManageSystem : AbstractSystem
 		}
 		// Tier range: cap = dropLv / 15 + 1, at most 7, and the tier is in [cap - 3, cap), floored
 		// at 0. Level 45 gives cap 4 and tiers 1 to 3.
-		int num = dropLv / 15 + 1;
-		num = ((num > 7) ? 7 : num);
-		int tier = UnityEngine.Random.Range((num - 3 > 0) ? (num - 3) : 0, num);
+		int tierCap = dropLv / 15 + 1;
+		tierCap = ((tierCap > 7) ? 7 : tierCap);
+		int tier = UnityEngine.Random.Range((tierCap - 3 > 0) ? (tierCap - 3) : 0, tierCap);
 		equipment.SetTier(tier);
 		if (equipmentConfig.ExtraSkillId != -1)
 		{
@@ -729,8 +729,8 @@ public class ItemManageSystem : AbstractSystem
 		}
 		if (equipment.EquipmentType == EquipmentType.Trinket)
 		{
-			int randomTrinketSkillId2 = GetRandomTrinketSkillId();
-			equipment.EquipmentSkill = new SkillInstance(randomTrinketSkillId2, 1 + equipment.GetTier() * 3, SkillType.TrinketSkill);
+			int randomTrinketSkillId = GetRandomTrinketSkillId();
+			equipment.EquipmentSkill = new SkillInstance(randomTrinketSkillId, 1 + equipment.GetTier() * 3, SkillType.TrinketSkill);
 		}
 		if (equipmentConfig.PrimaryStatsID >= 0)
 		{
@@ -739,14 +739,14 @@ public class ItemManageSystem : AbstractSystem
 		// Quality roll out of 1000. Epic below 50 and Rare below 250, both scaled by (100 +
 		// rarity% + extraRarity) / 100. With no bonus that is 5% Epic and 20% Rare. The shop's
 		// extraRarity of 1900 multiplies the thresholds by 20, making Epic certain.
-		int num2 = 50 * (100 + _PlayerModel.PlayerStats.GetStatsValue(StatsType.ItemDropRarity_Percent) + extraRarity) / 100;
-		int num3 = 250 * (100 + _PlayerModel.PlayerStats.GetStatsValue(StatsType.ItemDropRarity_Percent) + extraRarity) / 100;
-		int num4 = UnityEngine.Random.Range(0, 1000);
-		if (num4 < num2)
+		int epicThreshold = 50 * (100 + _PlayerModel.PlayerStats.GetStatsValue(StatsType.ItemDropRarity_Percent) + extraRarity) / 100;
+		int rareThreshold = 250 * (100 + _PlayerModel.PlayerStats.GetStatsValue(StatsType.ItemDropRarity_Percent) + extraRarity) / 100;
+		int qualityRoll = UnityEngine.Random.Range(0, 1000);
+		if (qualityRoll < epicThreshold)
 		{
 			equipment.SetQuality(QualityType.Epic);
 		}
-		else if (num4 < num3)
+		else if (qualityRoll < rareThreshold)
 		{
 			equipment.SetQuality(QualityType.Rare);
 		}
@@ -759,34 +759,34 @@ public class ItemManageSystem : AbstractSystem
 		{
 			// Rare items get 1 or 2 prefixes and Epic items exactly 2. Only Epic items receive 1
 			// or 2 suffixes. Normal items return above with neither.
-			int num5 = UnityEngine.Random.Range(1, 3);
+			int prefixCount = UnityEngine.Random.Range(1, 3);
 			if (equipment.GetQuality() == QualityType.Epic)
 			{
-				num5 = 2;
+				prefixCount = 2;
 			}
-			for (int i = 0; i < num5; i++)
+			for (int i = 0; i < prefixCount; i++)
 			{
-				system.AddPrefix(equipment, equipmentConfig);
+				craftSystem.AddPrefix(equipment, equipmentConfig);
 			}
 		}
 		if (equipmentConfig.SuffixStatsModifierID.Count > 0 && equipment.GetQuality() == QualityType.Epic)
 		{
-			int num6 = UnityEngine.Random.Range(1, 3);
-			for (int j = 0; j < num6; j++)
+			int suffixCount = UnityEngine.Random.Range(1, 3);
+			for (int j = 0; j < suffixCount; j++)
 			{
-				system.AddSuffix(equipment, equipmentConfig);
+				craftSystem.AddSuffix(equipment, equipmentConfig);
 			}
 		}
 	}
 	public int GetRandomTrinketSkillId()
 	{
-		int[] array = new int[3]
+		int[] trinketSkillIds = new int[3]
 		{
 			SkillDB.FireBall,
 			SkillDB.HeavySlash,
 			SkillDB.IceArrow
 		};
-		return array[UnityEngine.Random.Range(0, array.Length)];
+		return trinketSkillIds[UnityEngine.Random.Range(0, trinketSkillIds.Length)];
 	}
 	public ItemConfigSO GetItemConfig(int itemID)
 	{
@@ -850,9 +850,9 @@ public class ItemManageSystem : AbstractSystem
 	{
 		HeroSaveData heroSaveData = _GameCoreModel.GameSaveData.HeroSaveDatas[_PlayerModel.SelectSaveIdx];
 		Inventory inventory = heroSaveData.Inventory;
-		int num = (heroSaveData.UnlockedExtraInventoryCount + 1) * 50;
+		int unlockedSlotCount = (heroSaveData.UnlockedExtraInventoryCount + 1) * 50;
 		int i;
-		for (i = 0; i < num; i++)
+		for (i = 0; i < unlockedSlotCount; i++)
 		{
 			if (inventory.Slots[i].Item == null)
 			{
@@ -934,11 +934,11 @@ public class ItemManageSystem : AbstractSystem
 			Amount = slot.Amount,
 			Gold = gold
 		};
-		List<BuybackEntry> list = GetBuybackItems();
-		list.Insert(0, entry);
-		if (list.Count > 250)
+		List<BuybackEntry> buybackItems = GetBuybackItems();
+		buybackItems.Insert(0, entry);
+		if (buybackItems.Count > 250)
 		{
-			list.RemoveAt(list.Count - 1);
+			buybackItems.RemoveAt(buybackItems.Count - 1);
 		}
 		slot.Item = null;
 		slot.Amount = 0;
@@ -964,10 +964,10 @@ public class ItemManageSystem : AbstractSystem
 			item.Price *= 11;
 			AddItem(item, 1, InventoryType.Shop);
 		}
-		int itemID2 = ItemDB.ShopItems[UnityEngine.Random.Range(0, ItemDB.ShopItems.Length)];
-		Item item2 = GenerateItem(itemID2, 1, heroSaveData.HeroLevel.CurLevel, 1900);
-		item2.Price *= 33;
-		AddItem(item2, 1, InventoryType.Shop);
+		int bonusItemID = ItemDB.ShopItems[UnityEngine.Random.Range(0, ItemDB.ShopItems.Length)];
+		Item bonusItem = GenerateItem(bonusItemID, 1, heroSaveData.HeroLevel.CurLevel, 1900);
+		bonusItem.Price *= 33;
+		AddItem(bonusItem, 1, InventoryType.Shop);
 	}
 	/// <summary>
 	/// Removes an amount starting at the given slot and continuing in other slots with the same
@@ -978,24 +978,23 @@ public class ItemManageSystem : AbstractSystem
 	{
 		Inventory inventory = GetInventory(inventoryType);
 		// The slot is taken by ref so ConsumeFromSlot can clear it directly.
-		ref InventorySlot reference = ref inventory.Slots[slotIndex];
-		if (reference.Item == null || reference.Amount <= 0 || amount <= 0)
+		ref InventorySlot startSlot = ref inventory.Slots[slotIndex];
+		if (startSlot.Item == null || startSlot.Amount <= 0 || amount <= 0)
 		{
 			return;
 		}
-		int num = amount;
-		int itemID = reference.Item.ItemID;
-		num = ConsumeFromSlot(inventory, inventoryType, slotIndex, ref reference, num);
-		if (num <= 0)
+		int remainingAmount = amount;
+		int itemID = startSlot.Item.ItemID;
+		remainingAmount = ConsumeFromSlot(inventory, inventoryType, slotIndex, ref startSlot, remainingAmount);
+		if (remainingAmount <= 0)
 		{
 			return;
 		}
-		for (int i = 0; i < inventory.Slots.Length && num > 0; i++)
+		for (int i = 0; i < inventory.Slots.Length && remainingAmount > 0; i++)
 		{
 			if (!(i == slotIndex) && (inventory.Slots[i].Item?.ItemID == itemID))
 			{
-				ref InventorySlot reference2 = ref inventory.Slots[i];
-				num = ConsumeFromSlot(inventory, inventoryType, i, ref reference2, num);
+				remainingAmount = ConsumeFromSlot(inventory, inventoryType, i, ref inventory.Slots[i], remainingAmount);
 			}
 		}
 	}
@@ -1006,9 +1005,9 @@ public class ItemManageSystem : AbstractSystem
 	/// </summary>
 	private int ConsumeFromSlot(Inventory inventory, InventoryType inventoryType, int index, ref InventorySlot slot, int desiredAmount)
 	{
-		int num = Math.Min(desiredAmount, slot.Amount);
-		slot.Amount -= num;
-		int result = desiredAmount - num;
+		int consumedAmount = Math.Min(desiredAmount, slot.Amount);
+		slot.Amount -= consumedAmount;
+		int result = desiredAmount - consumedAmount;
 		if (slot.Amount <= 0)
 		{
 			slot.Amount = 0;
@@ -1016,7 +1015,7 @@ public class ItemManageSystem : AbstractSystem
 			ModifyInventoryItemCount(inventoryType, -1, slot.InventoryIdx);
 			ModifyLockedSlotIndex(-1, index, InventoryType.Inventory, inventoryType);
 		}
-		if (num > 0)
+		if (consumedAmount > 0)
 		{
 			this.SendEvent(new InventorySlotModifyEvent(inventoryType, index, 0, false));
 		}
@@ -1034,11 +1033,11 @@ public class ItemManageSystem : AbstractSystem
 			inventory.Slots[lockedSlotIndex].IsLocked = true;
 			this.SendEvent(new InventorySlotModifyEvent(lockedInventoryType, lockedSlotIndex, 0, false));
 		}
-		Inventory inventory2 = GetInventory(unlockedInventoryType);
+		Inventory unlockedInventory = GetInventory(unlockedInventoryType);
 		// Re-picking the slot that is already locked releases nothing, so it stays locked.
-		if (unlockedSlotIndex >= 0 && unlockedSlotIndex < inventory2.Slots.Length && (unlockedSlotIndex != lockedSlotIndex || unlockedInventoryType != lockedInventoryType))
+		if (unlockedSlotIndex >= 0 && unlockedSlotIndex < unlockedInventory.Slots.Length && (unlockedSlotIndex != lockedSlotIndex || unlockedInventoryType != lockedInventoryType))
 		{
-			inventory2.Slots[unlockedSlotIndex].IsLocked = false;
+			unlockedInventory.Slots[unlockedSlotIndex].IsLocked = false;
 			this.SendEvent(new InventorySlotModifyEvent(unlockedInventoryType, unlockedSlotIndex, 0, false));
 		}
 	}
@@ -1111,20 +1110,20 @@ public class ItemManageSystem : AbstractSystem
 			return IsItemCraftCurrency(generateItemID, itemAmount);
 		}
 		int reqSlotForItem = GetReqSlotForItem(generateItemID, itemAmount, inventoryType);
-		int num = inventory.Slots.Length;
-		int num2 = inventory.ItemCount;
+		int slotCapacity = inventory.Slots.Length;
+		int usedSlotCount = inventory.ItemCount;
 		if (inventoryType == InventoryType.Repository)
 		{
-			num = 80;
-			num2 = GetRepositoryItemCount(_PlayerModel.CurRepositoryIdx);
+			slotCapacity = 80;
+			usedSlotCount = GetRepositoryItemCount(_PlayerModel.CurRepositoryIdx);
 		}
 		if (inventoryType == InventoryType.Inventory)
 		{
 			// Buyback requires gold sufficiency and a free, unlocked, unlocked-page slot. The
 			// entry is removed only once a slot is found.
-			num = (_GameCoreModel.GameSaveData.HeroSaveDatas[_PlayerModel.SelectSaveIdx].UnlockedExtraInventoryCount + 1) * 50;
+			slotCapacity = (_GameCoreModel.GameSaveData.HeroSaveDatas[_PlayerModel.SelectSaveIdx].UnlockedExtraInventoryCount + 1) * 50;
 		}
-		return reqSlotForItem <= num - num2;
+		return reqSlotForItem <= slotCapacity - usedSlotCount;
 	}
 	public bool GetInventoryCurrencyAddAmount(int currencyId, ref int amount)
 	{
@@ -1165,28 +1164,28 @@ public class ItemManageSystem : AbstractSystem
 	public int GetRepositoryItemCount(int curRepositoryIdx)
 	{
 		InventorySlot[] slots = _GameCoreModel.GameSaveData.Chest.Slots;
-		int num = 0;
+		int itemCount = 0;
 		for (int i = curRepositoryIdx * 80; i < curRepositoryIdx * 80 + 80; i++)
 		{
 			if (slots[i].Item != null)
 			{
-				num++;
+				itemCount++;
 			}
 		}
-		return num;
+		return itemCount;
 	}
 	public int GetInventoryItemCount(int curInventoryIdx)
 	{
 		InventorySlot[] slots = GetInventory(InventoryType.Inventory).Slots;
-		int num = 0;
+		int itemCount = 0;
 		for (int i = curInventoryIdx * 50; i < curInventoryIdx * 50 + 50; i++)
 		{
 			if (slots[i].Item != null)
 			{
-				num++;
+				itemCount++;
 			}
 		}
-		return num;
+		return itemCount;
 	}
 	public bool CheckGoldIsEnough(int price)
 	{
@@ -1284,7 +1283,7 @@ public class ItemManageSystem : AbstractSystem
 	/// </summary>
 	public int GetEquipmentLevelRequirement(Equipment equipment)
 	{
-		ModifiableInt modifiableInt = new ModifiableInt(_PlayerModel.PlayerStats.GetStatsValue(StatsType.EquipmentLevelReqReduction));
+		ModifiableInt levelReduction = new ModifiableInt(_PlayerModel.PlayerStats.GetStatsValue(StatsType.EquipmentLevelReqReduction));
 		List<StatsEntry> suffixStatsEntries = equipment.GetSuffixStatsEntries();
 		if (suffixStatsEntries != null && suffixStatsEntries.Count > 0)
 		{
@@ -1294,12 +1293,12 @@ public class ItemManageSystem : AbstractSystem
 				{
 					if (suffixStatsEntries[i].StatsModifiers[j].AttributeType == StatsType.EquipmentLevelReqReduction)
 					{
-						modifiableInt.AddModifier(suffixStatsEntries[i].StatsModifiers[j]);
+						levelReduction.AddModifier(suffixStatsEntries[i].StatsModifiers[j]);
 					}
 				}
 			}
 		}
-		return Mathf.Clamp(1 + equipment.GetTier() * 12 - modifiableInt.ModifiedValue, 1, 100);
+		return Mathf.Clamp(1 + equipment.GetTier() * 12 - levelReduction.ModifiedValue, 1, 100);
 	}
 	public int GetSkillStoneLevelRequirement(int skillLevel)
 	{
@@ -1309,8 +1308,8 @@ public class ItemManageSystem : AbstractSystem
 	{
 		// The array is cloned so the adjusted values never touch the config asset. This assumes
 		// AttributeRequirement is a value type.
-		AttributeRequirement[] array = (equipmentConfig.AttributeRequirements.Clone() as AttributeRequirement[]);
-		ModifiableInt modifiableInt = new ModifiableInt(_PlayerModel.PlayerStats.GetStatsValue(StatsType.EquipmentStatsReq_Percent));
+		AttributeRequirement[] requirements = (equipmentConfig.AttributeRequirements.Clone() as AttributeRequirement[]);
+		ModifiableInt reqReduction = new ModifiableInt(_PlayerModel.PlayerStats.GetStatsValue(StatsType.EquipmentStatsReq_Percent));
 		List<StatsEntry> suffixStatsEntries = equipment.GetSuffixStatsEntries();
 		if (suffixStatsEntries != null && suffixStatsEntries.Count > 0)
 		{
@@ -1320,36 +1319,36 @@ public class ItemManageSystem : AbstractSystem
 				{
 					if (suffixStatsEntries[i].StatsModifiers[j].AttributeType == StatsType.EquipmentStatsReq_Percent)
 					{
-						modifiableInt.AddModifier(suffixStatsEntries[i].StatsModifiers[j]);
+						reqReduction.AddModifier(suffixStatsEntries[i].StatsModifiers[j]);
 					}
 				}
 			}
 		}
-		for (int k = 0; k < array.Length; k++)
+		for (int k = 0; k < requirements.Length; k++)
 		{
 			// Each attribute requirement grows by 11 per tier, then shrinks by the reduction
 			// percentage. A base of 20 at tier 2 with 10% reduction gives 42 * 0.9 = 37.8, rounded
 			// to 38.
-			int requiredValue = Mathf.RoundToInt(array[k].RequiredValue + 11 * equipment.GetTier());
-			requiredValue = Mathf.RoundToInt(requiredValue * (100 - modifiableInt.ModifiedValue) / 100f);
+			int requiredValue = Mathf.RoundToInt(requirements[k].RequiredValue + 11 * equipment.GetTier());
+			requiredValue = Mathf.RoundToInt(requiredValue * (100 - reqReduction.ModifiedValue) / 100f);
 			if (requiredValue < 0)
 			{
 				requiredValue = 0;
 			}
-			array[k].RequiredValue = requiredValue;
+			requirements[k].RequiredValue = requiredValue;
 		}
-		return array;
+		return requirements;
 	}
 	public AttributeRequirement[] GetSkillStoneAttributeRequirements(SkillConfigSO skillConfig, int skillLevel)
 	{
 		// Skill levels above 18 use 18 for requirement scaling.
-		int num = skillLevel > 18 ? 18 : skillLevel;
-		AttributeRequirement[] array = skillConfig.AttributeRequirements.Clone() as AttributeRequirement[];
-		for (int i = 0; i < array.Length; i++)
+		int cappedLevel = skillLevel > 18 ? 18 : skillLevel;
+		AttributeRequirement[] requirements = skillConfig.AttributeRequirements.Clone() as AttributeRequirement[];
+		for (int i = 0; i < requirements.Length; i++)
 		{
-			array[i].RequiredValue = Mathf.RoundToInt((float)num * array[i].RequiredValue * (100 - _PlayerModel.PlayerStats.GetStatsValue(StatsType.SkillStatsReq_Percent)) / 100f);
+			requirements[i].RequiredValue = Mathf.RoundToInt((float)cappedLevel * requirements[i].RequiredValue * (100 - _PlayerModel.PlayerStats.GetStatsValue(StatsType.SkillStatsReq_Percent)) / 100f);
 		}
-		return array;
+		return requirements;
 	}
 	public bool IsMeetAttributeRequirements(AttributeRequirement[] attributeRequirements)
 	{
@@ -1396,10 +1395,10 @@ public class ItemManageSystem : AbstractSystem
 		}
 		else if (inventoryIdx == 12)
 		{
-			InventorySlot inventorySlot2 = GetInventory(InventoryType.Equipment).Slots[1];
-			if (inventorySlot2.Item != null)
+			InventorySlot offhandSlot = GetInventory(InventoryType.Equipment).Slots[1];
+			if (offhandSlot.Item != null)
 			{
-				result = GetEquipmentSkillSupportGemSlotsCount(inventorySlot2.Item as Equipment);
+				result = GetEquipmentSkillSupportGemSlotsCount(offhandSlot.Item as Equipment);
 			}
 		}
 		else if (IsPetSkillInventory(inventoryIdx))
@@ -1436,21 +1435,21 @@ public class ItemManageSystem : AbstractSystem
 		{
 			return 3;
 		}
-		int num = equipment.GetTier();
-		int num2 = 0;
-		if (num >= 2)
+		int tier = equipment.GetTier();
+		int slotCount = 0;
+		if (tier >= 2)
 		{
-			num2++;
+			slotCount++;
 		}
-		if (num >= 4)
+		if (tier >= 4)
 		{
-			num2++;
+			slotCount++;
 		}
-		if (num >= 6)
+		if (tier >= 6)
 		{
-			num2++;
+			slotCount++;
 		}
-		return num2;
+		return slotCount;
 	}
 	public void InitPotions()
 	{
@@ -1458,8 +1457,8 @@ public class ItemManageSystem : AbstractSystem
 		Potion potion = new Potion(GetItemConfig(ItemDB.HpPotion) as PotionConfigSO, 0);
 		inventory.Slots[0].Item = potion;
 		inventory.Slots[0].Amount = 1;
-		Potion potion2 = new Potion(GetItemConfig(ItemDB.MpPotion) as PotionConfigSO, 0);
-		inventory.Slots[1].Item = potion2;
+		Potion mpPotion = new Potion(GetItemConfig(ItemDB.MpPotion) as PotionConfigSO, 0);
+		inventory.Slots[1].Item = mpPotion;
 		inventory.Slots[1].Amount = 1;
 	}
 	public bool IsPetSkillInventory(int currentInventoryIdx)
@@ -1483,9 +1482,9 @@ public class ItemManageSystem : AbstractSystem
 		{
 			return false;
 		}
-		InventorySlot inventorySlot2 = GetInventory(InventoryType.Equipment).Slots[1];
-		Item item2 = inventorySlot2.Item;
-		if (item2 != null && inventorySlot2.IsAvaliable && (item2 as Equipment).EquipmentType == weaponType)
+		InventorySlot offhandSlot = GetInventory(InventoryType.Equipment).Slots[1];
+		Item offhandItem = offhandSlot.Item;
+		if (offhandItem != null && offhandSlot.IsAvaliable && (offhandItem as Equipment).EquipmentType == weaponType)
 		{
 			return true;
 		}
@@ -1493,124 +1492,124 @@ public class ItemManageSystem : AbstractSystem
 	}
 	public HashSet<StatsConditionType> GetPlayerWeaponConditions()
 	{
-		HashSet<StatsConditionType> hashSet = new HashSet<StatsConditionType>();
+		HashSet<StatsConditionType> conditions = new HashSet<StatsConditionType>();
 		InventorySlot inventorySlot = GetInventory(InventoryType.Equipment).Slots[0];
-		InventorySlot inventorySlot2 = GetInventory(InventoryType.Equipment).Slots[1];
+		InventorySlot offhandSlot = GetInventory(InventoryType.Equipment).Slots[1];
 		Item item = inventorySlot.Item;
-		Item item2 = inventorySlot2.Item;
+		Item offhandItem = offhandSlot.Item;
 		if (item == null || !inventorySlot.IsAvaliable)
 		{
-			hashSet.Add(StatsConditionType.NoWeapon);
-			return hashSet;
+			conditions.Add(StatsConditionType.NoWeapon);
+			return conditions;
 		}
 		EquipmentType equipmentType = (item as Equipment).EquipmentType;
-		EquipmentType equipmentType2 = EquipmentType.Weapon_None;
-		if (item2 != null && inventorySlot2.IsAvaliable)
+		EquipmentType offhandEquipmentType = EquipmentType.Weapon_None;
+		if (offhandItem != null && offhandSlot.IsAvaliable)
 		{
-			equipmentType2 = (item2 as Equipment).EquipmentType;
+			offhandEquipmentType = (offhandItem as Equipment).EquipmentType;
 		}
-		if (IsSingleHandWeapon(equipmentType) && item2 == null)
+		if (IsSingleHandWeapon(equipmentType) && offhandItem == null)
 		{
-			hashSet.Add(StatsConditionType.EquipOneSHWeapon);
+			conditions.Add(StatsConditionType.EquipOneSHWeapon);
 		}
 		switch (equipmentType)
 		{
 		case EquipmentType.Weapon_GiantSword:
-			hashSet.Add(StatsConditionType.EquipGiantSword);
-			hashSet.Add(StatsConditionType.EquipTwoHandWeapon);
+			conditions.Add(StatsConditionType.EquipGiantSword);
+			conditions.Add(StatsConditionType.EquipTwoHandWeapon);
 			break;
 		case EquipmentType.Weapon_Bow:
-			hashSet.Add(StatsConditionType.EquipBow);
-			hashSet.Add(StatsConditionType.EquipTwoHandWeapon);
+			conditions.Add(StatsConditionType.EquipBow);
+			conditions.Add(StatsConditionType.EquipTwoHandWeapon);
 			break;
 		case EquipmentType.Weapon_Spear:
-			hashSet.Add(StatsConditionType.EquipSpear);
-			hashSet.Add(StatsConditionType.EquipTwoHandWeapon);
+			conditions.Add(StatsConditionType.EquipSpear);
+			conditions.Add(StatsConditionType.EquipTwoHandWeapon);
 			break;
 		case EquipmentType.Weapon_Crossbow:
-			hashSet.Add(StatsConditionType.EquipCrossbow);
-			hashSet.Add(StatsConditionType.EquipSingleHandWeapon);
+			conditions.Add(StatsConditionType.EquipCrossbow);
+			conditions.Add(StatsConditionType.EquipSingleHandWeapon);
 			break;
 		case EquipmentType.Weapon_Dagger:
-			hashSet.Add(StatsConditionType.EquipDagger);
-			hashSet.Add(StatsConditionType.EquipSingleHandWeapon);
+			conditions.Add(StatsConditionType.EquipDagger);
+			conditions.Add(StatsConditionType.EquipSingleHandWeapon);
 			break;
 		case EquipmentType.Weapon_Flail:
-			hashSet.Add(StatsConditionType.EquipFlail);
-			hashSet.Add(StatsConditionType.EquipSingleHandWeapon);
+			conditions.Add(StatsConditionType.EquipFlail);
+			conditions.Add(StatsConditionType.EquipSingleHandWeapon);
 			break;
 		case EquipmentType.Weapon_Wand:
-			hashSet.Add(StatsConditionType.EquipWand);
-			hashSet.Add(StatsConditionType.EquipSingleHandWeapon);
+			conditions.Add(StatsConditionType.EquipWand);
+			conditions.Add(StatsConditionType.EquipSingleHandWeapon);
 			break;
 		case EquipmentType.Weapon_Staff:
-			hashSet.Add(StatsConditionType.EquipStaff);
-			hashSet.Add(StatsConditionType.EquipTwoHandWeapon);
+			conditions.Add(StatsConditionType.EquipStaff);
+			conditions.Add(StatsConditionType.EquipTwoHandWeapon);
 			break;
 		case EquipmentType.Weapon_Hammer:
-			hashSet.Add(StatsConditionType.EquipHammer);
-			hashSet.Add(StatsConditionType.EquipTwoHandWeapon);
+			conditions.Add(StatsConditionType.EquipHammer);
+			conditions.Add(StatsConditionType.EquipTwoHandWeapon);
 			break;
 		case EquipmentType.Weapon_Sword:
-			hashSet.Add(StatsConditionType.EquipSword);
-			hashSet.Add(StatsConditionType.EquipSingleHandWeapon);
+			conditions.Add(StatsConditionType.EquipSword);
+			conditions.Add(StatsConditionType.EquipSingleHandWeapon);
 			break;
 		case EquipmentType.Weapon_GiantCrossbow:
-			hashSet.Add(StatsConditionType.EquipCrossbow);
-			hashSet.Add(StatsConditionType.EquipTwoHandWeapon);
+			conditions.Add(StatsConditionType.EquipCrossbow);
+			conditions.Add(StatsConditionType.EquipTwoHandWeapon);
 			break;
 		case EquipmentType.Weapon_Stick:
-			hashSet.Add(StatsConditionType.EquipStick);
-			hashSet.Add(StatsConditionType.EquipTwoHandWeapon);
+			conditions.Add(StatsConditionType.EquipStick);
+			conditions.Add(StatsConditionType.EquipTwoHandWeapon);
 			break;
 		}
-		switch (equipmentType2)
+		switch (offhandEquipmentType)
 		{
 		case EquipmentType.Weapon_GiantSword:
-			hashSet.Add(StatsConditionType.EquipGiantSword);
-			hashSet.Add(StatsConditionType.EquipTwoHandWeapon);
-			hashSet.Add(StatsConditionType.DualWield);
+			conditions.Add(StatsConditionType.EquipGiantSword);
+			conditions.Add(StatsConditionType.EquipTwoHandWeapon);
+			conditions.Add(StatsConditionType.DualWield);
 			break;
 		case EquipmentType.Weapon_Crossbow:
-			hashSet.Add(StatsConditionType.EquipCrossbow);
-			hashSet.Add(StatsConditionType.EquipSingleHandWeapon);
-			hashSet.Add(StatsConditionType.DualWield);
+			conditions.Add(StatsConditionType.EquipCrossbow);
+			conditions.Add(StatsConditionType.EquipSingleHandWeapon);
+			conditions.Add(StatsConditionType.DualWield);
 			break;
 		case EquipmentType.Weapon_Spear:
-			hashSet.Add(StatsConditionType.EquipSpear);
-			hashSet.Add(StatsConditionType.EquipTwoHandWeapon);
-			hashSet.Add(StatsConditionType.DualWield);
+			conditions.Add(StatsConditionType.EquipSpear);
+			conditions.Add(StatsConditionType.EquipTwoHandWeapon);
+			conditions.Add(StatsConditionType.DualWield);
 			break;
 		case EquipmentType.Weapon_Dagger:
-			hashSet.Add(StatsConditionType.EquipDagger);
-			hashSet.Add(StatsConditionType.EquipSingleHandWeapon);
-			hashSet.Add(StatsConditionType.DualWield);
+			conditions.Add(StatsConditionType.EquipDagger);
+			conditions.Add(StatsConditionType.EquipSingleHandWeapon);
+			conditions.Add(StatsConditionType.DualWield);
 			break;
 		case EquipmentType.Weapon_Flail:
-			hashSet.Add(StatsConditionType.EquipFlail);
-			hashSet.Add(StatsConditionType.EquipSingleHandWeapon);
-			hashSet.Add(StatsConditionType.DualWield);
+			conditions.Add(StatsConditionType.EquipFlail);
+			conditions.Add(StatsConditionType.EquipSingleHandWeapon);
+			conditions.Add(StatsConditionType.DualWield);
 			break;
 		case EquipmentType.Weapon_Hammer:
-			hashSet.Add(StatsConditionType.EquipHammer);
-			hashSet.Add(StatsConditionType.EquipTwoHandWeapon);
-			hashSet.Add(StatsConditionType.DualWield);
+			conditions.Add(StatsConditionType.EquipHammer);
+			conditions.Add(StatsConditionType.EquipTwoHandWeapon);
+			conditions.Add(StatsConditionType.DualWield);
 			break;
 		case EquipmentType.Weapon_Sword:
-			hashSet.Add(StatsConditionType.EquipSword);
-			hashSet.Add(StatsConditionType.EquipSingleHandWeapon);
-			hashSet.Add(StatsConditionType.DualWield);
+			conditions.Add(StatsConditionType.EquipSword);
+			conditions.Add(StatsConditionType.EquipSingleHandWeapon);
+			conditions.Add(StatsConditionType.DualWield);
 			break;
 		case EquipmentType.Weapon_Stick:
-			hashSet.Add(StatsConditionType.EquipStick);
-			hashSet.Add(StatsConditionType.EquipTwoHandWeapon);
-			hashSet.Add(StatsConditionType.DualWield);
+			conditions.Add(StatsConditionType.EquipStick);
+			conditions.Add(StatsConditionType.EquipTwoHandWeapon);
+			conditions.Add(StatsConditionType.DualWield);
 			break;
 		case EquipmentType.Offhand_Shield:
-			hashSet.Add(StatsConditionType.EquipShield);
+			conditions.Add(StatsConditionType.EquipShield);
 			break;
 		}
-		return hashSet;
+		return conditions;
 	}
 	public InventorySlot GetMaterialSlotIndex(int materialId)
 	{
@@ -1628,11 +1627,11 @@ public class ItemManageSystem : AbstractSystem
 			}
 		}
 		slots = this.GetSystem<ItemManageSystem>().GetInventory(InventoryType.StoneRepository).Slots;
-		foreach (InventorySlot inventorySlot2 in slots)
+		foreach (InventorySlot repositorySlot in slots)
 		{
-			if (inventorySlot2.Item != null && inventorySlot2.Item.ItemID == materialId)
+			if (repositorySlot.Item != null && repositorySlot.Item.ItemID == materialId)
 			{
-				return inventorySlot2;
+				return repositorySlot;
 			}
 		}
 		return null;
@@ -1640,18 +1639,18 @@ public class ItemManageSystem : AbstractSystem
 	public void AddAllEquipStats()
 	{
 		HashSet<StatsConditionType> playerWeaponConditions = GetPlayerWeaponConditions();
-		BattleManageSystem system = this.GetSystem<BattleManageSystem>();
+		BattleManageSystem battleSystem = this.GetSystem<BattleManageSystem>();
 		foreach (StatsConditionType item in playerWeaponConditions)
 		{
-			system.AddConditionStats(item);
+			battleSystem.AddConditionStats(item);
 		}
 		if (this.GetSystem<PetSystem>().IsPetOnField())
 		{
-			system.AddConditionStats(StatsConditionType.PetOnField);
+			battleSystem.AddConditionStats(StatsConditionType.PetOnField);
 		}
 		else
 		{
-			system.AddConditionStats(StatsConditionType.NoPet);
+			battleSystem.AddConditionStats(StatsConditionType.NoPet);
 		}
 		// Per-attribute condition stats use one layer per 5 points of the attribute. Per-epic uses
 		// one layer per available epic item.
@@ -1661,7 +1660,7 @@ public class ItemManageSystem : AbstractSystem
 			{
 				_PlayerModel.PlayerStats.ConditionStatsDict[StatsConditionType.PerEpic][i].Layer = GetEpicEquipAmount();
 			}
-			system.AddConditionStats(StatsConditionType.PerEpic);
+			battleSystem.AddConditionStats(StatsConditionType.PerEpic);
 		}
 		if (_PlayerModel.PlayerStats.ConditionStatsDict.ContainsKey(StatsConditionType.PerStr) && !_PlayerModel.AddedConditionStats.Contains(StatsConditionType.PerStr))
 		{
@@ -1669,7 +1668,7 @@ public class ItemManageSystem : AbstractSystem
 			{
 				_PlayerModel.PlayerStats.ConditionStatsDict[StatsConditionType.PerStr][j].Layer = _PlayerModel.PlayerStats.GetStatsValue(StatsType.Strength) / 5;
 			}
-			system.AddConditionStats(StatsConditionType.PerStr);
+			battleSystem.AddConditionStats(StatsConditionType.PerStr);
 		}
 		if (_PlayerModel.PlayerStats.ConditionStatsDict.ContainsKey(StatsConditionType.PerInt) && !_PlayerModel.AddedConditionStats.Contains(StatsConditionType.PerInt))
 		{
@@ -1677,7 +1676,7 @@ public class ItemManageSystem : AbstractSystem
 			{
 				_PlayerModel.PlayerStats.ConditionStatsDict[StatsConditionType.PerInt][k].Layer = _PlayerModel.PlayerStats.GetStatsValue(StatsType.Intelligence) / 5;
 			}
-			system.AddConditionStats(StatsConditionType.PerInt);
+			battleSystem.AddConditionStats(StatsConditionType.PerInt);
 		}
 		if (_PlayerModel.PlayerStats.ConditionStatsDict.ContainsKey(StatsConditionType.PerDex) && !_PlayerModel.AddedConditionStats.Contains(StatsConditionType.PerDex))
 		{
@@ -1685,29 +1684,29 @@ public class ItemManageSystem : AbstractSystem
 			{
 				_PlayerModel.PlayerStats.ConditionStatsDict[StatsConditionType.PerDex][l].Layer = _PlayerModel.PlayerStats.GetStatsValue(StatsType.Dexterity) / 5;
 			}
-			system.AddConditionStats(StatsConditionType.PerDex);
+			battleSystem.AddConditionStats(StatsConditionType.PerDex);
 		}
 		_PlayerModel.PlayerStats.CalAllSpecialEffects(playerWeaponConditions.Contains(StatsConditionType.NoWeapon));
-		SkillSystem system2 = this.GetSystem<SkillSystem>();
-		system2.UpdateEquipedSkill();
+		SkillSystem skillSystem = this.GetSystem<SkillSystem>();
+		skillSystem.UpdateEquipedSkill();
 		CalTransferStats(StatsType.DodgeToDeflect_Percent);
 		CalTransferStats(StatsType.MpAddShield_Percent);
-		system2.CalAllActiveSkillSoulEffects();
+		skillSystem.CalAllActiveSkillSoulEffects();
 		this.GetSystem<PetSystem>().UpdateEquippedPet();
 		this.SendEvent(default(PlayerStatsModifyEvent));
 	}
 	public int GetEpicEquipAmount()
 	{
 		InventorySlot[] slots = GetInventory(InventoryType.Equipment).Slots;
-		int num = 0;
+		int epicCount = 0;
 		for (int i = 0; i < slots.Length; i++)
 		{
 			if (slots[i].IsAvaliable && slots[i].Item != null && (slots[i].Item as Equipment).GetQuality() == QualityType.Epic)
 			{
-				num++;
+				epicCount++;
 			}
 		}
-		return num;
+		return epicCount;
 	}
 	public void CalTransferStats(StatsType statsType)
 	{
@@ -1719,8 +1718,8 @@ public class ItemManageSystem : AbstractSystem
 		PlayerStats playerStats = this.GetSystem<InfoSystem>().GetPlayerStats();
 		if (statsType == StatsType.DodgeToDeflect_Percent)
 		{
-			float num = this.GetSystem<BattleManageSystem>().CalculateCurrentDodgeRate(playerStats.GetStatsValue(StatsType.DodgeValue), _GameCoreModel.GameSaveData.HeroSaveDatas[_PlayerModel.SelectSaveIdx].HeroLevel.CurLevel);
-			return new StatsModifier(StatsType.DeflectionRate_Percent, num * (float)playerStats.GetStatsValue(StatsType.DodgeToDeflect_Percent));
+			float dodgeRate = this.GetSystem<BattleManageSystem>().CalculateCurrentDodgeRate(playerStats.GetStatsValue(StatsType.DodgeValue), _GameCoreModel.GameSaveData.HeroSaveDatas[_PlayerModel.SelectSaveIdx].HeroLevel.CurLevel);
+			return new StatsModifier(StatsType.DeflectionRate_Percent, dodgeRate * (float)playerStats.GetStatsValue(StatsType.DodgeToDeflect_Percent));
 		}
 		if (statsType == StatsType.MpAddShield_Percent)
 		{
@@ -1782,15 +1781,15 @@ public class ItemManageSystem : AbstractSystem
 	public int GetAllItemAmountByItemID(InventorySlot inventorySlot)
 	{
 		InventorySlot[] slots = GetInventory(inventorySlot.InventoryType).Slots;
-		int num = 0;
+		int totalAmount = 0;
 		for (int i = 0; i < slots.Length; i++)
 		{
 			if (slots[i].Item != null && slots[i].Item.ItemID == inventorySlot.Item.ItemID)
 			{
-				num += slots[i].Amount;
+				totalAmount += slots[i].Amount;
 			}
 		}
-		return num;
+		return totalAmount;
 	}
 	public int GetMaterialAmount(int materialID)
 	{
@@ -1799,13 +1798,13 @@ public class ItemManageSystem : AbstractSystem
 		{
 			return _GameCoreModel.GameSaveData.GetSharedCurrency(itemConfig.CurrencyType);
 		}
-		int num = 0;
+		int totalAmount = 0;
 		if (itemConfig != null && PetCultivationRules.TryGetMergeMaterial(itemConfig.ItemName, out PetMergeMaterialType materialType, out PetMergeMaterialTier materialTier))
 		{
 			SharedCurrencyType mergeMaterialCurrencyType = PetCultivationRules.GetMergeMaterialCurrencyType(materialType, materialTier);
 			if (mergeMaterialCurrencyType != SharedCurrencyType.None)
 			{
-				num += _GameCoreModel.GameSaveData.GetSharedCurrency(mergeMaterialCurrencyType);
+				totalAmount += _GameCoreModel.GameSaveData.GetSharedCurrency(mergeMaterialCurrencyType);
 			}
 		}
 		InventorySlot[] slots = GetInventory(InventoryType.Inventory).Slots;
@@ -1814,19 +1813,19 @@ public class ItemManageSystem : AbstractSystem
 			Item item = slots[i].Item;
 			if (item != null && item.ItemID == materialID)
 			{
-				num += slots[i].Amount;
+				totalAmount += slots[i].Amount;
 			}
 		}
 		slots = GetInventory(InventoryType.StoneRepository).Slots;
 		for (int i = 0; i < slots.Length; i++)
 		{
-			Item item2 = slots[i].Item;
-			if (item2 != null && item2.ItemID == materialID)
+			Item item = slots[i].Item;
+			if (item != null && item.ItemID == materialID)
 			{
-				num += slots[i].Amount;
+				totalAmount += slots[i].Amount;
 			}
 		}
-		return num;
+		return totalAmount;
 	}
 	public bool ConsumeMaterial(int materialId, int amount = 1)
 	{
@@ -1847,11 +1846,11 @@ public class ItemManageSystem : AbstractSystem
 				return false;
 			}
 			SharedCurrencyType mergeMaterialCurrencyType = PetCultivationRules.GetMergeMaterialCurrencyType(materialType, materialTier);
-			int num = Math.Min(mergeMaterialCurrencyType != SharedCurrencyType.None ? _GameCoreModel.GameSaveData.GetSharedCurrency(mergeMaterialCurrencyType) : 0, amount);
-			if (num > 0)
+			int currencyConsumed = Math.Min(mergeMaterialCurrencyType != SharedCurrencyType.None ? _GameCoreModel.GameSaveData.GetSharedCurrency(mergeMaterialCurrencyType) : 0, amount);
+			if (currencyConsumed > 0)
 			{
-				ModifySharedCurrency(mergeMaterialCurrencyType, -num);
-				amount -= num;
+				ModifySharedCurrency(mergeMaterialCurrencyType, -currencyConsumed);
+				amount -= currencyConsumed;
 				if (amount <= 0)
 				{
 					return true;
@@ -1882,11 +1881,11 @@ public class ItemManageSystem : AbstractSystem
 			ItemConfigSO itemConfig = GetItemConfig(thisSlot.Item.ItemID);
 			if (itemConfig.MaxStackSize > 1)
 			{
-				int num = Math.Min(itemConfig.MaxStackSize, thisSlot.Amount);
-				slotMouseOver.Amount += num;
+				int moved = Math.Min(itemConfig.MaxStackSize, thisSlot.Amount);
+				slotMouseOver.Amount += moved;
 				slotMouseOver.Item = thisSlot.Item;
 				ModifyInventoryItemCount(slotMouseOver.InventoryType, 1, slotMouseOver.InventoryIdx);
-				thisSlot.Amount -= num;
+				thisSlot.Amount -= moved;
 				if (thisSlot.Amount <= 0)
 				{
 					thisSlot.Amount = 0;
@@ -1900,10 +1899,10 @@ public class ItemManageSystem : AbstractSystem
 		}
 		if (slotMouseOver.Item != null && thisSlot.Item.ItemID == slotMouseOver.Item.ItemID)
 		{
-			ItemConfigSO itemConfig2 = GetItemConfig(thisSlot.Item.ItemID);
-			if (itemConfig2.MaxStackSize > 1)
+			ItemConfigSO itemConfig = GetItemConfig(thisSlot.Item.ItemID);
+			if (itemConfig.MaxStackSize > 1)
 			{
-				int moved = Math.Min(itemConfig2.MaxStackSize - slotMouseOver.Amount, thisSlot.Amount);
+				int moved = Math.Min(itemConfig.MaxStackSize - slotMouseOver.Amount, thisSlot.Amount);
 				slotMouseOver.Amount += moved;
 				thisSlot.Amount -= moved;
 				if (thisSlot.Amount <= 0)
@@ -1927,13 +1926,13 @@ public class ItemManageSystem : AbstractSystem
 	public void UpdateEquipItem()
 	{
 		Inventory inventory = GetInventory(InventoryType.Equipment);
-		bool flag = true;
-		int num = 13;
-		int num2 = 0;
-		while (flag && num2 < num)
+		bool changed = true;
+		int maxRounds = 13;
+		int round = 0;
+		while (changed && round < maxRounds)
 		{
-			num2++;
-			flag = false;
+			round++;
+			changed = false;
 			for (int i = 0; i < inventory.Slots.Length; i++)
 			{
 				if (inventory.Slots[i].Item == null)
@@ -1950,7 +1949,7 @@ public class ItemManageSystem : AbstractSystem
 					equipmentSlot.IsAvaliable = true;
 					EquipItem(equipment, equipmentSlot);
 					this.SendEvent(new InventorySlotModifyEvent(InventoryType.Equipment, i, 0, false));
-					flag = true;
+					changed = true;
 					break;
 				}
 				if (!CanEquipToSlot(equipmentSlot, equipment) && equipmentSlot.IsAvaliable)
@@ -1958,7 +1957,7 @@ public class ItemManageSystem : AbstractSystem
 					UnequipItem(equipmentSlot);
 					equipmentSlot.IsAvaliable = false;
 					this.SendEvent(new InventorySlotModifyEvent(InventoryType.Equipment, i, 0, false));
-					flag = true;
+					changed = true;
 					break;
 				}
 				if (equipmentSlot.IsAvaliable)
@@ -1972,7 +1971,7 @@ public class ItemManageSystem : AbstractSystem
 	{
 		Inventory inventory = GetInventory(InventoryType.Equipment);
 		InventorySlot inventorySlot = inventory.Slots[0];
-		InventorySlot inventorySlot2 = inventory.Slots[1];
+		InventorySlot offhandSlot = inventory.Slots[1];
 		// Potions map to potion slots in enum order. A ring goes to the second ring slot when the
 		// first is occupied.
 		if (equipment.EquipmentType >= EquipmentType.BloodPotion)
@@ -1981,28 +1980,28 @@ public class ItemManageSystem : AbstractSystem
 		}
 		if (equipment.EquipmentType >= EquipmentType.Offhand_Shield)
 		{
-			int num = (int)this.GetUtility<ItemUtils>().GetEquipmentSlotType(equipment.EquipmentType);
-			if (equipment.EquipmentType == EquipmentType.Ring && inventory.Slots[num].Item != null)
+			int slotIndex = (int)this.GetUtility<ItemUtils>().GetEquipmentSlotType(equipment.EquipmentType);
+			if (equipment.EquipmentType == EquipmentType.Ring && inventory.Slots[slotIndex].Item != null)
 			{
-				return inventory.Slots[num + 1];
+				return inventory.Slots[slotIndex + 1];
 			}
-			return inventory.Slots[num];
+			return inventory.Slots[slotIndex];
 		}
-		if (inventorySlot.Item != null && inventorySlot2.Item == null && IsAbleToWearOffHandWeapon(equipment.EquipmentType))
+		if (inventorySlot.Item != null && offhandSlot.Item == null && IsAbleToWearOffHandWeapon(equipment.EquipmentType))
 		{
-			Equipment equipment2 = inventorySlot.Item as Equipment;
-			if (!IsNotAbletoDuelWear(equipment2.EquipmentType))
+			Equipment mainHandEquipment = inventorySlot.Item as Equipment;
+			if (!IsNotAbletoDuelWear(mainHandEquipment.EquipmentType))
 			{
-				if (equipment2.EquipmentType == EquipmentType.Weapon_Crossbow)
+				if (mainHandEquipment.EquipmentType == EquipmentType.Weapon_Crossbow)
 				{
 					if (equipment.EquipmentType == EquipmentType.Weapon_Crossbow)
 					{
-						return inventorySlot2;
+						return offhandSlot;
 					}
 				}
-				else if (!IsTwoHandWeapon(equipment2.EquipmentType) || _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.WearTwoHandWithOneHand))
+				else if (!IsTwoHandWeapon(mainHandEquipment.EquipmentType) || _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.WearTwoHandWithOneHand))
 				{
-					return inventorySlot2;
+					return offhandSlot;
 				}
 			}
 		}
@@ -2077,20 +2076,20 @@ public class ItemManageSystem : AbstractSystem
 		{
 			return result;
 		}
-		int num = 0;
-		int num2 = inventory.Slots.Length;
+		int startIndex = 0;
+		int endIndex = inventory.Slots.Length;
 		if (inventoryType == InventoryType.Repository)
 		{
-			num = _PlayerModel.CurRepositoryIdx * 80;
-			num2 = num + 80;
+			startIndex = _PlayerModel.CurRepositoryIdx * 80;
+			endIndex = startIndex + 80;
 		}
 		if (inventoryType == InventoryType.Inventory)
 		{
-			num2 = (_GameCoreModel.GameSaveData.HeroSaveDatas[_PlayerModel.SelectSaveIdx].UnlockedExtraInventoryCount + 1) * 50;
+			endIndex = (_GameCoreModel.GameSaveData.HeroSaveDatas[_PlayerModel.SelectSaveIdx].UnlockedExtraInventoryCount + 1) * 50;
 		}
 		if (itemConfig.MaxStackSize > 1)
 		{
-			for (int i = num; i < num2; i++)
+			for (int i = startIndex; i < endIndex; i++)
 			{
 				if (inventory.Slots[i].Item != null && inventory.Slots[i].Item.ItemID == itemID)
 				{
@@ -2102,9 +2101,9 @@ public class ItemManageSystem : AbstractSystem
 				}
 			}
 		}
-		int num3 = (itemConfig.MaxStackSize > 1) ? itemConfig.MaxStackSize : 1;
-		result += amount / num3;
-		if (amount % num3 != 0)
+		int stackLimit = (itemConfig.MaxStackSize > 1) ? itemConfig.MaxStackSize : 1;
+		result += amount / stackLimit;
+		if (amount % stackLimit != 0)
 		{
 			result++;
 		}
@@ -2159,9 +2158,9 @@ public class ItemManageSystem : AbstractSystem
 		{
 			return;
 		}
-		int num = type == InventoryType.Inventory ? 50 : 80;
-		start = Mathf.Clamp((type == InventoryType.Inventory ? _PlayerModel.CurInventoryIdx : _PlayerModel.CurRepositoryIdx) * num, 0, end);
-		end = Mathf.Min(end, start + num);
+		int pageSize = type == InventoryType.Inventory ? 50 : 80;
+		start = Mathf.Clamp((type == InventoryType.Inventory ? _PlayerModel.CurInventoryIdx : _PlayerModel.CurRepositoryIdx) * pageSize, 0, end);
+		end = Mathf.Min(end, start + pageSize);
 	}
 	/// <summary>
 	/// Moves items between inventory, repository, stone repository and gem vault. Only on the main
@@ -2399,15 +2398,15 @@ public class ItemManageSystem : AbstractSystem
 	{
 		Inventory inventory = GetInventory(InventoryType.SkillEquip);
 		InventorySlot result = null;
-		for (int num = inventory.Slots.Length - 1; num >= 0; num--)
+		for (int i = inventory.Slots.Length - 1; i >= 0; i--)
 		{
-			if (inventory.Slots[num].Item == null)
+			if (inventory.Slots[i].Item == null)
 			{
-				result = inventory.Slots[num];
+				result = inventory.Slots[i];
 			}
-			else if ((inventory.Slots[num].Item as SkillStone).skill.SkillID == skillStone.skill.SkillID)
+			else if ((inventory.Slots[i].Item as SkillStone).skill.SkillID == skillStone.skill.SkillID)
 			{
-				result = inventory.Slots[num];
+				result = inventory.Slots[i];
 			}
 		}
 		return result;
@@ -2554,56 +2553,56 @@ public class ItemManageSystem : AbstractSystem
 		for (int i = 0; i < statsEntry.StatsModifiers.Count; i++)
 		{
 			StatsModifier statsModifier = statsEntry.StatsModifiers[i];
-			string text = "";
+			string conditionText = "";
 			if (statsModifier.StatsConditionType != 0)
 			{
-				text = new LocalizedString("AttributeTable", statsModifier.StatsConditionType.ToString()).GetLocalizedString();
+				conditionText = new LocalizedString("AttributeTable", statsModifier.StatsConditionType.ToString()).GetLocalizedString();
 				if ((item.ItemID == ItemDB.AzureScepter || item.ItemID == ItemDB.VioletScepter) && statsModifier.StatsConditionType == StatsConditionType.EquipShield)
 				{
-					text = "【" + text + "】";
+					conditionText = "【" + conditionText + "】";
 				}
 			}
-			string text2 = new LocalizedString("AttributeTable", statsModifier.AttributeType.ToString()).GetLocalizedString();
-			string text3 = new LocalizedString("AttributeTable", statsModifier.ModifierType.ToString()).GetLocalizedString();
+			string attributeText = new LocalizedString("AttributeTable", statsModifier.AttributeType.ToString()).GetLocalizedString();
+			string modifierText = new LocalizedString("AttributeTable", statsModifier.ModifierType.ToString()).GetLocalizedString();
 			if (statsModifier.Value < 0f)
 			{
-				text3 = new LocalizedString("AttributeTable", "N" + statsModifier.ModifierType).GetLocalizedString();
+				modifierText = new LocalizedString("AttributeTable", "N" + statsModifier.ModifierType).GetLocalizedString();
 			}
-			string text4 = Mathf.Abs(statsModifier.Value).ToString("N0");
-			float num = (float)statsModifierConfig.statsModifierConfig[i].StandardValue + (float)statsEntry.StatsLevel * statsModifierConfig.statsModifierConfig[i].StandardDiffValue;
-			float num2 = num + (float)statsModifierConfig.statsModifierConfig[i].StandardDiffValue;
+			string valueText = Mathf.Abs(statsModifier.Value).ToString("N0");
+			float minValue = statsModifierConfig.statsModifierConfig[i].StandardValue + (float)statsEntry.StatsLevel * statsModifierConfig.statsModifierConfig[i].StandardDiffValue;
+			float maxValue = minValue + statsModifierConfig.statsModifierConfig[i].StandardDiffValue;
 			if (statsModifier.ModifierType == ModifierType.Multiply || statsModifier.ModifierType == ModifierType.MultiplySeperate)
 			{
-				text4 = Mathf.Abs(statsModifier.Value * 100f).ToString("N0");
-				num *= 100f;
-				num2 *= 100f;
+				valueText = Mathf.Abs(statsModifier.Value * 100f).ToString("N0");
+				minValue *= 100f;
+				maxValue *= 100f;
 			}
-			string text5 = "";
-			num = Mathf.RoundToInt(num);
-			num2 = Mathf.RoundToInt(num2);
-			int num3 = CanItemShowTier(item) ? (7 - statsEntry.StatsLevel) : 0;
+			string rangeText = "";
+			minValue = Mathf.RoundToInt(minValue);
+			maxValue = Mathf.RoundToInt(maxValue);
+			int tier = CanItemShowTier(item) ? (7 - statsEntry.StatsLevel) : 0;
 			if (statsModifier.ModifierType == ModifierType.Increase && !statsModifier.AttributeType.ToString().Contains("Percent"))
 			{
 				if (statsModifier.AttributeType.ToString().Contains("TenTimes"))
 				{
-					text4 = Mathf.Abs(statsModifier.Value * 0.1f).ToString("N1");
-					num *= 0.1f;
-					num2 *= 0.1f;
+					valueText = Mathf.Abs(statsModifier.Value * 0.1f).ToString("N1");
+					minValue *= 0.1f;
+					maxValue *= 0.1f;
 				}
-				string text6 = (num3 == 0) ? "FF9600" : "000000";
-				text5 = " [<color=#" + text6 + ">T" + num3 + "</color>:" + string.Format(" ({0} - {1})]", num, num2);
+				string tierColor = (tier == 0) ? "FF9600" : "000000";
+				rangeText = " [<color=#" + tierColor + ">T" + tier + "</color>:" + string.Format(" ({0} - {1})]", minValue, maxValue);
 			}
 			else
 			{
-				text4 += "%";
-				string text7 = (num3 == 0) ? "FF9600" : "000000";
-				text5 = " [<color=#" + text7 + ">T" + num3 + "</color>:" + string.Format(" ({0}% - {1}%)]", num, num2);
+				valueText += "%";
+				string tierColor = (tier == 0) ? "FF9600" : "000000";
+				rangeText = " [<color=#" + tierColor + ">T" + tier + "</color>:" + string.Format(" ({0}% - {1}%)]", minValue, maxValue);
 			}
 			if (statsPositionType != StatsPositionType.Primary && statsPositionType != StatsPositionType.Chaos && isShowDetail)
 			{
-				text4 = text4 + "<color=black>" + text5 + "</color>";
+				valueText = valueText + "<color=black>" + rangeText + "</color>";
 			}
-			result = result + text + text2 + " " + text3 + " " + text4 + "\n";
+			result = result + conditionText + attributeText + " " + modifierText + " " + valueText + "\n";
 		}
 		return result;
 	}
@@ -2630,7 +2629,7 @@ public class ItemManageSystem : AbstractSystem
 			return;
 		}
 		GetBatchRange(type, false, out var start, out var end);
-		InventorySlot[] array = GetInventory(type).Slots.Skip(start).Take(end - start).Where(delegate(InventorySlot s)
+		InventorySlot[] petSlots = GetInventory(type).Slots.Skip(start).Take(end - start).Where(delegate(InventorySlot s)
 		{
 			if (!s.IsLocked && s.IsAvaliable && s.Item is Pet)
 			{
@@ -2641,16 +2640,15 @@ public class ItemManageSystem : AbstractSystem
 			.ToArray();
 		// Sorts only unlocked pet slots on the current page, excluding the observed pet. Contents
 		// are rewritten into the same slot positions.
-		var array2 = (from s in array
+		var sortedContents = (from s in petSlots
 			orderby PetCultivationRules.GrowthSortValue(((Pet)s.Item).PetStatsGrowthLevels, mode) descending, PetCultivationRules.CountSGrowth(((Pet)s.Item).PetStatsGrowthLevels) descending
 			select (s.Item, s.Amount)).ToArray();
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < petSlots.Length; i++)
 		{
-			array[i].Item = array2[i].Item1;
-			array[i].Amount = array2[i].Amount;
+			petSlots[i].Item = sortedContents[i].Item1;
+			petSlots[i].Amount = sortedContents[i].Amount;
 		}
-		InventorySlot[] array3 = array;
-		foreach (InventorySlot inventorySlot in array3)
+		foreach (InventorySlot inventorySlot in petSlots)
 		{
 			this.SendEvent(new InventorySlotModifyEvent(type, inventorySlot.SlotIdx, 0, false));
 		}
@@ -2876,11 +2874,11 @@ public class ItemManageSystem : AbstractSystem
 	}
 	public void SetDevouredEquipment(InventorySlot inventorySlot)
 	{
-		int num = -1;
+		int unlockedSlotIndex = -1;
 		InventoryType inventoryType = InventoryType.Inventory;
 		if (_PlayerModel.CloakInfo.ConsumeEquipmentSlot != null)
 		{
-			num = _PlayerModel.CloakInfo.ConsumeEquipmentSlot.SlotIdx;
+			unlockedSlotIndex = _PlayerModel.CloakInfo.ConsumeEquipmentSlot.SlotIdx;
 			inventoryType = _PlayerModel.CloakInfo.ConsumeEquipmentSlot.InventoryType;
 		}
 		int lockedSlotIndex = -1;
@@ -2892,7 +2890,7 @@ public class ItemManageSystem : AbstractSystem
 		}
 		_PlayerModel.CloakInfo.ConsumeEquipmentSlot = inventorySlot;
 		this.SendEvent(new CloakDevourModifyEvent(inventorySlot));
-		ModifyLockedSlotIndex(lockedSlotIndex, num, lockedInventoryType, inventoryType);
+		ModifyLockedSlotIndex(lockedSlotIndex, unlockedSlotIndex, lockedInventoryType, inventoryType);
 	}
 	/// <summary>
 	/// Devouring needs a legendary non-cloak equipment item with at least one suffix not already on
@@ -2910,20 +2908,20 @@ public class ItemManageSystem : AbstractSystem
 			return false;
 		}
 		IHasSuffix hasSuffix = item as IHasSuffix;
-		List<int> list = new List<int>();
+		List<int> excludedStatsIDs = new List<int>();
 		for (int i = 3; i < cloak.GetSuffixStatsEntries().Count; i++)
 		{
 			if (i - 3 != _PlayerModel.CloakInfo.DevourEquipIndex)
 			{
-				list.Add(cloak.GetSuffixStatsEntries()[i].StatsID);
+				excludedStatsIDs.Add(cloak.GetSuffixStatsEntries()[i].StatsID);
 			}
 		}
-		List<int> list2 = new List<int>();
+		List<int> needStatsIDs = new List<int>();
 		for (int j = 0; j < hasSuffix.GetSuffixStatsEntries().Count; j++)
 		{
-			list2.Add(hasSuffix.GetSuffixStatsEntries()[j].StatsID);
+			needStatsIDs.Add(hasSuffix.GetSuffixStatsEntries()[j].StatsID);
 		}
-		if (this.GetUtility<Utility>().GetRandomTFromArray(list2, list, out int _) == 0)
+		if (this.GetUtility<Utility>().GetRandomTFromArray(needStatsIDs, excludedStatsIDs, out int _) == 0)
 		{
 			return false;
 		}
@@ -2933,19 +2931,19 @@ public class ItemManageSystem : AbstractSystem
 	{
 		if (slot != null && CanDevourEquipment(slot.Item))
 		{
-			Equipment obj = slot.Item as Equipment;
+			Equipment equipment = slot.Item as Equipment;
 			Cloak cloak = _PlayerModel.CloakInfo.CloakSlot.Item as Cloak;
-			if (obj == null || cloak == null)
+			if (equipment == null || cloak == null)
 			{
 				return;
 			}
-			IHasSuffix hasSuffix = obj;
-			List<int> list = new List<int>();
+			IHasSuffix hasSuffix = equipment;
+			List<int> excludedStatsIDs = new List<int>();
 			for (int i = 3; i < cloak.GetSuffixStatsEntries().Count; i++)
 			{
 				if (i - 3 != _PlayerModel.CloakInfo.DevourEquipIndex)
 				{
-					list.Add(cloak.GetSuffixStatsEntries()[i].StatsID);
+					excludedStatsIDs.Add(cloak.GetSuffixStatsEntries()[i].StatsID);
 				}
 			}
 			List<int> needStatsIDs = new List<int>();
@@ -2953,7 +2951,7 @@ public class ItemManageSystem : AbstractSystem
 			{
 				needStatsIDs.Add(hasSuffix.GetSuffixStatsEntries()[j].StatsID);
 			}
-			if (this.GetUtility<Utility>().GetRandomTFromArray(needStatsIDs, list, out int selectedStatsId) == 0)
+			if (this.GetUtility<Utility>().GetRandomTFromArray(needStatsIDs, excludedStatsIDs, out int selectedStatsId) == 0)
 			{
 				return;
 			}
@@ -2998,54 +2996,54 @@ public class ItemManageSystem : AbstractSystem
 		}
 		for (int i = 0; i < statsModifierConfig.statsModifierConfig.Count; i++)
 		{
-			StatsModifierConfig statsModifierConfig2 = statsModifierConfig.statsModifierConfig[i];
-			string text = "";
-			if (statsModifierConfig2.StatsConditionType != 0)
+			StatsModifierConfig modifierConfig = statsModifierConfig.statsModifierConfig[i];
+			string conditionText = "";
+			if (modifierConfig.StatsConditionType != 0)
 			{
-				text = new LocalizedString("AttributeTable", statsModifierConfig2.StatsConditionType.ToString()).GetLocalizedString();
+				conditionText = new LocalizedString("AttributeTable", modifierConfig.StatsConditionType.ToString()).GetLocalizedString();
 			}
-			string text2 = new LocalizedString("AttributeTable", statsModifierConfig2.AttributeType.ToString()).GetLocalizedString();
-			string text3 = new LocalizedString("AttributeTable", statsModifierConfig2.ModifierType.ToString()).GetLocalizedString();
-			float num = statsModifierConfig.statsModifierConfig[i].StandardValue;
-			int num2 = (isLengary || isCloak) ? 1 : 6;
-			float num3 = num + (float)num2 * statsModifierConfig.statsModifierConfig[i].StandardDiffValue;
-			if (statsModifierConfig2.ModifierType == ModifierType.Multiply || statsModifierConfig2.ModifierType == ModifierType.MultiplySeperate)
+			string attributeText = new LocalizedString("AttributeTable", modifierConfig.AttributeType.ToString()).GetLocalizedString();
+			string modifierText = new LocalizedString("AttributeTable", modifierConfig.ModifierType.ToString()).GetLocalizedString();
+			float minValue = statsModifierConfig.statsModifierConfig[i].StandardValue;
+			int diffSteps = (isLengary || isCloak) ? 1 : 6;
+			float maxValue = minValue + (float)diffSteps * statsModifierConfig.statsModifierConfig[i].StandardDiffValue;
+			if (modifierConfig.ModifierType == ModifierType.Multiply || modifierConfig.ModifierType == ModifierType.MultiplySeperate)
 			{
-				num *= 100f;
-				num3 *= 100f;
+				minValue *= 100f;
+				maxValue *= 100f;
 			}
-			num = Mathf.RoundToInt(num);
-			num3 = Mathf.RoundToInt(num3);
-			string str = "";
-			if (statsModifierConfig2.ModifierType == ModifierType.Increase && !statsModifierConfig2.AttributeType.ToString().Contains("Percent"))
+			minValue = Mathf.RoundToInt(minValue);
+			maxValue = Mathf.RoundToInt(maxValue);
+			string valueText = "";
+			if (modifierConfig.ModifierType == ModifierType.Increase && !modifierConfig.AttributeType.ToString().Contains("Percent"))
 			{
-				if (statsModifierConfig2.AttributeType == StatsType.HPRegenPerSec_TenTimes || statsModifierConfig2.AttributeType == StatsType.MPRegenPerSec_TenTimes)
+				if (modifierConfig.AttributeType == StatsType.HPRegenPerSec_TenTimes || modifierConfig.AttributeType == StatsType.MPRegenPerSec_TenTimes)
 				{
-					num *= 0.1f;
-					num3 *= 0.1f;
+					minValue *= 0.1f;
+					maxValue *= 0.1f;
 				}
-				str += string.Format("({0} - {1})", num, num3);
+				valueText += string.Format("({0} - {1})", minValue, maxValue);
 			}
 			else
 			{
-				str += string.Format("({0}% - {1}%)", num, num3);
+				valueText += string.Format("({0}% - {1}%)", minValue, maxValue);
 			}
 			if (isCloak && statsPositionType == StatsPositionType.Primary)
 			{
-				str = num.ToString();
-				if (statsModifierConfig2.ModifierType != ModifierType.Increase || statsModifierConfig2.AttributeType.ToString().Contains("Percent"))
+				valueText = minValue.ToString();
+				if (modifierConfig.ModifierType != ModifierType.Increase || modifierConfig.AttributeType.ToString().Contains("Percent"))
 				{
-					str += "%";
+					valueText += "%";
 				}
 			}
-			result = result + text + text2 + " " + text3 + " " + str + "\n";
+			result = result + conditionText + attributeText + " " + modifierText + " " + valueText + "\n";
 		}
-		string result2 = "";
+		string faithText = "";
 		for (int j = 0; j < statsModifierConfig.FaithTypes.Count; j++)
 		{
-			result2 += new LocalizedString("GameInfoTable", statsModifierConfig.FaithTypes[j] + "_FaithType").GetLocalizedString() + " ";
+			faithText += new LocalizedString("GameInfoTable", statsModifierConfig.FaithTypes[j] + "_FaithType").GetLocalizedString() + " ";
 		}
-		result += result2;
+		result += faithText;
 		return result;
 	}
 
