@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using QFramework;
 using UnityEngine;
@@ -124,7 +125,7 @@ public class SaveUtils : IUtility
     {
         using (MemoryStream ms = new MemoryStream(dataBytes))
         {
-            BinaryFormatter formatter = new BinaryFormatter();
+            BinaryFormatter formatter = new BinaryFormatter { Binder = new SaveDataBinder() };
             try
             {
                 return (GameSaveData)formatter.Deserialize(ms);
@@ -565,6 +566,39 @@ public class SaveUtils : IUtility
             {
                 oldBackup.Delete();
             }
+        }
+    }
+
+    /// <summary>
+    /// Lets through only the types a save holds: the game's own, and the system's primitives,
+    /// strings, enums and generic collections of them. Any other type named in the file stops the
+    /// load, as a damaged file does.
+    /// </summary>
+    private sealed class SaveDataBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            if (type == null || !IsSaveType(type))
+            {
+                throw new SerializationException("Type not allowed in a save: " + typeName);
+            }
+            return type;
+        }
+
+        private static bool IsSaveType(Type type)
+        {
+            if (type.IsArray)
+            {
+                return IsSaveType(type.GetElementType());
+            }
+            if (type.IsGenericType)
+            {
+                return (type.Assembly == typeof(GameSaveData).Assembly || type.Namespace == "System.Collections.Generic")
+                    && type.GetGenericArguments().All(IsSaveType);
+            }
+            return type.Assembly == typeof(GameSaveData).Assembly || type.IsPrimitive || type.IsEnum
+                || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(TimeSpan);
         }
     }
 }
