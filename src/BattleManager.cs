@@ -428,11 +428,11 @@ public class BattleManager : MonoBehaviour, IController
                 }
             }
 
-            if (_BattleStatsModel.StoryModeInfo.CurrentStoryChapter == 2 && _BattleStatsModel.StoryModeInfo.CurrentStoryStage == 4 && _PlayerModel.WorldDifficulty >= Difficulty.Normal)
+            if (isSuccess && _BattleStatsModel.StoryModeInfo.CurrentStoryChapter == 2 && _BattleStatsModel.StoryModeInfo.CurrentStoryStage == 4 && _PlayerModel.WorldDifficulty >= Difficulty.Normal)
             {
                 heroSaveData.UnlockedDifficultyLevels[2] = true;
             }
-            if (_BattleStatsModel.StoryModeInfo.CurrentStoryChapter == 4 && _BattleStatsModel.StoryModeInfo.CurrentStoryStage == 4 && _PlayerModel.WorldDifficulty >= Difficulty.Hard)
+            if (isSuccess && _BattleStatsModel.StoryModeInfo.CurrentStoryChapter == 4 && _BattleStatsModel.StoryModeInfo.CurrentStoryStage == 4 && _PlayerModel.WorldDifficulty >= Difficulty.Hard)
             {
                 heroSaveData.UnlockedDifficultyLevels[3] = true;
             }

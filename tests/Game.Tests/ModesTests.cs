@@ -132,4 +132,22 @@ public class ModesTests : GameTest
         Assert.True(battle.TreasureChests[0].activeSelf);
         Assert.False(battle.TreasureChests[1].activeSelf);
     }
+
+    [Fact]
+    public void OnlyAWonLastStageOfChapterTwoAtNormalUnlocksHard()
+    {
+        var battle = Make<BattleManager>();
+        Make<ScreenSwitchManager>();
+        Player.Frame(0f);
+        _Battle.ChallengeType = ChallengeType.Story;
+        _Battle.StoryModeInfo.CurrentStoryChapter = 2;
+        _Battle.StoryModeInfo.CurrentStoryStage = 4;
+        _Core.GetSystem<ItemManageSystem>().ModifyWorldDifficulty(Difficulty.Normal);
+        HeroSaveData hero = _Core.SendQuery(new HeroSaveQuery());
+
+        battle.BattleFinish(false);
+        Assert.False(hero.UnlockedDifficultyLevels[(int)Difficulty.Hard]);
+        battle.BattleFinish(true);
+        Assert.True(hero.UnlockedDifficultyLevels[(int)Difficulty.Hard]);
+    }
 }
