@@ -172,12 +172,13 @@ public class DealDmgEffect: SkillEffect
         }
 
         HashSet<ElementDamageType> elementDamageTypes = GetElementDamageTypes(isPlayer, skillInstance);
+        DamageType[] damageTypes = GetDamageTypes(isPlayer, skillInstance);
         //玩家元素循环被动
         if (isPlayer&&playerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.ElementCycle))
         {
             elementDamageTypes = battleManageSystem.ApplyElementCycle(elementDamageTypes);
         }
-        CalculateDamage(casterTempStats, skillInstance, ref tempDamageValue, isPlayer, elementDamageTypes);
+        CalculateDamage(casterTempStats, skillInstance, ref tempDamageValue, isPlayer, elementDamageTypes, damageTypes);
 
         //计算最终暴击造成的额外伤害
         bool isCrit = false;
@@ -266,15 +267,14 @@ public class DealDmgEffect: SkillEffect
             tempDamageValue *= Mathf.Pow(casterTempStats.GetStatsValue(StatsType.BounceDmg_Percent) * 0.01f, bounceCnt);
         }
 
-        Damage damage = new Damage(elementDamageTypes, GetDamageTypes(isPlayer, skillInstance), tempDamageValue, isCrit, isBlock, isDeflected);
+        Damage damage = new Damage(elementDamageTypes, damageTypes, tempDamageValue, isCrit, isBlock, isDeflected);
 
         //玩家被动火焰为元素基础攻击附加火焰元素
-        if (battleManageSystem.IsPlayerCharacterUnit(targetUnit) && playerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BaseAtkAsFire))
+        if (isPlayer && playerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BaseAtkAsFire))
         {
             if(skillInstance.SkillType==SkillType.NormalAttack && targetUnit.UnitBuffs.HasBuff(BuffDB.Ignite))
             {
-                // These checks look at the target, not the caster: the Fire tag is added because
-                // of buffs on the unit being hit.
+                // The hero's basic attack takes the Fire tag when the unit it hits is ignited.
                 damage.ElementDamageTypes.Add(ElementDamageType.Fire);
             }
         }
@@ -512,12 +512,12 @@ public class DealDmgEffect: SkillEffect
             }
         }
     }
-    public void CalculateDamage(UnitStats casterStats, SkillInstance skillInstance, ref SuperNumber damageValue, bool isPlayer,HashSet<ElementDamageType> elementDamageTypes = null)
+    public void CalculateDamage(UnitStats casterStats, SkillInstance skillInstance, ref SuperNumber damageValue, bool isPlayer,HashSet<ElementDamageType> elementDamageTypes = null, DamageType[] damageTypes = null)
     {
         CalculateSupportGemEffect(skillInstance, ref damageValue);
         // If no element set is passed in, one is built fresh, so ElementCycle changes only take
         // effect when the caller passes its own set.
-        this.GetSystem<BattleManageSystem>().CalculateDamage(casterStats, skillInstance, elementDamageTypes == null ? GetElementDamageTypes(isPlayer, skillInstance) : elementDamageTypes, ref damageValue, isPlayer, GetDamageTypes(isPlayer, skillInstance));
+        this.GetSystem<BattleManageSystem>().CalculateDamage(casterStats, skillInstance, elementDamageTypes == null ? GetElementDamageTypes(isPlayer, skillInstance) : elementDamageTypes, ref damageValue, isPlayer, damageTypes ?? GetDamageTypes(isPlayer, skillInstance));
     }
 
     public SuperNumber GetBaseDamage(UnitStats casterStats, SkillInstance skillInstance, bool isPlayer = false)
@@ -744,9 +744,8 @@ public class DealDmgEffect: SkillEffect
             damageTypes.Add(DamageType.Physical);
         }
 
-        // This rolls a 10% chance again on every call, and CastSkill calls it more than once. Each
-        // call can give a different result, so the damage calculation and the Damage record may
-        // disagree.
+        // This rolls a 10% chance on every call, so a hit rolls once and hands the same types to
+        // its damage calculation and its Damage record.
         if(playerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.PhysicAsMagic)&&!damageTypes.Contains(DamageType.Magical)&&this.GetUtility<Utility>().IsSuccessTrigger(10))
         {
             damageTypes.Add(DamageType.Magical);

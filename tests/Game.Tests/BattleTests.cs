@@ -260,4 +260,28 @@ public class BattleTests : GameTest
         float share = hit.DamageValue.ToFloat() * player.UnitStats.GetStatsValue(StatsType.SweepDmg_Percent) * 0.01f * 2.5f;
         Assert.All(swept, e => Assert.Equal(share, e.ExtraValue.ToFloat(), 0.5f));
     }
+
+    [Fact]
+    public void PhysicAsMagicCountsAHitAsMagicJustWhenItTagsItSo()
+    {
+        BattleUnit player = StartStoryBattle(7);
+        BattleUnit enemy = player.Target;
+        enemy.UnitStats.SetStatsValue(StatsType.MaxHP, (SuperNumber)1e12);
+        enemy.CurHp = enemy.UnitStats.MaxHP;
+        enemy.UnitStats.SetStatsValue(StatsType.Armor, 0);
+        player.UnitStats.SetStatsValue(StatsType.CriticalRate_Percent, 0);
+        SkillInstance attack = player.BaseAttackSkills[0];
+        BattleUnitDisplay target = DisplayOf(enemy);
+        var hits = new List<Damage>();
+        On<TakeDamageEvent>(e => hits.Add(e.Damage));
+
+        // A tenth of the hits count as magic too; those and only those take the magic damage
+        // bonus (here 11 times the hit).
+        _Core.GetModel<PlayerModel>().PlayerStats.SpecialEffects.Add(SpecialEffectType.PhysicAsMagic);
+        player.UnitStats.SetStatsValue(StatsType.MagicDmg_Percent, 1100);
+        for (int i = 0; i < 300; i++) DamageEffectOf(attack).CastSkill(player, target, attack);
+        float plain = hits.Min(h => h.DamageValue.ToFloat());
+        Assert.InRange(hits.Count(h => h.DamageTypes.Contains(DamageType.Magical)), 10, 60);
+        Assert.All(hits, h => Assert.Equal(h.DamageTypes.Contains(DamageType.Magical), h.DamageValue.ToFloat() > 5 * plain));
+    }
 }
