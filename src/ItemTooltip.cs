@@ -695,9 +695,9 @@ public class ItemTooltip : CommonToolTip<ItemInstruction>
     }
     private void OnAltReleased(InputAction.CallbackContext context)
     {
+        _IsShowDetailInfo = false;
         if (StatsEntryRoot.activeSelf)
         {
-            _IsShowDetailInfo = false;
             IHasPrefix prefixHaser = _Content as IHasPrefix;
             if (prefixHaser != null)
             {
@@ -740,9 +740,9 @@ public class ItemTooltip : CommonToolTip<ItemInstruction>
     }
     private void OnShiftReleased(InputAction.CallbackContext context)
     {
+        _IsShowCompareInfo = false;
         if (EquipmentInfo.activeSelf)
         {
-            _IsShowCompareInfo = false;
             HideGameObject(EquipedEquipmentRoot);
         }
     }

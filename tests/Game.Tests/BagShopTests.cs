@@ -99,4 +99,26 @@ public class BagShopTests : GameTest
         search.gameObject.SetActive(true);
         Assert.Equal("InventoryBatch_PetSortPage", label.text);
     }
+
+    [Fact]
+    public void KeysReleasedOverAnItemWithoutStatsLeaveTheNextEquipmentTooltipPlain()
+    {
+        try
+        {
+            // A ring worn and one in the bag, magic stone fragments beside it; Alt and Shift held over
+            // the bag's ring, let go over the fragments, then the ring hovered again.
+            TestGame.PlayNewHero("TestManager.inputField=97", "Button@GenerateItem", "key:I",
+                "drag:InventorySlotView@Inventory/Slot0,InventorySlotView@Equipment/Ring", "Button@GenerateItem",
+                "TestManager.inputField=11", "Button@GenerateItem", "InventorySlotView@Inventory/Slot0.OnPointerEnter",
+                "hold:LeftAlt", "hold:LeftShift", "InventorySlotView@Inventory/Slot0.OnPointerExit",
+                "InventorySlotView@Inventory/Slot1.OnPointerEnter", "release:LeftAlt", "release:LeftShift",
+                "InventorySlotView@Inventory/Slot1.OnPointerExit", "InventorySlotView@Inventory/Slot0.OnPointerEnter", "--seconds", "0.1");
+
+            var tooltip = Object.FindObjectsByType<ItemTooltip>(FindObjectsSortMode.None).Single();
+            Assert.Equal("Ring_Name", tooltip.ItemNameText.text);
+            Assert.Equal("MaxHP Increase 17", tooltip.PrefixStatsEntryTexts[0].text.TrimEnd());
+            Assert.False(tooltip.EquipedEquipmentRoot.activeSelf);
+        }
+        finally { TestGame.QuitPlayer(); }
+    }
 }
