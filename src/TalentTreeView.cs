@@ -85,8 +85,8 @@ public class TalentTreeView : MonoBehaviour, IController, IScrollHandler, IPoint
             for (int j = 0; j < config.ConnectLines.Count; j++)
             {
                 TalentNodeViews[i].AddConnectLine(TalentConnectLines[config.ConnectLines[j]]);
-                TalentNodeViews[i].SetTalentTree(currentTalentTreeType);
             }
+            TalentNodeViews[i].SetTalentTree(currentTalentTreeType);
         }
     }
     
